@@ -1,0 +1,285 @@
+using BrivoRia.Models.Requests;
+using BrivoRia.Models.Responses;
+using BrivoRia.Shared.Models.Requests;
+using Newtonsoft.Json;
+using Plugin.Connectivity;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace RenneRio.Services
+{
+    public class LoginServices
+    {
+        public Helpers.TranslateExtension translate { get; set; } = new Helpers.TranslateExtension();
+
+        public async Task<bool> LoginAsync(string familyCode,string password) {
+            try
+            {
+                LoginRequest model = new LoginRequest
+                {
+                    FamilyCode = familyCode,
+                    Password = password,
+                    IsDemo = false
+                };
+
+                string resstr = await Helpers.ServiceHelper.CmosMasterHttpPost("Login", JsonConvert.SerializeObject(model));
+
+                MasterLoginResponse jwtDynamic = Newtonsoft.Json.JsonConvert.DeserializeObject<MasterLoginResponse>(resstr);
+
+                if (!string.IsNullOrEmpty(resstr))
+                {
+                    Helpers.Settings.AccessToken = jwtDynamic.Token;
+                    Helpers.Settings.FamilyCode = jwtDynamic.FamilyCode;
+                    Helpers.Settings.IndividualCode = jwtDynamic.IndividualCode;
+                    Helpers.Settings.FirstName = jwtDynamic.FirstName;
+                    Helpers.Settings.LastName = jwtDynamic.LastName;
+                    Helpers.Settings.ServerUrl = jwtDynamic.ServerUrl;
+                    Helpers.Settings.Password = model.Password;
+                    Helpers.Settings.IsLanguage = jwtDynamic.IsLanguage;
+                    Helpers.Settings.IsSuggestHolds = jwtDynamic.IsSuggestHolds;
+                    Helpers.Settings.IsSendComplaint = jwtDynamic.IsSendComplaint;
+                    Helpers.Settings.IsVacation = jwtDynamic.IsVacation;
+                    Helpers.Settings.IsEmailHelp = jwtDynamic.IsEmailHelp;
+                    Helpers.Settings.IsPhoneHelp = jwtDynamic.IsPhoneHelp;
+                    Helpers.Settings.IsHouseInfo = jwtDynamic.IsHouseInfo;
+                    Helpers.Settings.IsActiveLabel = jwtDynamic.IsActiveLabel;
+                    Helpers.Settings.IsGiftSystem = jwtDynamic.IsGiftSystem;
+                    Helpers.Settings.HelpEmail = jwtDynamic.HelpEmail;
+                    Helpers.Settings.HelpPhoneNumber = jwtDynamic.HelpPhone;
+
+                    Constants.BaseApiAddress = Helpers.Settings.ServerUrl;
+                }
+                
+
+                if (jwtDynamic.ServerTime.AddMinutes(30) < DateTime.UtcNow || jwtDynamic.ServerTime.AddMinutes(-30) > DateTime.UtcNow) {
+                    await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(translate.ValueFromAppResource("Error"), translate.ValueFromAppResource("MessageErrorServerTime"), translate.ValueFromAppResource("OK"));
+                    Environment.Exit(0);
+                }
+    
+
+
+                var getUserDataStr = await Helpers.ServiceHelper.CmosHttpGet("GetUserData");
+                var UserData = Newtonsoft.Json.JsonConvert.DeserializeObject<LoginValidationResponse>(getUserDataStr);
+                Helpers.Settings.PersonProjects = UserData.PersonProjects;
+                Helpers.Settings.PersonCodes = UserData.PersonCodes;
+                Helpers.Settings.FamilyCode = UserData.FamilyCode;
+                Helpers.Settings.FamilyName = UserData.FamilyName;
+                Helpers.Settings.UserProjects = UserData.Projects.ToList();
+                Helpers.Settings.WorksOffline = UserData.WorksOffline;
+                Helpers.Settings.LastOnline = DateTime.UtcNow;
+                Helpers.Settings.UsersShouldAcceptTerms = UserData.UsersShouldAcceptTerms;
+                Helpers.Settings.AcceptedTerms = UserData.AcceptedTerms;
+                Helpers.Settings.TermsText = UserData.TermsText;
+                Helpers.Settings.OnVacation = UserData.OnVacation;
+
+                Helpers.Settings.GifySystemURL = UserData.GiftSystemURL;
+
+                var projectResponse = await Helpers.ServiceHelper.CmosHttpGet("Projects");
+                var projects = Newtonsoft.Json.JsonConvert.DeserializeObject<List<BrivoRia.Shared.Models.Project>>(projectResponse);
+                Helpers.Settings.AllProjects = projects;
+
+                if (Helpers.Settings.WorksOffline)
+                {
+                    foreach (var project in projects)
+                    {
+                        await CacheQuestionImages(project);
+                        await CacheProjectWeeks(project);
+                    }
+                    
+                }
+                // offlinedan online gelirken offline answerı busendler
+                var surveyServices = new SurveyServices();
+                WeeklySurveyServices weeklySurveyServices = new WeeklySurveyServices();
+
+                var offlinePwas = Helpers.Settings.NonsentPwas;
+                if (offlinePwas.Count > 0)
+                {
+                    var pwasToRemove = new List<ProjectUserWeekAddAnswerRequest>();
+                    foreach (var pwa in offlinePwas)
+                    {
+                        bool res = await surveyServices.SaveProjectWeekAnswerAsync(pwa);
+                        if (res)
+                        {
+                            pwasToRemove.Add(pwa);
+                        }
+                    }
+                    foreach (var pwa in pwasToRemove)
+                    {
+                        offlinePwas.Remove(pwa);
+                    }
+                    Helpers.Settings.NonsentPwas = offlinePwas;
+                }
+
+                var offlineSurveys = Helpers.Settings.NonsentSurveys;
+                var offlineWeeklySurveys = Helpers.Settings.NonsentWeeklySurveys;
+                if (offlineSurveys.Count > 0)
+                {
+                    var surveysToRemove = new List<BrivoRia.Shared.Models.Survey>();
+                    foreach (var s in offlineSurveys)
+                    {
+                        bool res = await surveyServices.SaveSurveyAsync(s);
+                        if (res)
+                        {
+                            surveysToRemove.Add(s);
+                        }
+                    }
+                    foreach (var s in surveysToRemove)
+                    {
+                        offlineSurveys.Remove(s);
+                    }
+                    Helpers.Settings.NonsentSurveys = offlineSurveys;
+                    await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(translate.ValueFromAppResource("SuccessRecord"), translate.ValueFromAppResource("MessageSaveOfflineRecord").Replace("{COUNT}", surveysToRemove.Count.ToString()), translate.ValueFromAppResource("OK"));
+                }
+                if (offlineWeeklySurveys.Count > 0)
+                {
+                    var WeeklysurveysToRemove = new List<BrivoRia.Shared.Models.WeeklySurvey>();
+                    foreach (var s in offlineWeeklySurveys)
+                    {
+                        bool res = await weeklySurveyServices.SaveWeeklySurveyAsync(s);
+                        if (res)
+                        {
+                            WeeklysurveysToRemove.Add(s);
+                        }
+                    }
+                    foreach (var s in WeeklysurveysToRemove)
+                    {
+                        offlineWeeklySurveys.Remove(s);
+                    }
+                    Helpers.Settings.NonsentWeeklySurveys = offlineWeeklySurveys;
+                    await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(translate.ValueFromAppResource("SuccessRecord"), translate.ValueFromAppResource("MessageSaveOfflineRecord").Replace("{COUNT}", WeeklysurveysToRemove.Count.ToString()), translate.ValueFromAppResource("OK"));
+                }
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                if (!CrossConnectivity.Current.IsConnected && string.IsNullOrEmpty(Helpers.Settings.FamilyCode))
+                {
+                    await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(translate.ValueFromAppResource("Error"), translate.ValueFromAppResource("MessageInternetError"), translate.ValueFromAppResource("OK"));
+                    return false;
+                }
+                if (Helpers.Settings.WorksOffline && !string.IsNullOrEmpty(Helpers.Settings.FamilyCode))
+                {
+                    return true;
+                }
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(translate.ValueFromAppResource("Error"), translate.ValueFromAppResource("MessageUnsuccessLogin"), translate.ValueFromAppResource("OK"));
+                return false;
+            }
+        }
+
+        // Giriş sonrası Online olmadığı durumlar için, giriş sonrası cachleme işlemleri
+
+        private async Task CacheQuestionImages(BrivoRia.Shared.Models.Project project) {
+            if (project.IsPersonalProject)
+            {
+                var images = project.Questions.SelectMany(q => q.Choices).Where(c => !string.IsNullOrEmpty(c.ImageUrl)).Select(c => c.ImageUrl).Distinct();
+                foreach (var i in images)
+                {
+                    UriImageSource source = new UriImageSource { Uri = new Uri(i), CachingEnabled = true, CacheValidity = new TimeSpan(30, 0, 0, 0) };
+                    using (Stream stream = await source.GetStreamAsync(CancellationToken.None))
+                    {
+                    }
+                    await Task.Delay(100);
+                }
+            }
+        }
+
+        private async Task CacheProjectWeeks(BrivoRia.Shared.Models.Project project)
+        {
+            if (project.IsPersonalProject)
+            {
+                
+                ProjectWeekServices projectWeekServices = new ProjectWeekServices();
+                foreach (var person in Helpers.Settings.PersonCodes)
+                {
+                    await projectWeekServices.GetProjectWeeksAsync(project.Id, person.Key);
+                }
+            }
+        }
+
+        
+        public async Task<bool> OnVacationAsync(bool onVacation)
+        {
+            try
+            {
+                BrivoRia.Shared.Models.Requests.VacationRequest req = new BrivoRia.Shared.Models.Requests.VacationRequest();
+                req.OnVacation = onVacation;
+                string resstr = await Helpers.ServiceHelper.CmosHttpPost("Vacation", JsonConvert.SerializeObject(req));
+
+                Helpers.Settings.OnVacation = onVacation;
+
+
+                
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                return false;
+            }
+        }
+
+        public async Task<bool> RegisterAsync(string Name, string LastName, string Password) {
+            try
+            {
+                MasterRegisterRequest modelMaster = new MasterRegisterRequest
+                {
+                    Name = Name,
+                    Surname = LastName,
+                    Password = Password
+                };
+                string resstr = await Helpers.ServiceHelper.CmosMasterHttpPost("Register", JsonConvert.SerializeObject(modelMaster));
+
+                MasterLoginResponse jwtDynamic = Newtonsoft.Json.JsonConvert.DeserializeObject<MasterLoginResponse>(resstr);
+
+                Helpers.Settings.AccessToken = jwtDynamic.Token;
+                Helpers.Settings.FamilyCode = jwtDynamic.FamilyCode;
+                Helpers.Settings.IndividualCode = jwtDynamic.IndividualCode;
+                Helpers.Settings.FirstName = jwtDynamic.FirstName;
+                Helpers.Settings.LastName = jwtDynamic.LastName;
+                Helpers.Settings.ServerUrl = jwtDynamic.ServerUrl;
+                Helpers.Settings.Password = modelMaster.Password;
+
+                Constants.BaseApiAddress = Helpers.Settings.ServerUrl;
+
+                RegisterRequest model = new RegisterRequest
+                {
+                    Name = Helpers.Settings.FirstName,
+                    LastName = Helpers.Settings.LastName,
+                    Password = Helpers.Settings.Password,
+                    FamilyCode = Helpers.Settings.FamilyCode,
+                    IndCode = Helpers.Settings.IndividualCode
+                };
+
+                string responseRegister = await Helpers.ServiceHelper.CmosHttpPost("Login/Register", JsonConvert.SerializeObject(model));
+
+                LoginValidationResponse jwtDynamicResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<LoginValidationResponse>(responseRegister);
+
+                Helpers.Settings.PersonProjects = jwtDynamicResponse.PersonProjects;
+                Helpers.Settings.PersonCodes = jwtDynamicResponse.PersonCodes;
+                Helpers.Settings.UserProjects = jwtDynamicResponse.Projects.ToList();
+                Helpers.Settings.WorksOffline = jwtDynamicResponse.WorksOffline;
+                Helpers.Settings.LastOnline = DateTime.UtcNow;
+                Helpers.Settings.UsersShouldAcceptTerms = jwtDynamicResponse.UsersShouldAcceptTerms;
+                Helpers.Settings.AcceptedTerms = jwtDynamicResponse.AcceptedTerms;
+                Helpers.Settings.TermsText = jwtDynamicResponse.TermsText;
+                Helpers.Settings.OnVacation = jwtDynamicResponse.OnVacation;
+
+                var projectResponse = await Helpers.ServiceHelper.CmosHttpGet("Projects");
+                var projects = Newtonsoft.Json.JsonConvert.DeserializeObject<List<BrivoRia.Shared.Models.Project>>(projectResponse);
+                Helpers.Settings.AllProjects = projects;
+
+                return true;
+            }
+            catch (Exception ex) {
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(translate.ValueFromAppResource("Error"), translate.ValueFromAppResource("MessageUnsuccessRegister"), translate.ValueFromAppResource("OK"));
+                return false; 
+            }
+        }
+    }
+}

@@ -1,0 +1,260 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization.Json;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+
+using SkiaSharp;
+using Plugin.Media.Abstractions;
+using System.Collections.ObjectModel;
+using RenneRio.Models;
+
+namespace RenneRio.Views.Diary
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CustomCameraPage : ContentPage, System.ComponentModel.INotifyPropertyChanged
+    {
+    
+
+        string url;
+        public double CropHeight { get; set; }
+        public double Height { get; set; }
+        public string UrlPath
+        {
+            get { return url; }
+            set
+            {
+                url = value;
+                // url is assigned first, so UrlPath already returns the new path here.
+                ImageData.Add(new ImageRes { Source = UrlPath });
+                IsVisible = true;
+
+                var vvm = Main.Children.Where(elem => elem == imgPriv).FirstOrDefault();
+                var _width = vvm.Width;
+                var _height = vvm.Height;
+                var _y = vvm.Y;
+                // imgPriv sits at Y = -0.6 × parent height, so this is height + Y, the overlay
+                // strip still on screen. For example, a 1000-high layout gives Y = -600 and
+                // CropHeight = 400. Both values come from the layout at the moment a photo is set.
+                CropHeight = _height - _y * (-1);
+                Height = _height;
+                OnPropertyChanged("UrlPath");
+            }
+        }
+
+
+        private bool moveImage;
+        public bool MoveImage
+        {
+            get { return moveImage; }
+            set
+            {
+                moveImage = value;
+                OnPropertyChanged("MoveImage");
+            }
+        }
+
+
+        private bool isVisible;
+        public bool IsVisible
+        {
+            get
+            {
+                return isVisible;
+            }
+            set
+            {
+                isVisible = value;
+                OnPropertyChanged("IsVisible");
+
+            }
+        }
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        protected void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = "")
+        {
+            var changed = PropertyChanged;
+            if (changed == null)
+                return;
+
+            changed.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+        }
+
+        public ObservableCollection<ImageRes> ImageData;
+
+
+        public CustomCameraPage(ObservableCollection<ImageRes> ImageData)
+        {
+            InitializeComponent();
+            // XAML bindings for IsVisible, UrlPath and MoveImage resolve against this page.
+            BindingContext = this;
+            // The faded overlay stays hidden until the first photo is set.
+            IsVisible = false;
+
+            this.ImageData = ImageData;
+        }
+
+
+
+
+        public void GoBack()
+        {
+
+            var urlList = ImageData.Select(x => x.Source).ToList();
+            if (urlList.Count > 0)
+            {
+                var saved = Combine(urlList, CropHeight, Height);
+                // ImageData is the caller's collection, so the originals there are replaced by the
+                // single joined picture.
+                ImageData.Clear();
+                var path = "/storage/emulated/0/DCIM/Camera/" + Guid.NewGuid().ToString() + ".jpg";
+                ImageData.Add(new ImageRes { Source = Convert(saved, path).Path });
+            }
+            Navigation.PopAsync();
+
+        }
+
+
+        public static SKImage Combine(List<string> files, double CropHeight, double KHeight)
+        {
+
+            List<SKBitmap> bitmapList = new List<SKBitmap>();
+            SKImage finalImage = null;
+
+            try
+            {
+                int width = 0;
+                int height = 0;
+                bool isFirst = false;
+
+                // The first photo is kept whole. Every later one is trimmed at the top by the
+                // scaled overlap before stacking.
+                foreach (var filename in files)
+                {
+                    var bitmap = SKBitmap.Decode(filename);
+
+                    // Rotation comes before the width is measured, because it swaps width and
+                    // height.
+                    if (Device.RuntimePlatform == "iOS")
+                    {
+                        bitmap = Rotate(bitmap);
+                    }
+
+                    // The canvas takes the widest photo. Narrower ones are drawn at the left and
+                    // leave transparent space to the right.
+                    width = bitmap.Width > width ? bitmap.Width : width;
+                    if (!isFirst)
+                    {
+                        height += bitmap.Height;
+                        isFirst = true;
+                    }
+                    else
+                    {
+                        var result = (bitmap.Height * CropHeight) / KHeight;
+                        height += bitmap.Height;
+                    }
+                    bitmapList.Add(bitmap);
+                }
+
+                using (var surface = SKSurface.Create(new SKImageInfo(width, height)))
+                {
+                    SKCanvas canvas = surface.Canvas;
+
+                    canvas.Clear(SKColors.Transparent);
+
+                    int top = 0;
+                    int left = 0;
+                    bool isFirst2 = false;
+
+                    foreach (var bitmap in bitmapList)
+                    {
+                        if (!isFirst2)
+                        {
+                            canvas.DrawBitmap(bitmap, SKRect.Create(left, top, bitmap.Width, bitmap.Height));
+                            isFirst2 = true;
+                            top += bitmap.Height;
+                        }
+                        else
+                        {
+                            // Scales the on-screen overlap into this photo's pixels. For example,
+                            // a 4000-pixel-high photo with CropHeight 400 and KHeight 1000 gives
+                            // 1600.
+                            var result = (bitmap.Height * CropHeight) / KHeight;
+                            var croppedBitmap = CroppedBitmap(bitmap, System.Convert.ToSingle(result));
+                            canvas.DrawBitmap(croppedBitmap, SKRect.Create(left, top, croppedBitmap.Width, croppedBitmap.Height));
+                            top += croppedBitmap.Height;
+                        }
+                    }
+
+                    finalImage = surface.Snapshot();
+                }
+
+                return finalImage;
+            }
+            finally
+            {
+                // Decoded bitmaps are disposed even if decoding or drawing throws.
+                foreach (var bitmap in bitmapList)
+                {
+                    bitmap.Dispose();
+                }
+            }
+
+
+        }
+
+
+
+        public static SKBitmap CroppedBitmap(SKBitmap bitmap, float cropH)
+        {
+
+            // Keeps full width and drops the rows above cropH - 55. With cropH 1600 on a 4000-high
+            // photo, rows 1545 to 4000 remain, giving 2455 rows.
+            SKRect sourceRect = new SKRect(0, cropH - 55, bitmap.Width, bitmap.Height);
+            SKBitmap returnBmp = new SKBitmap((int)sourceRect.Width, (int)sourceRect.Height, false);
+
+            SKRect targetRect = new SKRect(0, 0, sourceRect.Width, sourceRect.Height);
+            SKRect source = new SKRect(sourceRect.Left, sourceRect.Top, sourceRect.Right, sourceRect.Bottom);
+            using (SKCanvas canvas = new SKCanvas(returnBmp))
+                canvas.DrawBitmap(bitmap, source, targetRect);
+
+            return returnBmp;
+        }
+
+        public static SKBitmap Rotate(SKBitmap bitmap)
+        {
+            // The input bitmap is disposed here, so callers must use only the returned one.
+            using (bitmap)
+            {
+                var rotated = new SKBitmap(bitmap.Height, bitmap.Width, false);
+                using (var surface = new SKCanvas(rotated))
+                {
+                    // Shifting by the new width before a 90° turn keeps the drawn photo inside the
+                    // canvas. For example, 4000×3000 becomes 3000×4000.
+                    surface.Translate(rotated.Width, 0);
+                    surface.RotateDegrees(90);
+                    surface.DrawBitmap(bitmap, 0, 0);
+                }
+
+                return rotated;
+            }
+        }
+
+        public MediaFile Convert(SKImage image, string filePath)
+        {
+            var data = image.Encode();
+            var stream = data.AsStream();
+            MediaFile file;
+            using (var fileStream = new System.IO.FileStream(filePath, System.IO.FileMode.Create, System.IO.FileAccess.Write))
+            {
+                stream.CopyTo(fileStream);
+            }
+            file = new MediaFile(filePath, streamGetter: () => stream);
+
+            return file;
+        }
+
+    }
+}
