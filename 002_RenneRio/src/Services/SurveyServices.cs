@@ -9,7 +9,6 @@ using RenneRio.Helpers;
 using Newtonsoft.Json;
 using System.IO;
 using Plugin.Media.Abstractions;
-using BrivoRia.Services;
 using System.Threading.Tasks;
 
 namespace RenneRio.Services

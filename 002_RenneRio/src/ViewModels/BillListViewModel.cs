@@ -234,7 +234,7 @@ namespace RenneRio.ViewModels
                 await _Navigation.PopModalAsync();
                 // The scanned text is appended to "Products/" as the product key. A null result
                 // leaves NewBill as it was.
-                var product = Newtonsoft.Json.JsonConvert.DeserializeObject<Product>(await ServiceHelper.TormelioHttpGet("Products/" + result.Text));
+                var product = Newtonsoft.Json.JsonConvert.DeserializeObject<Product>(await ServiceHelper.CmosHttpGet("Products/" + result.Text));
                 if (product != null)
                 {
                     NewBill.ProductName = product.Description;

@@ -6,7 +6,6 @@ using RenneRio.Helpers;
 using BrivoRia.Models;
 using System.Globalization;
 using System.Linq;
-using BrivoRia.Language;
 
 namespace RenneRio.ViewModels
 {

@@ -158,7 +158,7 @@ namespace RenneRio.ViewModels
             try
             {
                 ProgressText = cameraViewModel_progressText;
-                var res = await ServiceHelper.TormelioFileHttp("File?mode=upload&path=/", MediaFileList);
+                var res = await ServiceHelper.CmosFileHttp("File?mode=upload&path=/", MediaFileList);
                 // If this call completes but the basket send fails, IsBusy is cleared in
                 // SaveBasketAsync and the page stays open with no message.
                 await SaveBasketAsync(res);

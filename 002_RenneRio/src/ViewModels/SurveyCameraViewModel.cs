@@ -1,4 +1,3 @@
-using BrivoRia.Models.Helpers;
 using BrivoRia.Models.Responses;
 using BrivoRia.Shared.Models;
 using BrivoRia.Shared.Models.Requests;

@@ -5,7 +5,6 @@ using System.Linq;
 using BrivoRia.Shared.Models;
 using RenneRio.IQL;
 using RenneRio.Models;
-using RenneRio.Pages;
 using RenneRio.Services;
 using Xamarin.Forms;
 
@@ -414,7 +413,7 @@ namespace RenneRio.ViewModels
             }
         }
 
-        public Survey GetSurvey()
+        public BrivoRia.Shared.Models.Survey GetSurvey()
         {
             var answers = new List<Answer>();
 
@@ -424,7 +423,7 @@ namespace RenneRio.ViewModels
             }
             // Only the project id, consumption type and weekly flag are sent with the survey, not
             // its questions.
-            var survey = new Survey
+            var survey = new BrivoRia.Shared.Models.Survey
             {
                 Answers = answers,
                 Week = Week.Week,
@@ -520,7 +519,7 @@ namespace RenneRio.ViewModels
         /// </summary>
         /// <param name="survey">weekly survey</param>
         /// <returns></returns>
-        public WeeklySurvey ConverterSurveyToWeeklySurvey(Survey survey)
+        public WeeklySurvey ConverterSurveyToWeeklySurvey(BrivoRia.Shared.Models.Survey survey)
         {
             WeeklySurvey weeklySurvey = new WeeklySurvey();
             weeklySurvey.Answers = ConvertAnswer(survey.Answers);

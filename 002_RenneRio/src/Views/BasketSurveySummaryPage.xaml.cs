@@ -87,10 +87,10 @@ namespace RenneRio.Views
             }
         }
         public bool VisibleControl { get; set; }
-        public Survey Survey { get; set; }
+        public BrivoRia.Shared.Models.Survey Survey { get; set; }
         public List<Answer> Answers { get; set; }
 
-        public BasketSurveySummaryPage(Survey survey, SurveyPage surveyPage)
+        public BasketSurveySummaryPage(BrivoRia.Shared.Models.Survey survey, SurveyPage surveyPage)
         {
             Survey = survey;
             _surveyPage = surveyPage;

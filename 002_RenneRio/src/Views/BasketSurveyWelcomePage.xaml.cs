@@ -30,7 +30,7 @@ namespace RenneRio.Views
         public ObservableCollection<SurveyQuestion> BasketSurveys { get;  set; } = new ObservableCollection<SurveyQuestion>();
         public ObservableCollection<SurveyQuestion> LevelSurveyQuestions { get;  set; } = new ObservableCollection<SurveyQuestion>();
         public ObservableCollection<SurveyQuestion> sq { get;  set; } = new ObservableCollection<SurveyQuestion>();
-        public Survey Survey { get;  set; }
+        public BrivoRia.Shared.Models.Survey Survey { get;  set; }
         public List<BasketSurveyAnswer> basketSurveyAnswer { get; set; } = new List<BasketSurveyAnswer>();
 
         public BasketSurveyWelcomePage(
@@ -159,7 +159,7 @@ namespace RenneRio.Views
                 }
             }
 
-            var ActiveSurvey_test = new Survey
+            var ActiveSurvey_test = new BrivoRia.Shared.Models.Survey
             {
                 Answers = sq.Select(a => a.Answer).ToList(),
                 Week = Week.Week,

@@ -14,7 +14,7 @@ namespace RenneRio.Views
     public partial class CameraProductPage : ContentPage
     {
         private CameraProductPageViewModel _viewModel;
-        private readonly Survey _survey;
+        private readonly Models.Survey _survey;
 
         #region Language Support Props
         /// <summary>
@@ -42,7 +42,7 @@ namespace RenneRio.Views
             : FlowDirection.LeftToRight;
         #endregion
 
-        public CameraProductPage(Survey survey)
+        public CameraProductPage(Models.Survey survey)
         {
             _survey = survey;
             BindingContext = _viewModel =

@@ -206,7 +206,7 @@ namespace RenneRio.Views
 
 				// FamilyCode is read from Settings once, when the page is built, so this request
 				// uses that value.
-				var result = await ServiceHelper.TormelioHttpGet("ScoresForFamily/ScoreTotal?familyCode=" + FamilyCode);
+				var result = await ServiceHelper.CmosHttpGet("ScoresForFamily/ScoreTotal?familyCode=" + FamilyCode);
 				// A null or empty response hides the list and its footer and shows the empty-list
 				// notice instead.
 				if (!string.IsNullOrEmpty(result))

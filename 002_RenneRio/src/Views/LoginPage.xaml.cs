@@ -6,7 +6,6 @@ using RenneRio.Helpers;
 using Plugin.Connectivity;
 using System.Runtime;
 using RenneRio.Services;
-using RenneRio.Assets.Controls;
 using System.ComponentModel.DataAnnotations;
 using RenneRio.ViewModels;
 using Plugin.LocalNotifications.Abstractions;

@@ -275,7 +275,7 @@ namespace RenneRio.Views
                         // The barcode is sent as a path segment. A null result keeps the barcode
                         // and leaves the name to be typed by hand. Any failure, such as network or
                         // JSON, falls through to manual entry in the catch.
-                        product = JsonConvert.DeserializeObject<Product>(await ServiceHelper.TormelioHttpGet("Products/" + e));
+                        product = JsonConvert.DeserializeObject<Product>(await ServiceHelper.CmosHttpGet("Products/" + e));
                         if(product != null)
                         {
                             NewBill.ProductName = product.Description;

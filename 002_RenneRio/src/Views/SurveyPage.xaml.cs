@@ -6,8 +6,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using ZXing.Net.Mobile.Forms;
-using TormelioTeknoloji.UILabs.TormelioPopup.Activity;
-using TormelioTeknoloji.UILabs.TormelioPopup.Toast;
 using BrivoRia.Models;
 using RenneRio.Helpers;
 using RenneRio.Models;
@@ -16,18 +14,14 @@ using RenneRio.Views.Shared;
 using Acr.UserDialogs;
 using BrivoRia.Shared.Models;
 using BrivoRia.Shared.Models.Requests;
-using RenneRio.Enums;
 using RenneRio.ViewModels;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using Plugin.Permissions;
-using Plugin.Permissions.Abstractions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZXing;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using System.Collections.ObjectModel;
 using Rg.Plugins.Popup.Extensions;
 using System.Resources;
@@ -325,7 +319,7 @@ namespace RenneRio.Views
                         ProjectId = _project.Id,
                     });
 
-                    var res = await ServiceHelper.TormelioHttpPost("ProductQuery", req);
+                    var res = await ServiceHelper.CmosHttpPost("ProductQuery", req);
                     var product = JsonConvert.DeserializeObject<BrivoRia.Models.Product>(res);
 
 

@@ -44,10 +44,10 @@ namespace RenneRio.Views
         public FlowDirection rightToLeft => LanguageManager.Instance.IsRightToLeft() ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
 
         public bool VisibleControl { get; set; }
-        public Survey Survey { get; set; }
+        public BrivoRia.Shared.Models.Survey Survey { get; set; }
         public List<Answer> Answers { get; set; }
         public List<Answer> showAnswer { get; set; }
-        public SurveySummaryPage(Survey survey, SurveyPage surveyPage)
+        public SurveySummaryPage(BrivoRia.Shared.Models.Survey survey, SurveyPage surveyPage)
         {
             Survey = survey;
             _surveyPage = surveyPage;

@@ -172,7 +172,7 @@ namespace RenneRio.Views
 				};
 				try
 				{
-					string result = await ServiceHelper.TormelioHttpPost("AnsweredSurveysByUser", JsonConvert.SerializeObject(query));
+					string result = await ServiceHelper.CmosHttpPost("AnsweredSurveysByUser", JsonConvert.SerializeObject(query));
 					// Entries are shown newest first, ordered by descending server Id.
 					surveyList = JsonConvert.DeserializeObject<List<BrivoRia.Shared.Models.Survey>>(result)
 							.OrderByDescending(s => s.Id)
@@ -363,7 +363,7 @@ namespace RenneRio.Views
 			{
 				try
 				{
-					var res = await ServiceHelper.TormelioHttpGet(string.Format("DeleteSurvey/{0}", s.Id));
+					var res = await ServiceHelper.CmosHttpGet(string.Format("DeleteSurvey/{0}", s.Id));
 					// The row is removed only after the server call completes without an
 					// exception, so a failed delete leaves the list unchanged.
 					AnsweredSurveys.Remove(s);

@@ -70,7 +70,7 @@ namespace RenneRio.Views
 			// On the "maintenance" status the process exits once the alert is dismissed.
 			Task.Run(async () =>
 			{
-				string liveAppStatus = await ServiceHelper.TormelioMasterHttpGet("GetLiveAppStatus");
+				string liveAppStatus = await ServiceHelper.CmosMasterHttpGet("GetLiveAppStatus");
 				Settings.LiveAppStatus = liveAppStatus;
 				if (liveAppStatus == "maintenance")
 				{
@@ -110,12 +110,12 @@ namespace RenneRio.Views
 				{
 
 
-					liveVersion = await ServiceHelper.TormelioMasterHttpGet("version/iOS");
+					liveVersion = await ServiceHelper.CmosMasterHttpGet("version/iOS");
 				}
 				if (Device.RuntimePlatform == "Android")
 				{
 
-					liveVersion = await ServiceHelper.TormelioMasterHttpGet("version/android");
+					liveVersion = await ServiceHelper.CmosMasterHttpGet("version/android");
 
 				}
 

@@ -54,7 +54,7 @@ namespace RenneRio.Views
                     }
 
                     //To show shared panel names in user's language
-                    project.Name = LanguageManager.Instance.GetValue(project.Name);
+                    project.Name = LanguageManager.Instance.GetValue(project.Name) ?? project.Name;
                 }
                 // For this family code the list is exactly the user's projects, all forced active.
                 // Other families see only projects the user belongs to, ordered by Id.
@@ -73,7 +73,7 @@ namespace RenneRio.Views
                 }
                 foreach (Project project in allProjects)
                 {
-                    project.Name = LanguageManager.Instance.GetValue(project.Name);
+                    project.Name = LanguageManager.Instance.GetValue(project.Name) ?? project.Name;
                 }
                 ViewModel.Projects = allProjects;
 

@@ -1,7 +1,6 @@
 using BrivoRia.Models;
 using RenneRio.Services;
 using BrivoRia.Shared.Models;
-using RenneRio.Controls;
 using RenneRio.Helpers;
 using RenneRio.Views.Shared;
 using Rg.Plugins.Popup.Extensions;

@@ -1,7 +1,5 @@
 using RenneRio.Helpers;
-using RenneRio.Models.General;
 using RenneRio.Services;
-using RenneRio.Utility;
 using BrivoRia.Shared.Models;
 
 using System;

@@ -1,6 +1,4 @@
 using RenneRio.Helpers;
-using RenneRio.Models.Profile;
-using RenneRio.Models.Shared;
 using RenneRio.Services;
 using RenneRio.Views.Shared;
 using Plugin.Connectivity;

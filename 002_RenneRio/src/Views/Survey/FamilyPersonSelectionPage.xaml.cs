@@ -8,7 +8,6 @@ using BrivoRia.Shared.Models;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ProjectService = RenneRio.Services.ProjectService;
 using LanguageManager = RenneRio.Services.LanguageManager;
 using Acr.UserDialogs;
 using RenneRio.Helpers;

@@ -3,7 +3,6 @@ using RenneRio.Helpers;
 using RenneRio.Services;
 using RenneRio.Views;
 using BrivoRia.Shared.Models;
-using BrivoRia.Shared.Services;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,0 +1,22 @@
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace RenneRio.Common
+{
+    /// <summary>
+    /// Shows the element when the value is false.
+    /// </summary>
+    public class XamarinInverseVisibilityConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return !(value is bool visible && visible);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return !(value is bool visible && visible);
+        }
+    }
+}
