@@ -1,6 +1,5 @@
 // The phone's stand-in: reads the screen (`show`) and does what a finger would (type, tap, pick, toggle, back).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -260,7 +259,7 @@ namespace Host
                 var span = label.FormattedText.Spans.FirstOrDefault(s => s.Text == target && s.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
                 if (span != null) { span.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(label); return; }
             }
-            for (var e = item.El as Element; e != null && !(e is Page) && !(e is ItemsView); e = e.Parent)
+            for (var e = item.El as Element; e != null && !(e is Page || e is ItemsView || e is ListView || e is Cell); e = e.Parent)
                 if (e is View v && Tapper(v) != null) { Tapper(v).SendTapped(v); return; }
             if (item.Row != null) { PickRow(item.Row); return; }
             Say($"ERROR {target} cannot be tapped");

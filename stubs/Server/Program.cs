@@ -117,7 +117,7 @@ public static class Api
             {
                 var h = S.ByFamily(req.FamilyCode);
                 if (h == null || !h.LoginCreated || h.Pin != req.Password) return Text("Wrong household code or PIN.", 401);
-                return Json(LoginAnswer(c, h, S.IssueToken(h)));
+                return Json(LoginAnswer(c, S, h, S.IssueToken(h)));
             }
         });
 
@@ -141,7 +141,7 @@ public static class Api
                                              Projects = t.Persons.FirstOrDefault()?.Projects.ToList() ?? new() } },
                 };
                 S.Households.Add(h);
-                return Json(LoginAnswer(c, h, S.IssueToken(h)));
+                return Json(LoginAnswer(c, S, h, S.IssueToken(h)));
             }
         });
 
@@ -475,14 +475,14 @@ public static class Api
         return DateTime.SpecifyKind(new DateTime(year, 9, 1, hijri).AddDays(-1), DateTimeKind.Unspecified);
     }
 
-    static MasterLoginResponse LoginAnswer(HttpContext c, Household h, string token)
+    static MasterLoginResponse LoginAnswer(HttpContext c, StandInState S, Household h, string token)
     {
         var first = h.Persons.FirstOrDefault() ?? new Person();
         var sw = h.Switches ?? new FeatureSwitches();
         return new MasterLoginResponse
         {
             Token = token, FamilyCode = h.FamilyCode, IndividualCode = first.Code, FirstName = first.FirstName, LastName = first.LastName,
-            ServerUrl = ApiUrl(c), ServerTime = DateTime.UtcNow, OnVacation = h.OnVacation,
+            ServerUrl = ApiUrl(c), ServerTime = DateTime.UtcNow + S.ClockSkew, OnVacation = h.OnVacation,
             IsLanguage = sw.IsLanguage, IsSuggestHolds = sw.IsSuggestHolds, IsVacation = sw.IsVacation, IsSendComplaint = sw.IsSendComplaint,
             IsHouseInfo = sw.IsHouseInfo, IsEmailHelp = sw.IsEmailHelp, IsPhoneHelp = sw.IsPhoneHelp, IsActiveLabel = sw.IsActiveLabel,
             IsGiftSystem = sw.IsGiftSystem, HelpEmail = h.HelpEmail, HelpPhone = h.HelpPhone,

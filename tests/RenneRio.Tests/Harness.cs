@@ -64,6 +64,24 @@ namespace RenneRio.Tests
 		protected string SignIn(string familyCode = "100001", string pin = "1234") =>
 			Do("type FamilyEntry " + familyCode, "type PasswordEntry " + pin, "tap Login");
 
+		/// <summary>
+		/// Runs the host as its own process, for the jobs that end the app (Environment.Exit);
+		/// returns all that it printed.
+		/// </summary>
+		protected string RunHost(params string[] commands)
+		{
+			var host = Path.Combine(Path.GetDirectoryName(typeof(Phone).Assembly.Location), "Host.dll");
+			var start = new ProcessStartInfo("dotnet", $"\"{host}\" --master {Backend.Master} --data \"{DataFolder}\"")
+			{ RedirectStandardInput = true, RedirectStandardOutput = true };
+			using var process = Process.Start(start);
+			foreach (var command in commands)
+				process.StandardInput.WriteLine(command);
+			process.StandardInput.Close();
+			var output = process.StandardOutput.ReadToEnd();
+			process.WaitForExit();
+			return output;
+		}
+
 		public void Dispose()
 		{
 			Phone?.Dispose();

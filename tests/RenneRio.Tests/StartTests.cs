@@ -1,5 +1,3 @@
-using System.Diagnostics;
-using System.IO;
 using Xunit;
 
 namespace RenneRio.Tests
@@ -32,17 +30,21 @@ namespace RenneRio.Tests
 		public void MaintenanceStatusExitsAfterTheAlert()
 		{
 			lock (Backend.State) Backend.State.AppStatus = "maintenance";
-			var host = Path.Combine(Path.GetDirectoryName(typeof(Host.Phone).Assembly.Location), "Host.dll");
-			var start = new ProcessStartInfo("dotnet", $"\"{host}\" --master {Backend.Master} --data \"{DataFolder}\"")
-			{ RedirectStandardInput = true, RedirectStandardOutput = true };
-			using var process = Process.Start(start);
-			process.StandardInput.WriteLine("show");
-			process.StandardInput.WriteLine("answer Ok");
-			process.StandardInput.Close();
-			var output = process.StandardOutput.ReadToEnd();
-			process.WaitForExit();
+			var output = RunHost("show", "answer Ok");
 
 			Assert.Contains("ALERT Warning: Our system is currently under maintenance", output);
+			Assert.EndsWith("EXIT", output.TrimEnd());
+		}
+
+		[Fact]
+		public void NewerStoreVersionOpensTheStoreAndExits()
+		{
+			lock (Backend.State) Backend.State.StoreVersions["android"] = "2.0";
+
+			var output = RunHost("answer Ok");
+
+			Assert.Contains("ALERT Warning: A newer version of this app is available", output);
+			Assert.Contains("STORE YOUR_ANDROID_PACKAGE_NAME", output);
 			Assert.EndsWith("EXIT", output.TrimEnd());
 		}
 	}

@@ -96,9 +96,17 @@ namespace RenneRio.Views
 		}
 
 
+		bool _serverInfoChecked;
+
 		protected override void OnAppearing()
 		{
 			base.OnAppearing();
+			// The store version and offline checks run once, when the page first shows.
+			if (!_serverInfoChecked)
+			{
+				_serverInfoChecked = true;
+				ServerInfo();
+			}
 		}
 
 		public async void ServerInfo()

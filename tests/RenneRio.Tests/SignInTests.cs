@@ -1,0 +1,85 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using Xunit;
+
+namespace RenneRio.Tests
+{
+	public class SignInTests : AppTest
+	{
+		[Fact]
+		public void SignInShowsTheHouseholdsPanels()
+		{
+			Start();
+			SignIn();
+			var shown = Do("show");
+
+			Assert.Contains("PAGE WelcomePage", shown);
+			Assert.Contains("Label: Welcome Yılmaz", shown);
+			Assert.Contains("[list] #0: Food consumption", shown);
+			Assert.Contains("Ramadan table", shown);
+			Assert.Contains("[lbl_userInfo] Label: Welcome Ayşe Yılmaz", shown);
+			Assert.Contains("Sign out", shown);
+		}
+
+		[Fact]
+		public void WrongPinIsRefused()
+		{
+			Start();
+
+			Assert.Contains("ALERT Error: Unsucessfull. Please enter correct", SignIn(pin: "9999"));
+			Assert.Contains("PAGE UserLoginPage", Do("answer Ok", "show"));
+		}
+
+		[Fact]
+		public void TermsMustBeAcceptedOnce()
+		{
+			Start();
+			SignIn("100002", "5678");
+			Assert.Contains("Panel terms (2nd edition)", Do("show"));
+
+			Assert.Contains("ALERT Warning: Please turn on the switch", Do("tap Accept"));
+			Do("answer OK", "toggle sw_acceptedTerms", "tap Accept");
+			Assert.Contains("PAGE WelcomePage", Do("show"));
+			Assert.True(Backend.State.ByFamily("100002").AcceptedTerms);
+
+			Do("pick navigationDrawerList 3");
+			SignIn("100002", "5678");
+			Assert.Contains("PAGE WelcomePage", Do("show"));
+		}
+
+		[Fact]
+		public void RestartSignsInUntilLogOut()
+		{
+			Start();
+			SignIn();
+
+			Assert.Contains("PAGE WelcomePage", Start() + Do("show"));
+			Assert.Contains("PAGE UserLoginPage", Do("pick navigationDrawerList 3", "show"));
+			Assert.Contains("PAGE UserLoginPage", Start() + Do("show"));
+		}
+
+		[Fact]
+		public void ServerClockOffByAnHourExits()
+		{
+			lock (Backend.State) Backend.State.ClockSkew = TimeSpan.FromHours(1);
+
+			var output = RunHost("type FamilyEntry 100001", "type PasswordEntry 1234", "tap Login", "answer Ok");
+
+			Assert.Contains("ALERT Error: Please set your device to 24-hour mode", output);
+			Assert.EndsWith("EXIT", output.TrimEnd());
+		}
+
+		[Fact]
+		public void HouseholdApiRefusesATokenItDidNotIssue()
+		{
+			using var client = new HttpClient();
+			client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "made-up");
+
+			var answer = client.GetAsync(Backend.Url + "/api/GetUserData").Result;
+
+			Assert.Equal(HttpStatusCode.Unauthorized, answer.StatusCode);
+		}
+	}
+}
