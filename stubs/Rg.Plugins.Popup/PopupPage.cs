@@ -32,6 +32,9 @@ namespace Rg.Plugins.Popup.Pages
         /// <summary>A tap outside the popup's content; true means the popup closes.</summary>
         protected virtual bool OnBackgroundClicked() => true;
 
+        /// <summary>The back button; false means not handled here, so the popup closes.</summary>
+        protected override bool OnBackButtonPressed() => false;
+
         /// <summary>
         /// For the host: the user taps outside the popup's content. When OnBackgroundClicked
         /// answers true the popup is removed from the popup stack; the answer is returned.
