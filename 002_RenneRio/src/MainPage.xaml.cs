@@ -50,6 +50,7 @@ namespace RenneRio
             menuList = new List<MasterPageItem>();
             lbl_userInfo.Text = welcome_label_welcome.ToString();
             menuList.Add(new MasterPageItem() { Title = mainPage_selectLanguage, Icon = "ayar.png" , MenuType = MenuType.SelectLanguage,IsVisible=Settings.IsLanguage });
+            menuList.Add(new MasterPageItem() { Title = mainPage_suggestHouseholds, Icon = "ayar.png", MenuType = MenuType.SuggestHouseholds, IsVisible = Settings.IsSuggestHolds });
             menuList.Add(new MasterPageItem() {Title=mainPage_OnVacation,Icon="ayar.png",MenuType = MenuType.OnVacation, IsVisible = Settings.IsVacation });
             menuList.Add(new MasterPageItem() { Title=mainPage_sendComplaint,Icon="ayar.png",MenuType=MenuType.SendComplaint, TargetType = typeof(MessagePage),IsVisible = Settings.IsSendComplaint});
             menuList.Add(new MasterPageItem() { Title=mainPage_logOut,Icon="ayar.png",MenuType=MenuType.LogOut, TargetType = typeof(UserLoginPage) });

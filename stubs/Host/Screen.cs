@@ -100,7 +100,9 @@ namespace Host
             {
                 case ListView lv:
                     var cells = ((ITemplatedItemsView<Cell>)lv).TemplatedItems;
+                    if (lv.HeaderElement != null) Walk(lv.HeaderElement, items, names, row);
                     for (int i = 0; i < cells.Count; i++) AddRow(lv, i, cells[i].BindingContext, cells[i], items, name);
+                    if (lv.FooterElement != null) Walk(lv.FooterElement, items, names, row);
                     return;
                 case ItemsView iv:
                     int k = 0;

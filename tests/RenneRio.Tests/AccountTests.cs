@@ -15,7 +15,7 @@ namespace RenneRio.Tests
 
 			var shown = Do("tap Register", "type Entry#1 Ali", "type Entry#2 Veli", "type Entry#3 4321", "tap Record");
 			Assert.Contains("ALERT Information: Your Order Has Been Successfully Recorded. Family code: 100003 PIN: 4321", shown);
-			Do("answer Ok", "toggle sw_acceptedTerms", "tap Accept", "pick navigationDrawerList 3");
+			Do("answer Ok", "toggle sw_acceptedTerms", "tap Accept", "tap Sign out");
 
 			SignIn("100003", "4321");
 			Assert.Contains("PAGE WelcomePage", Do("show"));

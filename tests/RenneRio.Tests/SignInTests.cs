@@ -44,7 +44,7 @@ namespace RenneRio.Tests
 			Assert.Contains("PAGE WelcomePage", Do("show"));
 			Assert.True(Backend.State.ByFamily("100002").AcceptedTerms);
 
-			Do("pick navigationDrawerList 3");
+			Do("tap Sign out");
 			SignIn("100002", "5678");
 			Assert.Contains("PAGE WelcomePage", Do("show"));
 		}
@@ -56,7 +56,7 @@ namespace RenneRio.Tests
 			SignIn();
 
 			Assert.Contains("PAGE WelcomePage", Start() + Do("show"));
-			Assert.Contains("PAGE UserLoginPage", Do("pick navigationDrawerList 3", "show"));
+			Assert.Contains("PAGE UserLoginPage", Do("tap Sign out", "show"));
 			Assert.Contains("PAGE UserLoginPage", Start() + Do("show"));
 		}
 

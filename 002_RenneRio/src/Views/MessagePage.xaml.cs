@@ -103,7 +103,7 @@ namespace RenneRio.Views
 
                 if (isSent)
                 {
-                    await DisplayAlert(warning, messagePage_messageSuccess, ok);
+                    await DisplayAlert(information, messagePage_messageSuccess, ok);
                     // The page is left only when isSent is true; on false the button stays
                     // disabled and the user stays here.
                     App.Current.MainPage = new NavigationPage(new MainPage());
