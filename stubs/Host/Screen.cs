@@ -148,7 +148,7 @@ namespace Host
                 default:
                     var view = cell is ViewCell vc ? vc.View : cell as View;
                     if (view != null) Walk(view, inner, Names(view), row);
-                    text = string.Join(" | ", inner.Where(i => i.Kind == "Label" && i.Text.Length > 0).Select(i => i.Text));
+                    text = string.Join(" | ", inner.Where(i => (i.Kind == "Label" || i.Kind == "Image") && i.Text.Length > 0).Select(i => i.Text));
                     break;
             }
             row.Text = text ?? "";
@@ -173,7 +173,7 @@ namespace Host
                     : i.Name != null ? $"[{i.Name}] {i.Kind}: {i.Text}" : $"{i.Kind}: {i.Text}");
         }
 
-        /// <summary>Finds by name first, then by exact text, then by text ignoring case; "name#i" looks in list row i.</summary>
+        /// <summary>Finds by name first, then by exact text, then by text ignoring case; "name#i" looks in list row i, where name may also be the kind of an unnamed element (Picker#0).</summary>
         Item Find(List<Item> items, string key, Func<Item, bool> fits, int row = -1)
         {
             var all = items.Where(i => i.Kind != "DRAWER" && (row < 0 || i.Row?.Index == row || i.Index == row) && fits(i)).ToList();
@@ -181,7 +181,8 @@ namespace Host
                    ?? all.FirstOrDefault(i => i.Name == key)
                    ?? all.FirstOrDefault(i => i.Text == key)
                    ?? all.FirstOrDefault(i => i.El is Label l && l.FormattedText?.Spans.Any(s => s.Text == key) == true)
-                   ?? all.FirstOrDefault(i => string.Equals(i.Text, key, StringComparison.OrdinalIgnoreCase));
+                   ?? all.FirstOrDefault(i => string.Equals(i.Text, key, StringComparison.OrdinalIgnoreCase))
+                   ?? (row >= 0 ? all.FirstOrDefault(i => i.Row != null && i.Kind == key) : null);
             var m = System.Text.RegularExpressions.Regex.Match(key, @"^(.+)#(\d+)$");
             return found ?? (m.Success && row < 0 ? Find(items, m.Groups[1].Value, fits, int.Parse(m.Groups[2].Value)) : null);
         }

@@ -302,7 +302,7 @@ public static class Api
             lock (S)
             {
                 Member(Caller(c), req.PersonCode);
-                var today = StandInState.Today;
+                var today = S.RamadanToday ?? StandInState.Today;
                 var last = S.RamadanAnswers.Where(a => a.PersonCode == req.PersonCode).Select(a => a.RamadanDate.Date)
                     .DefaultIfEmpty(DayBeforeRamadan(today)).Max();
                 return Json(new RamadanResponse { Today = today, LastAnsweredDate = last });

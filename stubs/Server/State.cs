@@ -88,6 +88,8 @@ public class StandInState
     public string AppStatus { get; set; } = "normal";
     /// <summary>How far this server's clock is off from true UTC (zero unless a test sets it).</summary>
     public TimeSpan ClockSkew { get; set; }
+    /// <summary>The day the Ramadan questions are asked for (the real day unless a test sets it).</summary>
+    public DateTime? RamadanToday { get; set; }
     public Dictionary<string, string> StoreVersions { get; set; } = new(StringComparer.OrdinalIgnoreCase);
     public List<Language> Languages { get; set; } = new();
     public List<Project> Projects { get; set; } = new();

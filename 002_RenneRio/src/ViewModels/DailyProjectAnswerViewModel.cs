@@ -156,13 +156,13 @@ namespace RenneRio.ViewModels
             }
         }
         /// <summary>
-        /// The week selection page is pushed first, and then the modal that holds this page is
-        /// closed.
+        /// The week selection page is pushed first, and then this page is taken out of the
+        /// navigation stack.
         /// </summary>
         public async void GoSurveyWelcome()
         {
             await Navigation.PushAsync(new SurveyWeekSelectionPage(Project, PersonCode, ProjectWeeks));
-            await Navigation.PopModalAsync();
+            Navigation.RemovePage(Navigation.NavigationStack.Last(p => p is Views.Shared.DailyProjectAnswerPage));
         }
 
     }

@@ -7,8 +7,14 @@ namespace BrivoRia.Shared.Models
     {
         Consumption,
         Cigaret,
-        SimpleClick,
-        Survey,
+        /// <summary>
+        /// A daily panel answered with one tap a day; the same kind as Cigaret.
+        /// </summary>
+        SimpleClick = Cigaret,
+        /// <summary>
+        /// A daily panel with a consumption question each day; the same kind as Consumption.
+        /// </summary>
+        Survey = Consumption,
         Purchase,
         Diary,
         Process,
