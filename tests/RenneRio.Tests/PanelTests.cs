@@ -51,6 +51,23 @@ namespace RenneRio.Tests
 		}
 
 		[Fact]
+		public void OfflineWeekAnswerIsSentAtTheNextSignIn()
+		{
+			lock (Backend.State) Backend.State.ByFamily("100001").WorksOffline = true;
+			Do("tap Sign out");
+			SignIn();
+			int stored = Backend.State.WeekAnswers.Count;
+
+			Do("offline on", "pick list 0", "pick PersonList 1", "pick ListView 0", "tap NotConsumedButton");
+			Assert.Equal(stored, Backend.State.WeekAnswers.Count);
+
+			Do("offline off", "back", "tap Sign out");
+			SignIn();
+			Assert.Equal(stored + 1, Backend.State.WeekAnswers.Count);
+			Assert.Equal("10000102", Backend.State.WeekAnswers.Last().PersonCode);
+		}
+
+		[Fact]
 		public void RamadanDaysThenWeeksThenStraightToWeeks()
 		{
 			var hijri = new UmAlQuraCalendar();
