@@ -49,11 +49,12 @@ namespace RenneRio.Tests
 			Directory.CreateDirectory(DataFolder);
 		}
 
-		/// <summary>Starts the app (again, keeping the phone's saved data); returns what it showed.</summary>
-		protected string Start(string os = "Android")
+		/// <summary>Starts the app (again, keeping the phone's saved data), online or not; returns what it showed.</summary>
+		protected string Start(string os = "Android", bool offline = false)
 		{
 			Phone?.Dispose();
 			Phone = Program.CreatePhone(Backend.Master, os, DataFolder, TextWriter.Null);
+			StandIns.Phone.IsConnected = !offline;
 			return string.Join("\n", Phone.Start());
 		}
 

@@ -61,6 +61,19 @@ namespace RenneRio.Tests
 		}
 
 		[Fact]
+		public void OfflineStartWithOfflineUseWarnsAndGoesOn()
+		{
+			lock (Backend.State) Backend.State.ByFamily("100001").WorksOffline = true;
+			Start();
+			SignIn();
+
+			var shown = Start(offline: true) + Do("answer Ok", "show");
+
+			Assert.Contains("ALERT Warning: No intenet connection. You can continue", shown);
+			Assert.Contains("PAGE WelcomePage", shown);
+		}
+
+		[Fact]
 		public void ServerClockOffByAnHourExits()
 		{
 			lock (Backend.State) Backend.State.ClockSkew = TimeSpan.FromHours(1);
