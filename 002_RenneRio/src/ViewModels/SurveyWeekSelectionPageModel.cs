@@ -40,7 +40,7 @@ namespace RenneRio.ViewModels
 			Project = project;
 			ProjectWeeks = projectWeeks;
 			PersonCode = personCode;
-			ProjectTitle = LanguageManager.Instance.GetValue(project.Name) ?? "";
+			ProjectTitle = LanguageManager.Instance.GetValue(project.Name) ?? project.Name;
 		}
 	}
 }
