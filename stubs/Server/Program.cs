@@ -62,7 +62,7 @@ public class FamilyCodeBody
     public string FamilyCode { get; set; }
 }
 
-public static class Api
+public static partial class Api
 {
     public static readonly JsonSerializerSettings JsonSettings = new() { ReferenceLoopHandling = ReferenceLoopHandling.Ignore };
     public static T Clone<T>(T o) => JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(o, JsonSettings), JsonSettings);
@@ -446,7 +446,22 @@ public static class Api
                 return Json(survey);
             }
         });
+
+        // The areas' endpoints, each in its own file.
+        MapFiles(app, api, S);
+        MapSurveyArea(api, S);
+        MapProductArea(api, S);
+        MapBasketSurveyArea(api, S);
+        MapDiaryArea(api, S);
+        MapReceiptArea(api, S);
     }
+
+    static partial void MapFiles(WebApplication app, RouteGroupBuilder api, StandInState S);  // FilesApi.cs
+    static partial void MapSurveyArea(RouteGroupBuilder api, StandInState S);        // SurveyApi.cs
+    static partial void MapProductArea(RouteGroupBuilder api, StandInState S);       // ProductApi.cs
+    static partial void MapBasketSurveyArea(RouteGroupBuilder api, StandInState S);  // BasketSurveyApi.cs
+    static partial void MapDiaryArea(RouteGroupBuilder api, StandInState S);         // DiaryApi.cs
+    static partial void MapReceiptArea(RouteGroupBuilder api, StandInState S);       // ReceiptApi.cs
 
     static Project HouseholdProject(StandInState S, Household h, int projectId)
     {

@@ -83,7 +83,7 @@ public class ResetCode
 }
 
 /// <summary>The whole state. Endpoints lock on the instance; tests may do the same.</summary>
-public class StandInState
+public partial class StandInState
 {
     public string AppStatus { get; set; } = "normal";
     /// <summary>How far this server's clock is off from true UTC (zero unless a test sets it).</summary>

@@ -6,8 +6,14 @@ namespace BrivoRia.Shared.Models
     public enum BarcodeType
     {
         Normal,
-        UPC,
+        /// <summary>
+        /// Scanned with the camera; the same kind as Normal.
+        /// </summary>
+        UPC = Normal,
         EAN,
-        LiquidCrystal
+        /// <summary>
+        /// Typed in NewBarcodePage; the same kind as EAN.
+        /// </summary>
+        LiquidCrystal = EAN
     }
 }

@@ -97,8 +97,7 @@ namespace RenneRio.Views.Diary
 
         async void BtnBarcode_Clicked(object sender, EventArgs e)
         {
-            // Only Normal and LiquidCrystal open a scanner; any other BarcodeType leaves the click
-            // without effect.
+            // Normal projects open the scanner, LiquidCrystal projects NewBarcodePage.
             if (project.BarcodeType == BarcodeType.Normal)
             {
                 var abort = new Button

@@ -124,8 +124,7 @@ namespace RenneRio.Views.Shared
 
         private async void BarcodeEntryWithCamera(object sender, EventArgs e)
         {
-            // Only UPC and EAN projects open a scanner. For any other BarcodeType, no scanner is
-            // pushed and the popups still close.
+            // UPC projects open the scanner, EAN projects NewBarcodePage; the popups close either way.
             if (project.BarcodeType == BarcodeType.UPC)
             {
                 Button abort = new Button { Text = (questionBarcodeSelectionPage_cancel) };
