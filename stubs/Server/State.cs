@@ -1,6 +1,8 @@
 // Backend stand-in: the server's in-memory state, and how it is built from the seed file.
 using System.Globalization;
 using System.Security.Cryptography;
+using Product = BrivoRia.Models.Product;
+using Shop = BrivoRia.Models.Shop;
 using BrivoRia.Shared.Models;
 using Newtonsoft.Json;
 
@@ -97,6 +99,10 @@ public partial class StandInState
     public List<Household> Households { get; set; } = new();
     /// <summary>Switches, contacts, terms and the first person's projects for a registered household.</summary>
     public Household NewHousehold { get; set; } = new();
+    /// <summary>Products with their barcodes; Project.Id is the panel a product belongs to.</summary>
+    public List<Product> Products { get; set; } = new();
+    /// <summary>Shops; Project.Id is the panel a shop belongs to (none: every panel).</summary>
+    public List<Shop> Shops { get; set; } = new();
 
     /// <summary>Issued token → family code.</summary>
     public Dictionary<string, string> Tokens { get; } = new();
@@ -162,6 +168,8 @@ public partial class StandInState
             Projects = seed.Projects ?? new(),
             Households = seed.Households ?? new(),
             NewHousehold = seed.NewHousehold ?? new(),
+            Products = seed.Products ?? new(),
+            Shops = seed.Shops ?? new(),
         };
         foreach (var v in seed.StoreVersions ?? new()) s.StoreVersions[v.Key] = v.Value;
 
@@ -263,6 +271,8 @@ public class Seed
     public List<Household> Households { get; set; }
     public List<SeedWeekAnswer> WeekAnswers { get; set; }
     public List<SeedSurvey> Surveys { get; set; }
+    public List<Product> Products { get; set; }
+    public List<Shop> Shops { get; set; }
 }
 
 public class SeedWeek
