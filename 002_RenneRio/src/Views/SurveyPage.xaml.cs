@@ -228,6 +228,7 @@ namespace RenneRio.Views
                         case QuestionType.Decimal:
                         case QuestionType.Integer:
                         case QuestionType.DecimalList:
+                        case QuestionType.Number:
                             await Navigation.PushAsync(new DecimalAnswerPage(item));
                             break;
                         case QuestionType.Barcode:

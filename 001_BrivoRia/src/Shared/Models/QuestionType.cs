@@ -24,7 +24,6 @@ namespace BrivoRia.Shared.Models
         CustomNumeric,
         Date,
         DateTime,
-        Decimal,
         DecimalList,
         Dropdown,
         Empty,
@@ -37,22 +36,17 @@ namespace BrivoRia.Shared.Models
         Image,
         ImageQuestion,
         ImageSelection,
-        Images,
-        Integer,
         Linkset,
         Localization,
         Matrix,
-        MultiChoice,
         MultiLevelList,
         MultiList,
         MultiSelect,
         MultiSelectImage,
         MultipleProductSelection,
-        MultipleSelection,
         NPS,
         NPSList,
         NestedRating,
-        Number,
         OnlyPhoto,
         OpenNumeric,
         PICK5,
@@ -80,7 +74,6 @@ namespace BrivoRia.Shared.Models
         Selection,
         Shop,
         ShopLocalization,
-        SingleChoice,
         SingleSelect,
         SingleSelectImage,
         SingleSelectImageRandom,
@@ -92,6 +85,21 @@ namespace BrivoRia.Shared.Models
         TitleOrderedSelect,
         ValidatedSingle,
         WeeklyDate,
-        WeeklyDynamic
+        WeeklyDynamic,
+
+        // The names SurveyPage routes by, joined to the names the answer pages test.
+        /// <summary>A single choice (SelectQuestionPage).</summary>
+        SingleChoice = SingleSelect,
+        /// <summary>A multiple choice with its maximum (SelectQuestionPage, the summary).</summary>
+        MultiChoice = MultiSelect,
+        MultipleSelection = MultiSelect,
+        /// <summary>A single choice among images (SelectQuestionPage).</summary>
+        Images = SingleSelectImageRandom,
+        /// <summary>A whole number with a unit (DecimalAnswerPage); IQL compares it.</summary>
+        Number = Float,
+        /// <summary>An amount with a unit (DecimalAnswerPage).</summary>
+        Decimal = AmountWithUnitCode,
+        /// <summary>A whole-number amount without a unit picker (DecimalAnswerPage).</summary>
+        Integer = AmountWithUnitCodeInt,
     }
 }

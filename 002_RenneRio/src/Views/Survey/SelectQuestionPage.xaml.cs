@@ -92,7 +92,7 @@ namespace RenneRio.Views.Survey
                 }
                 else
                 {
-                    if (Question.Type == QuestionType.MultiSelect || Question.Type == QuestionType.SingleSelect)
+                    if (Question.Type == QuestionType.SingleSelect)
                     {
                         LoadedChoices = Question.Choices.OrderBy(c => c.ViewOrder).ThenBy(c => c.IsCustomEntry).ThenBy(c => c.IsCustomEntryNumeric).ThenBy(c => c.Code).ToList();
                     }
@@ -204,7 +204,7 @@ namespace RenneRio.Views.Survey
                             LoadedChoices = Question.Choices.OrderBy(c => c.ViewOrder).ThenBy(c => c.IsCustomEntry).ThenBy(c => c.Title).ToList();
                         }
                     }
-                    else if (Question.Type == QuestionType.MultiSelectImage || Question.Type == QuestionType.SingleSelectImage)
+                    else if (Question.Type == QuestionType.MultiSelectImage || Question.Type == QuestionType.SingleSelectImage || Question.Type == QuestionType.MultiSelect)
                     {
                         if (Question.Type == QuestionType.MultiSelectImage)
                         {
@@ -226,8 +226,8 @@ namespace RenneRio.Views.Survey
                             LoadedChoices = Question.Choices.OrderBy(c => c.ViewOrder).ThenBy(c => c.IsCustomEntry).ThenBy(c => c.IsCustomEntryNumeric).ThenBy(c => c.Code).ToList();
                         }
 
-                        // Both image types always select several answers, whatever the question
-                        // type suggests, and this also hides the single-choice marker.
+                        // Both image types and the multiple choice select several answers, and
+                        // this also hides the single-choice marker.
                         IsMultiSelection = true;
                         ChoiceVisible = !IsMultiSelection;
                         if (SurveyQuestion.Answer.MultiSelectionAnswer != null)
