@@ -165,6 +165,7 @@ public partial class StandInState
         var s = new StandInState
         {
             AppStatus = seed.AppStatus ?? "normal",
+            RamadanToday = seed.RamadanToday,
             Projects = seed.Projects ?? new(),
             Households = seed.Households ?? new(),
             NewHousehold = seed.NewHousehold ?? new(),
@@ -173,14 +174,17 @@ public partial class StandInState
         };
         foreach (var v in seed.StoreVersions ?? new()) s.StoreVersions[v.Key] = v.Value;
 
-        // Languages: one text column per language, in the order of Languages.
+        // Languages: one text column per language, in the order of Languages; each translated text
+        // is also a key of itself, so that translating it again keeps it.
         var texts = seed.Texts ?? new();
         foreach (var t in texts.Where(t => t.Value == null || t.Value.Length != seed.Languages.Count))
             throw new InvalidDataException($"seed text '{t.Key}' must have {seed.Languages.Count} translations.");
         for (int i = 0; i < seed.Languages.Count; i++)
         {
             var lang = seed.Languages[i];
-            lang.Data = JsonConvert.SerializeObject(texts.ToDictionary(t => t.Key, t => t.Value[i]));
+            var table = texts.ToDictionary(t => t.Key, t => t.Value[i]);
+            foreach (var text in texts.Values.Select(v => v[i]).Where(v => v != null)) table.TryAdd(text, text);
+            lang.Data = JsonConvert.SerializeObject(table);
             s.Languages.Add(lang);
         }
         foreach (var key in s.Projects.SelectMany(DataKeys).Where(k => !texts.ContainsKey(k)).Distinct())
@@ -259,6 +263,8 @@ public partial class StandInState
 public class Seed
 {
     public string AppStatus { get; set; }
+    /// <summary>The day the Ramadan questions are asked for (e.g. "2027-02-12"); null: the real day.</summary>
+    public DateTime? RamadanToday { get; set; }
     /// <summary>Store version per platform ("android", "iOS") as plain text, e.g. "1.0".</summary>
     public Dictionary<string, string> StoreVersions { get; set; }
     /// <summary>Id, Name, IsDefault, IsRightToLeft, Revision; Data is built from Texts.</summary>

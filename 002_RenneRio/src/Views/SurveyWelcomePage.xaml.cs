@@ -438,7 +438,10 @@ namespace RenneRio.Views
                             {
                                 if (!DateTime.TryParseExact(dat, "dd-MM-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out output))
                                 {
-                                    output = DateTime.Parse(dat);
+                                    // The date answer's own form, and the "dd MMM" that the
+                                    // first pass writes back, are read before the fallback.
+                                    if (!DateTime.TryParseExact(dat, new[] { "dd.MM.yyyy", formatStr3 }, CultureInfo.CurrentCulture, DateTimeStyles.None, out output))
+                                        output = DateTime.Parse(dat);
                                 }
                             }
 						}
@@ -459,7 +462,7 @@ namespace RenneRio.Views
                     }
 					 
 					// The first answer is rewritten as "dd MMM" in the current culture on every
-					// pass. Later passes parse the already rewritten text through the fallback.
+					// pass. Later passes parse the already rewritten text as "dd MMM".
 					templist[0].Text = output.ToString(formatStr3);
 					if(string.IsNullOrEmpty(answer.Text))
                     {

@@ -639,6 +639,12 @@ namespace RenneRio.Views.Survey
                     return;
                 }
             }
+            else
+            {
+                // A plain pick answers with the choice's title, which the summary, the parents'
+                // combined text and {ANSWEROF:n} read.
+                SurveyQuestion.Answer.Text = item.Title;
+            }
 
             // A top-level question with children clears its own subtree and every later question.
             // Other questions clear only the questions after their root.
