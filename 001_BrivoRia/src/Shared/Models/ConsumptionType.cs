@@ -7,6 +7,13 @@ namespace BrivoRia.Shared.Models
     {
         Consumption,
         Cigaret,
+        Purchase,
+        Diary,
+        Process,
+        ProofOfPurchase,
+        ConsumptionJournal,
+        PurchasedBasedBarcode,
+        PurchasedBasedPhoto,
         /// <summary>
         /// A daily panel answered with one tap a day; the same kind as Cigaret.
         /// </summary>
@@ -14,13 +21,6 @@ namespace BrivoRia.Shared.Models
         /// <summary>
         /// A daily panel with a consumption question each day; the same kind as Consumption.
         /// </summary>
-        Survey = Consumption,
-        Purchase,
-        Diary,
-        Process,
-        ProofOfPurchase,
-        ConsumptionJournal,
-        PurchasedBasedBarcode,
-        PurchasedBasedPhoto
+        Survey = Consumption
     }
 }
