@@ -441,6 +441,7 @@ public static partial class Api
                 survey.CreatedAt = DateTime.Now;
                 survey.Week = Clone(week.Week);
                 survey.Answers ??= new();
+                SplitBasket(survey, project);
                 foreach (var a in survey.Answers) a.Id = S.NewId();
                 S.Surveys.Add(survey);
                 return Json(survey);

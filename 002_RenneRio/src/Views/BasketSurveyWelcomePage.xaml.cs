@@ -32,6 +32,16 @@ namespace RenneRio.Views
         public ObservableCollection<SurveyQuestion> sq { get;  set; } = new ObservableCollection<SurveyQuestion>();
         public BrivoRia.Shared.Models.Survey Survey { get;  set; }
         public List<BasketSurveyAnswer> basketSurveyAnswer { get; set; } = new List<BasketSurveyAnswer>();
+        string _progressText = "";
+        public string ProgressText
+        {
+            get { return _progressText; }
+            set
+            {
+                _progressText = value;
+                OnPropertyChanged(nameof(ProgressText));
+            }
+        }
 
         public BasketSurveyWelcomePage(
             ObservableCollection<SurveyQuestion> basketSurveys,
@@ -270,8 +280,8 @@ namespace RenneRio.Views
                 var week = _surveyPage.ViewModel.Week;
                 var personCode = _surveyPage.ViewModel.PersonCode.Key;
                 
-                // When offline, the survey is not sent here and the flow goes straight on to
-                // SurveyDone.
+                // When offline, the survey is queued when the household works offline, as
+                // SurveySummaryPage does, and the flow goes on to SurveyDone.
                 if (CrossConnectivity.Current.IsConnected)
                 {
                     var isSurveySaved = await ss.SaveSurveyAsync(survey);
@@ -299,6 +309,11 @@ namespace RenneRio.Views
                         IsBusy = false;
                         return;
                     }
+                }
+                else if (Settings.WorksOffline)
+                {
+                    ss.SaveSurveyOffline(survey);
+                    await DisplayAlert(successRecord, surveySummaryPage_consumptionOfflineSaved, ok);
                 }
             }
             catch (Exception)
@@ -359,6 +374,7 @@ namespace RenneRio.Views
         public string surveySummaryPage_consumptionSuccess => LanguageManager.Instance.GetValue("surveySummaryPage_consumptionSuccess") ?? "";
         public string surveySummaryPage_diarySuccess => LanguageManager.Instance.GetValue("surveySummaryPage_diarySuccess") ?? "";
         public string surveySummaryPage_consumptionFail => LanguageManager.Instance.GetValue("surveySummaryPage_consumptionFail") ?? "";
+        public string surveySummaryPage_consumptionOfflineSaved => LanguageManager.Instance.GetValue("surveySummaryPage_consumptionOfflineSaved") ?? "";
         public FlowDirection rightToLeft => LanguageManager.Instance.IsRightToLeft() ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
     }
 }

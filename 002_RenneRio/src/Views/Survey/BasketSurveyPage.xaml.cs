@@ -1,4 +1,5 @@
 using BrivoRia.Shared.Models;
+using RenneRio.Helpers;
 using RenneRio.Models;
 using RenneRio.Services;
 using RenneRio.Views.Shared;
@@ -13,7 +14,7 @@ using Xamarin.Forms.Xaml;
 namespace RenneRio.Views.Survey
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class BasketSurveyPage : ContentPage
+    public partial class BasketSurveyPage : ContentPage, Interface.IBarcodeReceiver
     {
         #region Properties
         ObservableCollection<SurveyQuestion> _filteredSurveyQuestions = new ObservableCollection<SurveyQuestion>();
@@ -41,6 +42,24 @@ namespace RenneRio.Views.Survey
         public ProjectWeek Week { get; set; }
         public SurveyPage SurveyPage { get; set; }
         public SurveyQuestion SurveyQuestion { get; set; }
+        SurveyQuestion selectedSurveyQuestion;
+        public FlowDirection rightToLeft
+        {
+            get
+            {
+                return LanguageManager.Instance.IsRightToLeft() ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
+            }
+        }
+        string _progressText = "";
+        public string ProgressText
+        {
+            get { return _progressText; }
+            set
+            {
+                _progressText = value;
+                OnPropertyChanged(nameof(ProgressText));
+            }
+        }
         #endregion
         #region Constructors
         public BasketSurveyPage(SurveyQuestion surveyQuestion , Project project, KeyValuePair<string, string> personCode, ProjectWeek week, SurveyPage sp, ObservableCollection<SurveyQuestion> basketSurvey = null)
@@ -49,7 +68,6 @@ namespace RenneRio.Views.Survey
             _personCode = personCode;
             Week = week;
             SurveyQuestion = surveyQuestion;
-            SurveyPage = new SurveyPage(_project, _personCode, Week, null, null);
             SurveyPage = sp;
             // Callers continuing an existing basket pass in its collection, and new entries are
             // appended to it. Otherwise a new basket starts empty.
@@ -63,6 +81,9 @@ namespace RenneRio.Views.Survey
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            // Barcode answers reach this page while it is shown, as they reach SurveyPage.
+            BarcodeConnector.Instance.CurrentSurveyPage = this;
+            BarcodeConnector.Instance.BarcodeResult += BarcodePage_BarcodeResult;
             // Questions are copied from the survey only while the list is empty. Answers in
             // progress survive when the page reappears after an answer screen closes.
             if (FilteredBasketSurveyQuestions.Count == 0)
@@ -87,11 +108,34 @@ namespace RenneRio.Views.Survey
                 }
             }
         }
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            BarcodeConnector.Instance.BarcodeResult -= BarcodePage_BarcodeResult;
+        }
+        /// <summary>
+        /// The basket's barcode question that was opened takes the code; "NOBARCODE" records a
+        /// product without a barcode (DecimalValue 0), as on SurveyPage.
+        /// </summary>
+        public async void BarcodePage_BarcodeResult(object sender, string e)
+        {
+            SurveyQuestion q = selectedSurveyQuestion;
+            if (q == null || (q.Question.Type != QuestionType.Barcode && q.Question.Type != QuestionType.BarcodeNoCameraOption))
+                return;
+            q.Answer.Text = e;
+            q.IsAnswered = true;
+            if (e == "NOBARCODE")
+            {
+                q.Answer.DecimalValue = 0;
+                await DisplayAlert(information, surveyPage_noBarcodeInfo, ok);
+            }
+        }
         async void QuestionSelectedEvent(object sender, SelectedItemChangedEventArgs e)
         {
             if (e.SelectedItem == null)
                 return;
             var selectedQuestion = (SurveyQuestion)e.SelectedItem;
+            selectedSurveyQuestion = selectedQuestion;
             if (selectedQuestion != null)
             {
                 // The ordering rule applies only to mandatory, not-yet-answered questions in
