@@ -95,6 +95,7 @@ namespace RenneRio.Views
             // Subscribed on appearing and removed on disappearing so scan results reach only the
             // visible survey page and the handler is never added twice.
             BarcodeConnector.Instance.BarcodeResult += BarcodePage_BarcodeResult;
+            BarcodeConnector.Instance.CurrentSurveyPage = this; // again after a basket page had the scans
         }
 
         protected override void OnDisappearing()
