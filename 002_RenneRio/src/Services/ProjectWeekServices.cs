@@ -66,7 +66,7 @@ namespace RenneRio.Services
 
                 foreach (var week in resList)
                 {
-                    projectWeeks.Add(new ProjectWeek { Week = week.Week, IsAnswered = week.AnsweredForConsumption, ConsumedAnyGoods = week.ConsumedAnyGoods });
+                    projectWeeks.Add(new ProjectWeek { Week = week.Week, IsAnswered = week.AnsweredForConsumption, ConsumedAnyGoods = week.ConsumedAnyGoods, BasketCount = week.BasketCount.ToString() });
                 }
 
                 if (Settings.WorksOffline)

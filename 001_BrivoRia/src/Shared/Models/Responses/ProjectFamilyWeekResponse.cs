@@ -13,5 +13,10 @@ namespace BrivoRia.Shared.Models.Responses
         public bool AnsweredForConsumption { get; set; }
 
         public bool ConsumedAnyGoods { get; set; }
+
+        /// <summary>
+        /// How many baskets the family sent for this week.
+        /// </summary>
+        public int BasketCount { get; set; }
     }
 }
