@@ -248,6 +248,13 @@ namespace Host
             var m = System.Text.RegularExpressions.Regex.Match(target, @"^(.*\S)\s+#(\d+)$");
             if (m.Success) { target = m.Groups[1].Value; row = int.Parse(m.Groups[2].Value); }
             var item = Find(Scan(out _), target, i => !(i.El is InputView) || i.Index >= 0, row);
+            // A finger on an entry focuses it (its Focused event runs).
+            if (item == null && Find(Scan(out _), target, i => i.El is InputView, row)?.El is InputView input)
+            {
+                ((IElementController)input).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+                ((IElementController)input).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+                return;
+            }
             if (item == null) { Say($"ERROR nothing to tap: {target}"); return; }
             if (item.Index >= 0) { PickRow(item); return; }
             switch (item.El)

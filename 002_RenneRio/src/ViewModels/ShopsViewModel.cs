@@ -26,9 +26,10 @@ namespace RenneRio.ViewModels
         public Command SearchCommand { get; set; }
 
         /// <summary>
-        /// Resolved on every access; falls back to a new StoreServices when no store is registered.
+        /// Resolved once, so a search runs on the store that loaded the shops; a new StoreServices
+        /// when no store is registered.
         /// </summary>
-        public IDataStore<Shop> DataStore => DependencyService.Get<IDataStore<Shop>>() ?? new StoreServices();
+        public IDataStore<Shop> DataStore { get; } = DependencyService.Get<IDataStore<Shop>>() ?? new StoreServices();
 
         public ShopsViewModel()
         {

@@ -111,7 +111,7 @@ namespace RenneRio.Views
             // The IsFilledUp flags are refreshed first, so the loop below checks current values.
             ViewModel.ControlFilledUpBills();
 
-            foreach (Bill item in ViewModel._basket.Bills)
+            foreach (Bill item in ViewModel.Bills)
             {
                 if (!item.IsFilledUp)
                 {

@@ -157,10 +157,6 @@ namespace RenneRio.Views
 
 		private void PeoplePicker_SelectedIndexChanged(object sender, EventArgs e)
 		{
-			// The person is saved only once a day has been picked; a person chosen before that is
-			// not stored in Settings.
-			if (DayPicker.SelectedIndex == -1)
-				return;
 			Settings.DiarySelectedPerson = viewModel.PersonName;
         }
 

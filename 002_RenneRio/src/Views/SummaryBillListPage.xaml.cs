@@ -32,10 +32,10 @@ namespace RenneRio.Views
 
             _picker.ItemsSource = new List<string> { ViewModel.billListPage_openingProduct, ViewModel.billListPage_packetProduct };
             _picker.SelectedIndexChanged += Picker_SelectedIndexChanged;
-            // A basket with no bills opens the bill form right away, as if Add had been tapped.
-            // BeginInvokeOnMainThread posts the push until after construction, because navigation
-            // cannot run from inside the constructor.
-            if (basket.BillCount == 0) // it will trigger normal add item button click event.
+            // A basket with no bills opens the bill form right away, as if Add had been tapped,
+            // unless it is only shown. BeginInvokeOnMainThread posts the push until after
+            // construction, because navigation cannot run from inside the constructor.
+            if (basket.BillCount == 0 && !isDisplayMode) // it will trigger normal add item button click event.
                 Task.Run(() => { Device.BeginInvokeOnMainThread(() => { AddItem_Clicked(this, null); }); });
         }
 

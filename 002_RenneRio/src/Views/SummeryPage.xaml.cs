@@ -123,8 +123,18 @@ namespace RenneRio.Views
                     // catch block knows the basket already reached the server.
                     Settings.IsBaskentSend = true;
                     Settings.CurrentBasket = null;
-                    await Navigation.PopModalAsync();
-                    await Navigation.PopToRootAsync();
+                    // A new basket was entered in the modal SelectionPage, which is closed; a
+                    // continued one has no modal, and its list and this page are closed.
+                    if (Navigation.ModalStack.Count > 0)
+                    {
+                        await Navigation.PopModalAsync();
+                        await Navigation.PopToRootAsync();
+                    }
+                    else
+                    {
+                        Navigation.RemovePage(this);
+                        await Navigation.PopAsync();
+                    }
                     // The week is marked answered only after the screens are closed.
                     _diaryPage.projectWeek.ConsumedAnyGoods = true;
                     _diaryPage.projectWeek.IsAnswered = true;

@@ -146,9 +146,7 @@ namespace RenneRio.Views.Diary
                         }
                         else
                         {
-                            // On "yes" the popup is closed before pushing the diary, so it does
-                            // not stay over the new page.
-                            await Navigation.PopAllPopupAsync();
+                            // On "yes" the diary is pushed; the popup closes itself after this.
                             await Navigation.PushAsync(new DiaryWelcomePage(ViewModel.Project, item));
                         }
 

@@ -260,8 +260,9 @@ namespace RenneRio.Views.Diary
                 {
                     IsBusy = true;
                     var str = await ServiceHelper.CmosHttpGet("Products/" + result.Text);
-                    // If str is null, Newtonsoft throws and the catch shows the alert. An empty
-                    // string deserializes to null, which adds nothing and shows no alert.
+                    // An unknown code (404) throws, and the catch hands it to the scan path, which
+                    // opens NewBillPage for a manual line. An empty string deserializes to null,
+                    // which adds nothing.
                     Product = JsonConvert.DeserializeObject<Product>(str);
                     if (Product != null)
                     {
@@ -276,8 +277,7 @@ namespace RenneRio.Views.Diary
                 }
                 catch (Exception)
                 {
-                    await DisplayAlert(error, newBillPage_manualBarcodeMessage, ok);
-
+                    BarcodePage_BarcodeResult(this, result.Text);
                 }
                 IsBusy = false;
                 UpdateForcePage();
