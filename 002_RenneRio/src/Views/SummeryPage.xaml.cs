@@ -124,7 +124,8 @@ namespace RenneRio.Views
                     Settings.IsBaskentSend = true;
                     Settings.CurrentBasket = null;
                     // A new basket was entered in the modal SelectionPage, which is closed; a
-                    // continued one has no modal, and its list and this page are closed.
+                    // continued one has no modal, and its list (the page below) and this page are
+                    // closed.
                     if (Navigation.ModalStack.Count > 0)
                     {
                         await Navigation.PopModalAsync();
@@ -132,7 +133,7 @@ namespace RenneRio.Views
                     }
                     else
                     {
-                        Navigation.RemovePage(this);
+                        Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
                         await Navigation.PopAsync();
                     }
                     // The week is marked answered only after the screens are closed.
