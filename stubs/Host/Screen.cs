@@ -214,6 +214,7 @@ namespace Host
                     if (rest == "on" || rest == "off") StandIns.Phone.IsConnected = rest == "off";
                     else Say("ERROR offline on|off");
                     break;
+                case "photo" when rest.Length > 0 && File.Exists(rest) && Top().Page is RenneRio.Views.Diary.CustomCameraPage camera: Shoot(camera, rest); break;
                 case "photo":
                     if (rest.Length > 0 && !File.Exists(rest)) Say($"ERROR no file {rest}");
                     else StandIns.Phone.NextPhoto = rest.Length == 0 ? null : Path.GetFullPath(rest);
@@ -320,6 +321,7 @@ namespace Host
         /// <summary>The back button: a popup first, then a modal page, then the navigation stack.</summary>
         async void Back()
         {
+            if (Top().Page is RenneRio.Views.Diary.CustomCameraPage camera) { camera.GoBack(); return; }
             var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
             if (popup != null)
             {

@@ -44,7 +44,7 @@ namespace RenneRio.ViewModels
         /// other, and deletion depends on this.
         /// </summary>
         public ObservableCollection<Image> Images { get; set; }
-        private List<MediaFile> MediaFileList { get; set; }
+        protected List<MediaFile> MediaFileList { get; set; }
         public Grid _ImageGrid { get; set; }
         public Basket _basket { get; set; }
         private double _Progress = 0;

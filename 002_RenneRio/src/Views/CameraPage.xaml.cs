@@ -105,6 +105,14 @@ namespace RenneRio.Views
         }
 
         /// <summary>
+        /// A receipt too long for one photo is taken in several shots on the long receipt page.
+        /// </summary>
+        private async void Long_Voucher(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new Diary.LongPhotoPage(viewmodel._basket));
+        }
+
+        /// <summary>
         /// Sends the basket data as well as the images to the server
         /// </summary>
         private async void Send_Photos(object sender, EventArgs e)

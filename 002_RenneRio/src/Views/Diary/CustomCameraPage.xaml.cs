@@ -152,8 +152,10 @@ namespace RenneRio.Views.Diary
                     }
                     else
                     {
+                        // Only the rows below the crop are drawn (see CroppedBitmap), so only
+                        // they add to the height.
                         var result = (bitmap.Height * CropHeight) / KHeight;
-                        height += bitmap.Height;
+                        height += (int)(bitmap.Height - (System.Convert.ToSingle(result) - 55));
                     }
                     bitmapList.Add(bitmap);
                 }
