@@ -103,6 +103,10 @@ namespace RenneRio.Views
                 List<Basket> baskets = JsonConvert.DeserializeObject<List<Basket>>(result);
 
                 baskets.ForEach(b => AvailableRecords.Add(b));
+                // A basket sent from the photo pages answers the week too (SummeryPage marks it
+                // for a basket of lines); the week list shows the same ProjectWeek.
+                if (baskets.Count > 0)
+                    projectWeek.ConsumedAnyGoods = projectWeek.IsAnswered = true;
 
                 // The persisted current basket decides the button text, which replaces the
                 // XAML-bound text. It is checked on every appearance, so after bills are entered
