@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading.Tasks;
 using RenneRio.Views.Diary;
 using SkiaSharp;
 using Xunit;
@@ -30,7 +31,7 @@ namespace RenneRio.Tests
 		}
 
 		[Fact]
-		public void TwoReceiptPhotosAreSentAndShown()
+		public async Task TwoReceiptPhotosAreSentAndShown()
 		{
 			OpenDiaryWeek();
 			string first = Shot("a", 300, 500), second = Shot("b", 200, 400);
@@ -44,9 +45,8 @@ namespace RenneRio.Tests
 			var bills = Do("pick ListView 0", "tap Show receipts", "show");
 			Assert.Contains("[List] #1:", bills);
 			var shown = Do("pick List 1").Split('\n').Single(l => l.StartsWith("PHOTOS"));
-			var urls = shown.Split(' ').Skip(2).ToList();
-			Assert.Equal("PHOTOS 1:", shown.Substring(0, 9));
-			Assert.Equal(File.ReadAllBytes(second), new HttpClient().GetByteArrayAsync(urls[1]).Result);
+			Assert.StartsWith("PHOTOS 1: ", shown);
+			Assert.Equal(File.ReadAllBytes(second), await new HttpClient().GetByteArrayAsync(shown.Split(' ')[3]));
 		}
 
 		[Fact]
