@@ -35,7 +35,7 @@ namespace RenneRio
 
         private SurveyQuestion _surveyQuestion { get; set; }
         private SearchProduct _searchProduct { get; set; }
-        private Question Question { get; set; }
+        public Question Question { get; set; }
         public SurveySearchProductDetailPage(SurveyQuestion surveyQuestion, SearchProduct product)
         {
             _surveyQuestion = surveyQuestion;

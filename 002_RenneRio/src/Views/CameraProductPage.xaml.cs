@@ -45,9 +45,9 @@ namespace RenneRio.Views
         public CameraProductPage(Models.Survey survey)
         {
             _survey = survey;
+            InitializeComponent();
             BindingContext = _viewModel =
                 new CameraProductPageViewModel(Navigation, ImageGrid, survey);
-            InitializeComponent();
         }
 
         private async void Take_Photo(object sender, EventArgs e)

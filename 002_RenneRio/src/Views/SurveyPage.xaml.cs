@@ -289,7 +289,7 @@ namespace RenneRio.Views
         public async void BarcodePage_BarcodeResult(object sender, string e)
         {
             // Uses First, so it throws when the survey has no barcode-type question that matches.
-            SurveyQuestion q = ViewModel.SurveyQuestions.First(sq => sq.Question.Type == QuestionType.Barcode || sq.Question.Type == QuestionType.CallBackBarcode && sq == selectedSurveyQuestion);
+            SurveyQuestion q = ViewModel.SurveyQuestions.First(sq => (sq.Question.Type == QuestionType.Barcode || sq.Question.Type == QuestionType.CallBackBarcode) && sq == selectedSurveyQuestion);
             q.Answer.Text = e;
             q.IsAnswered = true;
 
@@ -300,7 +300,7 @@ namespace RenneRio.Views
             {
                 q.Answer.DecimalValue = 0;
 
-                SurveyQuestion question = ViewModel.SurveyQuestions.First(sq => sq.Question.Type == QuestionType.ProductSelection || sq.Question.Type == QuestionType.Picker || sq.Question.Type == QuestionType.SingleChoice || sq.Question.Type == QuestionType.MultipleProductSelection && sq.Question.Order > selectedSurveyQuestion.Question.Order);
+                SurveyQuestion question = ViewModel.SurveyQuestions.First(sq => (sq.Question.Type == QuestionType.ProductSelection || sq.Question.Type == QuestionType.Picker || sq.Question.Type == QuestionType.SingleChoice || sq.Question.Type == QuestionType.MultipleProductSelection) && sq.Question.Order > selectedSurveyQuestion.Question.Order);
                 question.Answer.Text = null;
                 question.IsAnswered = false;
                 ViewModel.UpdateSurveyQuestions();
@@ -328,7 +328,7 @@ namespace RenneRio.Views
                     // scan.
                     if (product != null && _project.Id == product.Project.Id)
                     {
-                        SurveyQuestion question = ViewModel.SurveyQuestions.First(sq => sq.Question.Type == QuestionType.ProductSelection || sq.Question.Type == QuestionType.Picker || sq.Question.Type == QuestionType.SingleChoice || sq.Question.Type == QuestionType.MultipleProductSelection && sq.Question.Order > selectedSurveyQuestion.Question.Order);
+                        SurveyQuestion question = ViewModel.SurveyQuestions.First(sq => (sq.Question.Type == QuestionType.ProductSelection || sq.Question.Type == QuestionType.Picker || sq.Question.Type == QuestionType.SingleChoice || sq.Question.Type == QuestionType.MultipleProductSelection) && sq.Question.Order > selectedSurveyQuestion.Question.Order);
                         question.Answer.Text = product.Description;
                         question.IsAnswered = true;
 

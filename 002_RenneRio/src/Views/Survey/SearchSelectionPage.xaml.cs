@@ -60,6 +60,7 @@ namespace RenneRio.Views.Survey
         public bool IsProduct { get; set; }
         public bool IsChoice { get; set; }
         public bool IsChoiceSearch { get; set; }
+        public bool ChoiceVisible { get; set; } = true;
 
         public SearchProduct SelectedItem
         {
