@@ -452,7 +452,8 @@ namespace RenneRio.ViewModels
                 MultiSelectionAnswer = old.MultiSelectionAnswer,
                 UnitCode = old.UnitCode,
                 SyncTransactionLevel = old.Question.QuestionTransactionLevel,
-                BasketSurveyText = old.BasketSurveyText
+                BasketSurveyText = old.BasketSurveyText,
+                Product = old.Product
             };
             // The summary view shows photo answers as a localized "added" or "not added" label
             // instead of the photo text. Answers for submission pass false and keep the photo

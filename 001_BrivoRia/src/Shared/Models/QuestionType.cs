@@ -73,7 +73,6 @@ namespace BrivoRia.Shared.Models
         SearchableSelect,
         Selection,
         Shop,
-        ShopLocalization,
         SingleSelect,
         SingleSelectImage,
         SingleSelectImageRandom,
@@ -101,5 +100,9 @@ namespace BrivoRia.Shared.Models
         Decimal = AmountWithUnitCode,
         /// <summary>A whole-number amount without a unit picker (DecimalAnswerPage).</summary>
         Integer = AmountWithUnitCodeInt,
+
+        // The shop question that SurveyPage routes by, joined to the name ShopSelectionPage tests.
+        /// <summary>A shop from the panel's list, or another one by name (ShopSelectionPage).</summary>
+        ShopLocalization = Shop,
     }
 }
