@@ -23,7 +23,7 @@ namespace RenneRio.Tests
 			return "photo " + path;
 		}
 
-		string OpenSurvey() => Do("pick list 7", "pick PersonList 0", "pick ListView 0", "tap btn_Consumption", "show");
+		string OpenSurvey() => Do("pick list 9", "pick PersonList 0", "pick ListView 0", "tap btn_Consumption", "show");
 
 		Answer Saved(int questionId) => Backend.State.Surveys.Last().Answers.Single(a => a.Question.Id == questionId);
 
@@ -77,7 +77,7 @@ namespace RenneRio.Tests
 		[Fact]
 		public void WeekProductPhotosAreSentForTheWeek()
 		{
-			Do("pick list 7", "pick PersonList 0", "pick ListView 0", "tap Add photo", Photo("a.jpg", 5), "tap Take photo", Photo("b.jpg", 6), "tap Choose from gallery");
+			Do("pick list 9", "pick PersonList 0", "pick ListView 0", "tap Add photo", Photo("a.jpg", 5), "tap Take photo", Photo("b.jpg", 6), "tap Choose from gallery");
 
 			Assert.Contains("ALERT Uploaded.: The photos were uploaded.", Do("tap Send"));
 			var files = Backend.State.ProjectFiles;
