@@ -60,7 +60,6 @@ namespace BrivoRia.Shared.Models
         SearchableSelect,
         Selection,
         Shop,
-        ShopLocalization,
         SingleSelect,
         SingleSelectImage,
         SingleSelectImageRandom,
@@ -104,5 +103,9 @@ namespace BrivoRia.Shared.Models
         Range = Localization,
         Rank = ShopLocalization,
         SingleSelectSearch = ProductSearch,
+
+        // The shop question that SurveyPage routes by, joined to the name ShopSelectionPage tests.
+        /// <summary>A shop from the panel's list, or another one by name (ShopSelectionPage).</summary>
+        ShopLocalization = Shop,
     }
 }
