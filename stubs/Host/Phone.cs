@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -52,6 +53,10 @@ namespace Host
         {
             _o = options;
             _o.Output ??= Console.Out;
+            // A start is a new process on a phone: no message subscriber and no barcode receiver of an
+            // earlier app in this process is left over.
+            typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            typeof(RenneRio.Helpers.BarcodeConnector).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             StandIns.Phone.Print = Say;
             StandIns.Phone.IsConnected = true;
             StandIns.Phone.NextPhoto = null;
