@@ -124,18 +124,17 @@ public static partial class Api
             lock (S)
             {
                 if (files.Count == 0) return Text("No file was given.", 400);
-                foreach (var f in files)
+                var weeks = files.Select(f =>
                 {
                     var project = HouseholdProject(S, h, f.Project?.Id ?? 0);
                     Member(h, f.PersonCode);
-                    var week = S.Week(f.Week?.Id ?? 0);
-                    if (week == null || week.ProjectId != project.Id) throw new Refusal(400, $"Week {f.Week?.Id} is not a week of project {project.Id}.");
-                }
+                    return WeekOf(S, project, f.Week?.Id);
+                }).ToList();
                 CheckFiles(S, h, files.Select(f => f.MediaUrl));
-                var stored = files.Select(f => new ProjectFile
+                var stored = files.Select((f, i) => new ProjectFile
                 {
                     Id = S.NewId(), MediaUrl = f.MediaUrl, Project = new Project { Id = f.Project.Id }, PersonCode = f.PersonCode,
-                    Week = Clone(S.Week(f.Week.Id).Week), CreatedAt = DateTime.Now,
+                    Week = Clone(weeks[i].Week), CreatedAt = DateTime.Now,
                 }).ToList();
                 S.ProjectFiles.AddRange(stored);
                 return Json(stored);

@@ -337,8 +337,7 @@ public static partial class Api
                 {
                     Member(h, a.PersonCode);
                     var project = HouseholdProject(S, h, a.Project?.Id ?? 0);
-                    var week = S.Week(a.Week?.Id ?? 0);
-                    if (week == null || week.ProjectId != project.Id) throw new Refusal(400, $"Week {a.Week?.Id} is not a week of project {project.Id}.");
+                    var week = WeekOf(S, project, a.Week?.Id);
                     var day = DateTime.SpecifyKind(a.DailyDate.Date, DateTimeKind.Unspecified);
                     if (day < week.Week.StartDay.Date || day > week.Week.EndDay.Date) throw new Refusal(400, $"{day:yyyy-MM-dd} is not in week {week.Week.Id}.");
                     return new DailyProjectAnswer
@@ -435,8 +434,7 @@ public static partial class Api
             {
                 Member(h, survey.PersonCode);
                 var project = HouseholdProject(S, h, survey.Project?.Id ?? 0);
-                var week = S.Week(survey.Week?.Id ?? 0);
-                if (week == null || week.ProjectId != project.Id) throw new Refusal(400, $"Week {survey.Week?.Id} is not a week of project {project.Id}.");
+                var week = WeekOf(S, project, survey.Week?.Id);
                 survey.Id = S.NewId();
                 survey.CreatedAt = DateTime.Now;
                 survey.Week = Clone(week.Week);
@@ -471,14 +469,21 @@ public static partial class Api
         return project;
     }
 
+    /// <summary>The week of the project with this id; refused when there is none.</summary>
+    static ProjectWeekRow WeekOf(StandInState S, Project project, int? weekId)
+    {
+        var week = S.Week(weekId ?? 0);
+        if (week == null || week.ProjectId != project.Id) throw new Refusal(400, $"Week {weekId} is not a week of project {project.Id}.");
+        return week;
+    }
+
     static (string Person, Project Project, Week Week) DailyQuery(HttpContext c, StandInState S)
     {
         var q = c.Request.Query;
         var h = Caller(c);
         var person = Member(h, q["personCode"]).Code;
         var project = HouseholdProject(S, h, int.TryParse(q["projectId"], out var p) ? p : 0);
-        var week = S.Week(int.TryParse(q["weekId"], out var w) ? w : 0);
-        if (week == null || week.ProjectId != project.Id) throw new Refusal(400, $"Week {q["weekId"]} is not a week of project {project.Id}.");
+        var week = WeekOf(S, project, int.TryParse(q["weekId"], out var w) ? w : null);
         return (person, project, week.Week);
     }
 

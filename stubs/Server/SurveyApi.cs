@@ -36,8 +36,7 @@ public static partial class Api
                 Member(h, survey.PersonCode);
                 var project = HouseholdProject(S, h, survey.Project?.Id ?? 0);
                 if (!project.IsWeeklySpecialSurvey) throw new Refusal(400, $"Project {project.Id} has no weekly part.");
-                var week = S.Week(survey.Week?.Id ?? 0);
-                if (week == null || week.ProjectId != project.Id) throw new Refusal(400, $"Week {survey.Week?.Id} is not a week of project {project.Id}.");
+                var week = WeekOf(S, project, survey.Week?.Id);
                 survey.Id = S.NewId();
                 survey.CreatedAt = DateTime.Now;
                 survey.Week = Clone(week.Week);
