@@ -41,6 +41,9 @@ namespace RenneRio.Tests
 		[Fact]
 		public void NewRecordIsSentAndShownReadOnly()
 		{
+			lock (Backend.State)
+				Backend.State.ByFamily("100001").Person("10000103").LastName = "Yılmaz-Kaya";
+			Start();
 			NoPurchases(701);
 			Do("pick list 6", "pick ListView 1", "tap ConsumedButton", "tap New shopping", "tap Choose store", "type ShopSearch ot",
 				"pick ShopList 0", "type Entry#1 Corner shop", "pick PeoplePicker 2", "pick DayPicker 1", "tap Continue",
@@ -104,6 +107,9 @@ namespace RenneRio.Tests
 			Assert.Contains("Please enter the price.", Do("answer", "type CountText 100", "tap Save"));
 			Assert.Contains("greater than 500", Do("answer", "type PriceText 500,01", "tap Save"));
 			Assert.Contains("weight in grams", Do("answer", "type PriceText 500", "tap Save"));
+			Assert.Contains("weight in grams", Do("answer", "tap BarcodeInput", "tap Scan with camera", "scan 1234567890128", "answer",
+				"type CountText 100", "type PriceText 500", "tap Save"));
+			Assert.Contains("Please check the weight.", Do("answer", "type WeightText 1.2.3", "tap Save"));
 			Assert.Contains("on promotion", Do("answer", "type WeightText 25", "tap Save"));
 
 			Do("answer", "pick PromotionPicker 1", "tap Save", "tap Add to basket", "tap Finish shopping", "tap Confirm basket");

@@ -212,6 +212,10 @@ namespace RenneRio.ViewModels
                         // NewBill goes into the list and a fresh Bill replaces it, so the next
                         // entry does not edit the item just added.
                         Bills.Add(NewBill);
+                        _basket.Bills = Bills;
+                        Settings.CurrentBasket = _basket;
+                        BillCount = _basket.BillCount;
+                        TotalPrice = _basket.TotalPrice.ToString();
                         NewBill = new Bill();
                     }
                     finally
@@ -246,8 +250,8 @@ namespace RenneRio.ViewModels
             });
         }
         /// <summary>
-        /// Each check overwrites IsFilledUp, so only the last one, Promotion, decides the final
-        /// value. For example, a bill with Price 0 and a Promotion set ends up marked filled up.
+        /// A bill is filled up only when every check passes: a check after a failed one keeps
+        /// IsFilledUp false. For example, a bill with Price 0 and a Promotion set is not filled up.
         /// </summary>
         public void ControlFilledUpBills()
         {
@@ -261,7 +265,7 @@ namespace RenneRio.ViewModels
                 {
                     b.IsFilledUp = true;
                 }
-                if (b.Count == 0)
+                if (b.Count == 0 || !b.IsFilledUp)
                 {
                     b.IsFilledUp = false;
                 }
@@ -269,7 +273,7 @@ namespace RenneRio.ViewModels
                 {
                     b.IsFilledUp = true;
                 }
-                if (b.Price == 0)
+                if (b.Price == 0 || !b.IsFilledUp)
                 {
                     b.IsFilledUp = false;
                 }
@@ -280,7 +284,7 @@ namespace RenneRio.ViewModels
                 // Weight is checked only for items that are not packaged.
                 if (!b.IsPackaged)
                 {
-                    if (b.Weight == 0)
+                    if (b.Weight == 0 || !b.IsFilledUp)
                     {
                         b.IsFilledUp = false;
                     }
@@ -289,7 +293,7 @@ namespace RenneRio.ViewModels
                         b.IsFilledUp = true;
                     }
                 }
-                if (string.IsNullOrEmpty(b.Promotion))
+                if (string.IsNullOrEmpty(b.Promotion) || !b.IsFilledUp)
                 {
                     b.IsFilledUp = false;
                 }

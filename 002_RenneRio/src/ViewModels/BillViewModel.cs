@@ -76,9 +76,10 @@ namespace RenneRio.ViewModels
             var personId = "";
             foreach (var p in Settings.PersonCodes)
             {
-                // This relies on the "code - name" label. With no hyphen, indexing [1] throws.
-                // With no match, the person code stays empty.
-                if (p.Value == PersonName.Split('-')[1].Trim())
+                // This relies on the "code - name" label: the name is all after the first hyphen,
+                // so a name with a hyphen matches too. With no hyphen, indexing [1] throws. With
+                // no match, the person code stays empty.
+                if (p.Value == PersonName.Split(new[] { '-' }, 2)[1].Trim())
                 {
                     personId = p.Key;
                     break;
@@ -111,7 +112,7 @@ namespace RenneRio.ViewModels
             var personId = "";
             foreach (var p in Settings.PersonCodes)
             {
-                if (p.Value == PersonName.Split('-')[1].Trim())
+                if (p.Value == PersonName.Split(new[] { '-' }, 2)[1].Trim())
                 {
                     personId = p.Key;
                     break;
@@ -149,7 +150,7 @@ namespace RenneRio.ViewModels
 
             // Packaged goods hide the weight field with height 0. Other goods show it at 50.
             WeightDisplayHeight = IsPackagedGoods ? 0 : 50;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("ProductName"));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(string.Empty));
         }
 
         /// <summary>

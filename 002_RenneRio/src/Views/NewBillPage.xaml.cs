@@ -128,7 +128,8 @@ namespace RenneRio.Views
                 IsBusy = true;
                 // Checks run in order and only the first failing rule shows an alert. Count must
                 // be 1 to 100, price nonzero and at most 500, and the name 1 to 255 characters.
-                // Weight is required only when the product has no catalogue code.
+                // Weight is required only when the product has no catalogue code; a weight of 0,
+                // such as the "0" a scan leaves in the field, counts as none.
                 if (String.IsNullOrEmpty(NewBill.PersonName))
                     await DisplayAlert(warning, newBillPage_alert_choosePerson, ok);
                 else if (String.IsNullOrEmpty(NewBill.Barkod))
@@ -145,7 +146,7 @@ namespace RenneRio.Views
                     await DisplayAlert(warning, newBillPage_writeTotal, ok);
                 else if (_newBill.Price > 500)
                     await DisplayAlert(warning, newBillPage_greaterThanFiveHundred, ok);
-                else if (string.IsNullOrEmpty(_newBill.ProductCode) && String.IsNullOrEmpty(NewBill.Weight))
+                else if (string.IsNullOrEmpty(_newBill.ProductCode) && NewBill.GetNormalizedWeight(NewBill.Weight) == 0)
                     await DisplayAlert(warning, newBillPage_writeGrammage, ok);
                 else
                 {
@@ -187,6 +188,11 @@ namespace RenneRio.Views
                         Device.BeginInvokeOnMainThread(async () => await Navigation.PopAsync());
                     }
                 }
+            }
+            catch (FormatException)
+            {
+                // Weight text that is not a number, such as "1.2.3", cannot be normalized.
+                await DisplayAlert(warning, newBillPage_checkGrammage, ok);
             }
             finally
             {
