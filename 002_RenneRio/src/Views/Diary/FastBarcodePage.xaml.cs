@@ -7,6 +7,7 @@ using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using ZXing.Net.Mobile.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -51,6 +52,8 @@ namespace RenneRio.Views.Diary
 
             BarcodeConnector.Instance.BarcodeResult -= BarcodePage_BarcodeResult;
 
+            // The subscription of an earlier appearance is dropped first, so one handler runs.
+            MessagingCenter.Unsubscribe<NewBillPage, Bill>(this, "AddFastItem");
             MessagingCenter.Subscribe<NewBillPage, Bill>(this, "AddFastItem", (obj, item) =>
             {
                 var _item = item as Bill;
@@ -89,6 +92,9 @@ namespace RenneRio.Views.Diary
         {
             base.OnDisappearing();
             BarcodeConnector.Instance.BarcodeResult -= BarcodePage_BarcodeResult;
+            // Under NewBillPage the page still takes its "AddFastItem"; once popped it takes none.
+            if (!Navigation.NavigationStack.Contains(this))
+                MessagingCenter.Unsubscribe<NewBillPage, Bill>(this, "AddFastItem");
         }
 
         #endregion
@@ -186,7 +192,7 @@ namespace RenneRio.Views.Diary
                                 // text after the first dash is matched against PersonCodes values,
                                 // and the first matching key wins. For example "A - B" matches a
                                 // value of "B". With no match, PersonCode stays "".
-                                if (person.Value == Settings.DiarySelectedPerson.Split('-')[1].Trim())
+                                if (person.Value == Settings.DiarySelectedPerson.Split(new[] { '-' }, 2)[1].Trim())
                                 {
                                     personCode = person.Key;
                                     break;
