@@ -93,6 +93,9 @@ namespace RenneRio.Tests
 			Assert.Contains("Please choose the shopping day.", Do("answer", "tap Choose store", "pick ShopList 0", "tap Continue"));
 			Assert.Contains("No entry is possible for this week.", Do("answer", "pick DayPicker 6"));
 			Assert.Contains("Please choose a household member.", Do("answer", "pick DayPicker 0", "tap Continue"));
+			lock (Backend.State)
+				Backend.State.Tokens.Clear();
+			Assert.Contains("ALERT Error: No internet connection.", Do("answer", "tap Green Market"));
 		}
 
 		[Fact]

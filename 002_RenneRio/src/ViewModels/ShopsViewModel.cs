@@ -19,6 +19,9 @@ namespace RenneRio.ViewModels
         #region Variables for multi language support
         public string shops_searchbar_search => LanguageManager.Instance.GetValue("shops_searchbar_search") ?? "";
         public string shops_chooseMarket => LanguageManager.Instance.GetValue("shops_chooseMarket") ?? "";
+        public string error => LanguageManager.Instance.GetValue("error") ?? "";
+        public string ok => LanguageManager.Instance.GetValue("ok") ?? "";
+        public string selectionPage_InternetError => LanguageManager.Instance.GetValue("selectionPage_InternetError") ?? "";
         #endregion
 
         public ObservableCollection<Shop> Shops { get; set; }
@@ -56,7 +59,7 @@ namespace RenneRio.ViewModels
             try
             {
                 // The list is cleared before awaiting, so it stays empty if the fetch throws;
-                // errors are only written to debug output.
+                // the error is written to debug output and shown.
                 Shops.Clear();
                 var items = await DataStore.GetItemsAsync(true);
                 foreach (var item in items)
@@ -67,6 +70,7 @@ namespace RenneRio.ViewModels
             catch (Exception ex)
             {
                 Debug.WriteLine(ex);
+                await Application.Current.MainPage.DisplayAlert(error, selectionPage_InternetError, ok);
             }
             finally
             {

@@ -109,7 +109,8 @@ namespace RenneRio.Views.Diary
                 // ImageData is the caller's collection, so the originals there are replaced by the
                 // single joined picture.
                 ImageData.Clear();
-                var path = "/storage/emulated/0/DCIM/Camera/" + Guid.NewGuid().ToString() + ".jpg";
+                // iOS has no such camera folder; there the picture goes to the app's documents.
+                var path = (Device.RuntimePlatform == "iOS" ? Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/" : "/storage/emulated/0/DCIM/Camera/") + Guid.NewGuid().ToString() + ".jpg";
                 ImageData.Add(new ImageRes { Source = Convert(saved, path).Path });
             }
             Navigation.PopAsync();
@@ -187,6 +188,7 @@ namespace RenneRio.Views.Diary
                             var croppedBitmap = CroppedBitmap(bitmap, System.Convert.ToSingle(result));
                             canvas.DrawBitmap(croppedBitmap, SKRect.Create(left, top, croppedBitmap.Width, croppedBitmap.Height));
                             top += croppedBitmap.Height;
+                            croppedBitmap.Dispose();
                         }
                     }
 
@@ -246,14 +248,17 @@ namespace RenneRio.Views.Diary
 
         public MediaFile Convert(SKImage image, string filePath)
         {
-            var data = image.Encode();
-            var stream = data.AsStream();
             MediaFile file;
+            // The image is disposed here, with its JPEG data (quality 85, as the camera's photos)
+            // and their stream, once the file is written; the file's stream is read from the file.
+            using (image)
+            using (var data = image.Encode(SKEncodedImageFormat.Jpeg, 85))
+            using (var stream = data.AsStream())
             using (var fileStream = new System.IO.FileStream(filePath, System.IO.FileMode.Create, System.IO.FileAccess.Write))
             {
                 stream.CopyTo(fileStream);
             }
-            file = new MediaFile(filePath, streamGetter: () => stream);
+            file = new MediaFile(filePath, streamGetter: () => System.IO.File.OpenRead(filePath));
 
             return file;
         }

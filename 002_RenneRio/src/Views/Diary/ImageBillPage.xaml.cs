@@ -63,10 +63,12 @@ namespace RenneRio.Views.Diary
         private void ListOnItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             var item = (BrivoRia.Models.File)e.SelectedItem;
+            zoomImage.Clear();
             foreach (BrivoRia.Models.File items in ImageList)
             {
-                // zoomImage lives as long as the page and keeps its photos between taps, so a URL
-                // already added is skipped to avoid duplicates.
+                // zoomImage is refilled from the current ImageList on each tap, so a list reloaded
+                // on a later appearance leaves no stale photo; a URL already added is skipped to
+                // avoid duplicates.
                 if (!zoomImage.Any(c => c.URL == items.MediaUrl))
                 {
                     zoomImage.Add(new Photo { Title = items.CreatedAt.ToString(), URL = items.MediaUrl });
