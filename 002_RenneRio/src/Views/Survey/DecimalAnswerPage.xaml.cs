@@ -173,7 +173,11 @@ namespace RenneRio.Views.Survey
         }
         protected override void OnAppearing()
         {
-            Entry.Focus();
+            // Float and AmountWithUnitCodeInt show the whole-number entry in place of the decimal one.
+            if (EntryInteger.IsVisible)
+                EntryInteger.Focus();
+            else
+                Entry.Focus();
 
         }
 
@@ -242,6 +246,13 @@ namespace RenneRio.Views.Survey
                 MaxValueFiveHundred = int.Parse(fiveHundred) ;
                 MaxValueTenThousand = int.Parse(tenThousand) ;
                 MaxValueOther = int.Parse(other) ;
+
+                // As for the whole-number entry, an amount of zero or less is rejected.
+                if (Entry.Value <= 0)
+                {
+                    await DisplayAlert(error, decimalAnswerPage_greatherThanZero, ok);
+                    return;
+                }
 
                 // Values below 1 also enter this block. A limit that matches none of the three
                 // configured values falls through and saves without a warning.

@@ -109,16 +109,16 @@ namespace RenneRio.Views.Survey
             {
                 IsMultiSelection = true;
 
-                if (SurveyQuestion.Answer.MultiSelectionAnswer != null)
+                if (SurveyQuestion.IsAnswered && SurveyQuestion.Answer.MultiSelectionAnswer != null)
                 {
                     var lightChoices = JsonConvert.DeserializeObject<List<LightChoice>>(SurveyQuestion.Answer.MultiSelectionAnswer);
                     var selected = lightChoices.Where(i => i.IsSelected).ToList();
                     foreach (var thechoice in selected)
                     {
-                        // Only choices already flagged IsSelected on the cloned question are
-                        // matched, so the running count used for the selection limit starts from
-                        // the saved answer.
-                        var oldChoice = Question.Choices.Find(i => i.Id == thechoice.Id && i.IsSelected == true);
+                        // The saved picks of an answered question are matched on the cloned
+                        // question (UpdateChoices flags them below), so the running count used for
+                        // the selection limit starts from the saved answer.
+                        var oldChoice = Question.Choices.Find(i => i.Id == thechoice.Id);
                         _choices.Add(oldChoice);
                     }
 
@@ -144,13 +144,15 @@ namespace RenneRio.Views.Survey
                 if (IsMultiSelection)
                 {
                     var thelist = JsonConvert.DeserializeObject<List<LightChoice>>(SurveyQuestion.Answer.MultiSelectionAnswer);
+                    // Backups of the custom entries' titles, for unselecting a saved typed entry.
+                    _changedChoices.AddRange(Question.Choices.Where(c => c.IsCustomEntry).Select(c => c.Clone()));
                     Question.UpdateChoices(thelist);
                 }
                 else
                 {
                     // The saved choice is kept here and applied in OnAppearing, not now, because
                     // the list does not exist yet.
-                    _answerZero = Question.Choices.FirstOrDefault(c => c.Id == item.Answer.Choice.Id);
+                    _answerZero = Question.Choices.FirstOrDefault(c => c.Id == item.Answer.Choice.Id && c.Code == item.Answer.Choice.Code);
                 }
             }
             else

@@ -146,10 +146,12 @@ namespace RenneRio.Views.Survey
                             }
                             else
                             {
-                                // Groups not listed in ShuffleCriteria have no Contains guard, so
-                                // this runs once per member. A group of three is added three
-                                // times, giving nine entries.
-                                LoadedChoices.AddRange(similarChoices.OrderBy(o => o.ViewOrder).ToList());
+                                // Groups not listed in ShuffleCriteria keep their order and are
+                                // likewise added once, at their first member.
+                                if (!LoadedChoices.Contains(criteria))
+                                {
+                                    LoadedChoices.AddRange(similarChoices.OrderBy(o => o.ViewOrder).ToList());
+                                }
                             }
                         }
                     }
@@ -230,10 +232,11 @@ namespace RenneRio.Views.Survey
                         // this also hides the single-choice marker.
                         IsMultiSelection = true;
                         ChoiceVisible = !IsMultiSelection;
-                        if (SurveyQuestion.Answer.MultiSelectionAnswer != null)
+                        if (SurveyQuestion.IsAnswered && SurveyQuestion.Answer.MultiSelectionAnswer != null)
                         {
-                            // Previously saved selections are loaded into _choices so the
-                            // maximum-selection count starts from what the member already picked.
+                            // Previously saved selections of an answered question (restored below)
+                            // are loaded into _choices so the maximum-selection count starts from
+                            // what the member already picked.
                             List<LightChoice> lightChoices = JsonConvert.DeserializeObject<List<LightChoice>>(SurveyQuestion.Answer.MultiSelectionAnswer);
 
                             List<LightChoice> selectedChoices = lightChoices.Where(i => i.IsSelected).ToList();
@@ -289,6 +292,8 @@ namespace RenneRio.Views.Survey
                     {
                         List<LightChoice> lightChoices = JsonConvert.DeserializeObject<List<LightChoice>>(SurveyQuestion.Answer.MultiSelectionAnswer);
 
+                        // Backups of the custom entries' titles, for unselecting a saved typed entry.
+                        _changedChoices.AddRange(Question.Choices.Where(c => c.IsCustomEntry).Select(c => c.Clone()));
                         Question.UpdateChoices(lightChoices);
                     }
                     else
