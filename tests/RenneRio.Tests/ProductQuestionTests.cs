@@ -38,7 +38,7 @@ namespace RenneRio.Tests
 				"pick ListView 2", "type Entry#1 Anatolia", "type subBrand Classic", "type flavor Mint", "tap Save");
 			Assert.Contains("PAGE SurveyAnswerControlPage \"Did you mean the Anatolia brand?\"", Do("pick ListView 3", "pick listView 0", "show"));
 			Do("tap Yes", "pick ListView 4", "pick ItemsListView 0");
-			Assert.Contains("PROMPT", Do("pick ListView 5", "pick ItemsListView 3"));
+			Assert.Contains("PROMPT", Do("pick ListView 5", "type SearchBar#1 Green", "type SearchBar#1", "pick ItemsListView 3"));
 			Do("answer Bakkal Ali", "pick ListView 6", "tap CameraBarcodeButton", "scan 8690000002004",
 				"pick ListView 8", "tap ManualBarcodeButton", "type BarcodeEntry 8690000002011", "tap OkButton",
 				Photo("receipt.jpg", 7), "pick ListView 11", "answer Take photo", "tap Continue");
@@ -115,6 +115,9 @@ namespace RenneRio.Tests
 			Assert.Contains("#11: turuncu_error.png | Photo of the receipt", rows);
 			Assert.Contains("#12: turuncu_error.png | Photos of the products", rows);
 			Assert.Contains("ALERT Error: Please answer all required questions.", Do("tap Continue"));
+			lock (Backend.State)
+				Backend.State.Projects.Remove(Backend.State.Project(10));
+			Assert.Contains("ALERT Warning: Response status code", Do("answer", "pick ListView 5"));
 		}
 
 		[Fact]

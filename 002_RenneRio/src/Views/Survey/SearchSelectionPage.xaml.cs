@@ -79,7 +79,7 @@ namespace RenneRio.Views.Survey
             {
                 _selectedShop = value;
                 SurveyQuestion.Answer.SurveyShops = value;
-                OnPropertyChanged("SelectedItem");
+                OnPropertyChanged("SelectedShop");
             }
         }
 
@@ -235,10 +235,10 @@ namespace RenneRio.Views.Survey
                     // list as it is; only an empty box restores the full list.
                     if (str.Length > 1)
                     {
-                        // Both sides go through the same upper-casing and character folding before
-                        // Contains. This makes the match ignore case and these letter variants, so
-                        // "cicek" finds "ÇİÇEK".
-                        LoadedChoices = SurveyShops.Where(x => !x.IsCustomEntry && ToInvariantCapableString(x.ShopName.ToUpperInvariant()).Contains(ToInvariantCapableString(str.ToUpperInvariant())))
+                        // Both sides go through the same lower-casing and character folding before
+                        // Contains (the folding maps lowercase letters only). This makes the match
+                        // ignore case and these letter variants, so "sok" finds "ŞOK".
+                        LoadedChoices = SurveyShops.Where(x => !x.IsCustomEntry && ToInvariantCapableString(x.ShopName.ToLowerInvariant()).Contains(ToInvariantCapableString(str.ToLowerInvariant())))
                             .ToObservableCollection();
                         // The custom "other" entry is always appended after the filtered shops, so
                         // it stays reachable whatever is typed. If no shop is marked

@@ -79,8 +79,8 @@ namespace RenneRio.Views.Survey
                 Shops.Clear();
                 var _temp = await ServiceHelper.CmosHttpGet($"Shops/{Project.Id}");
 
-                // A failed request or bad JSON is caught below, which leaves Shops empty and
-                // LoadedShops unchanged.
+                // A failed request or bad JSON is caught below and shown, which leaves Shops
+                // empty and LoadedShops unchanged.
                 LoadedShops = JsonConvert.DeserializeObject<List<IndShop>>(_temp);
 
                 // The "other" entry exists only for Shop-type questions. It is added after the
@@ -106,6 +106,7 @@ namespace RenneRio.Views.Survey
             catch (Exception ex)
             {
                 Debug.WriteLine(ex);
+                await DisplayAlert(warning, ex.Message, ok);
             }
             finally
             {
@@ -122,8 +123,8 @@ namespace RenneRio.Views.Survey
                 var items = new List<IndShop>();
 
                 // Searching starts only at three characters. One or two characters leave the list
-                // empty, and an empty or null text restores all loaded shops but without the
-                // "other" entry.
+                // empty, and an empty or null text restores all loaded shops and the "other"
+                // entry.
                 if (str != null && str.Length > 2)
                 {
                     // Both sides are lowercased before folding because ToInvariantCapableString
@@ -139,7 +140,12 @@ namespace RenneRio.Views.Survey
                 }
                 else if (string.IsNullOrEmpty(str))
                 {
-                    items = LoadedShops;
+                    items = LoadedShops.ToList();
+
+                    if (SurveyQuestion.Question.Type == QuestionType.Shop)
+                    {
+                        items.Add(indShop);
+                    }
                 }
                 foreach (var item in items)
                 {
