@@ -163,7 +163,8 @@ namespace RenneRio.Views.Survey
             {
                 if (SelectedDate == dateTimeAnswerPage_chooseDay)
                 {
-                    if (SurveyQuestion.Question.Type == QuestionType.Date)
+                    // The hour picker is hidden for a weekly date, so only the day is asked for.
+                    if (SurveyQuestion.Question.Type == QuestionType.WeeklyDate)
                     {
                         await DisplayAlert(error, dateTimeAnswerPage_chooseDay, ok);
                     }

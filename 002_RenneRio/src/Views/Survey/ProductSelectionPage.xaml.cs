@@ -91,8 +91,8 @@ namespace RenneRio.Views.Survey
 
                     if (Brand != null || Flavor != null)
                     {
-                        // Once the answer has been pre-filled from the survey, Done skips the
-                        // empty-field check for this question type.
+                        // Once the answer has been pre-filled from the survey, Done requires only
+                        // the brand for this question type.
                         _descFromSurvey = true;
                     }
                 }
@@ -145,7 +145,7 @@ namespace RenneRio.Views.Survey
                     await this.Navigation.PopModalAsync();
                 }
             } else if (SurveyQuestion.Question.Type == QuestionType.BrandSelectionWithoutDatabaseFlavourType) {
-                if (!_descFromSurvey)
+                if (!_descFromSurvey || string.IsNullOrEmpty(this.Brand))
                 {
                     if (string.IsNullOrEmpty(this.Brand) || string.IsNullOrEmpty(this.Flavor))
                     {

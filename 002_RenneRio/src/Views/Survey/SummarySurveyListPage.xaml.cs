@@ -30,7 +30,7 @@ namespace RenneRio.Views.Survey
             set
             {
                 _answeredSurvey = value;
-                OnPropertyChanged("_answeredSurvey");
+                OnPropertyChanged("answeredSurvey");
             }
         }
         ObservableCollection<Answer> _answeredSurvey;
@@ -61,7 +61,7 @@ namespace RenneRio.Views.Survey
             set
             {
                 _questions = value;
-                OnPropertyChanged("_questions");
+                OnPropertyChanged("questions");
             }
 
         }

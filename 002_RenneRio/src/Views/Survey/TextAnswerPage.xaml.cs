@@ -55,9 +55,14 @@ namespace RenneRio.Views.Survey
             }
             if (SurveyQuestion.Question.Type == QuestionType.Decimal)
             {
-                // Parsing uses the current culture, and text that is not a number throws here,
-                // before IsAnswered is set.
-                SurveyQuestion.Answer.DecimalValue = decimal.Parse(SurveyQuestion.Answer.Text);
+                // Parsing uses the current culture; text that is not a number is refused like an
+                // empty answer, before IsAnswered is set.
+                if (!decimal.TryParse(SurveyQuestion.Answer.Text, out decimal value))
+                {
+                    await DisplayAlert(error, textAnswerPage_completedAllArea, ok);
+                    return;
+                }
+                SurveyQuestion.Answer.DecimalValue = value;
             }
             SurveyQuestion.IsAnswered = true;
             await Navigation.PopAsync();
