@@ -257,6 +257,8 @@ namespace RenneRio.ViewModels
         {
             var res = JsonConvert.DeserializeObject<UploadFileResponse>(resstr);
             var files = res.Data;
+            // A send again after a failed one registers only the files of this upload.
+            _surveyFiles.Clear();
             var req = new SurveyFilesRequest()
             {
                 ProjectId = _project.Id,
@@ -271,6 +273,8 @@ namespace RenneRio.ViewModels
             ProgressText = cameraViewModel_progressResult;
             SurveyServices ss = new SurveyServices();
             var surres = await ss.SendSurveyFilesAsync(req);
+            if (!surres)
+                throw new HttpRequestException(cameraViewModel_loadingError);
             IsBusy = false;
             List<SurrveyFilesPathModel> Paths = new List<SurrveyFilesPathModel>();
             foreach (var item in _surveyFiles)
@@ -285,7 +289,6 @@ namespace RenneRio.ViewModels
             // path models.
             var control = JsonConvert.SerializeObject(Paths);
             var temp = JsonConvert.DeserializeObject<List<SurrveyFilesPathModel>>(control);
-            var baseUrl = "https://api.survey.example";
             int i = 0;
             foreach (var item in temp)
             {
@@ -295,7 +298,7 @@ namespace RenneRio.ViewModels
                 }
                 else
                 {
-                    _survey.Answer.Text = _survey.Answer.Text + "," + baseUrl + item.PhotoFilePath;
+                    _survey.Answer.Text = _survey.Answer.Text + "," + item.PhotoFilePath;
                 }
                 i += 1;
             }
