@@ -127,6 +127,7 @@ namespace RenneRio.ViewModels
                 {
                     // On a lookup failure no questions are built, so the screen stays without
                     // questions.
+                    IsBusy = false;
                     await Application.Current.MainPage.DisplayAlert(error, e.Message, ok);
                     return;
                 }
@@ -286,9 +287,9 @@ namespace RenneRio.ViewModels
                             foreach (var specialQuestion in ids)
                             {
                                 var question = SurveyQuestions.Where(a => a.Question.Id == Convert.ToInt32(specialQuestion)).FirstOrDefault();
-                                // An id with no matching question adds null here, and the later
-                                // ordering by Question.Order then throws into the catch.
-                                basketIds.Add(question);
+                                // An id with no matching question is not among the special ones.
+                                if (question != null)
+                                    basketIds.Add(question);
                             }
                             if (SurveyQuestions.Any(q => q.Question.Type == QuestionType.WeeklyDynamic))
                             {
@@ -300,7 +301,8 @@ namespace RenneRio.ViewModels
                         else
                         {
                             var question = SurveyQuestions.Where(a => a.Question.Id == Convert.ToInt32(project.SpecialWeeklyQuestionsId)).FirstOrDefault();
-                            basketIds.Add(question);
+                            if (question != null)
+                                basketIds.Add(question);
                             if (SurveyQuestions.Any(q => q.Question.Type == QuestionType.WeeklyDynamic))
                             {
                                 barcodes = SurveyQuestions.Where(q => q.Question.Type == QuestionType.WeeklyDynamic).ToList();
@@ -324,18 +326,19 @@ namespace RenneRio.ViewModels
                                 if (basketIds.Any(s => s.Question == sq.Question))
                                 {
                                     // The first WeeklyDynamic answer from the stored weekly survey
-                                    // is the barcode the current scans are compared to.
-                                    var lastAnswer = LastWeeklySurvey.Answers.Where(q => q.Question.Type == QuestionType.WeeklyDynamic).FirstOrDefault();
+                                    // is the barcode the current scans are compared to; none when
+                                    // there is no stored weekly survey or no such answer.
+                                    var lastAnswer = LastWeeklySurvey?.Answers.Where(q => q.Question.Type == QuestionType.WeeklyDynamic).FirstOrDefault();
                                     barcodes.ForEach(s =>
                                     {
                                         if (sq.Question.QuestionTransactionLevel == s.Question.QuestionTransactionLevel)
                                         {
                                             if (s.Answer.Text != null)
                                             {
-                                                // When last week's answer was the "NOBARCODE"
-                                                // marker, there is nothing to compare, so the normal
-                                                // display condition decides.
-                                                if (lastAnswer.Text == "NOBARCODE")
+                                                // When last week's answer is missing or was the
+                                                // "NOBARCODE" marker, there is nothing to compare, so
+                                                // the normal display condition decides.
+                                                if (lastAnswer == null || lastAnswer.Text == "NOBARCODE")
                                                 {
                                                     CheckIQLCondition(sq);
                                                 }
@@ -393,9 +396,11 @@ namespace RenneRio.ViewModels
             }
             catch (Exception e)
             {
-                // Errors are only written to the debug output. Questions processed before the
-                // error keep their new ShouldDisplay, and the filtered list is not refreshed.
+                // Questions processed before the error keep their new ShouldDisplay; the list
+                // shows them and the user is told.
                 System.Diagnostics.Debug.WriteLine(e.Message);
+                OnPropertyChanged("FilteredSurveyQuestions");
+                Application.Current.MainPage.DisplayAlert(error, e.Message, ok);
             }
         }
 
