@@ -172,6 +172,7 @@ namespace RenneRio.Views
                             if (controlMandatory != null && controlMandatory.Count != 0 && item.Question.Order != controlMandatory.OrderBy(i => i.Question.Order).FirstOrDefault().Question.Order)
                             {
                                 await DisplayAlert(ViewModel.information, controlMandatory.OrderBy(i => i.Question.Order).FirstOrDefault().Question.Title + " " + ViewModel.questionMustFill, ViewModel.ok);
+                                ((ListView)sender).SelectedItem = null;
                                 return;
                             }
                         }
@@ -184,6 +185,7 @@ namespace RenneRio.Views
                             if (item.Question.Order != nextMandatoryQuestionOrder)
                             {
                                 await DisplayAlert(ViewModel.information, ViewModel.surveyPage_orderQuestion, ViewModel.ok);
+                                ((ListView)sender).SelectedItem = null;
                                 return;
                             }
                         }
@@ -384,6 +386,7 @@ namespace RenneRio.Views
 
                 var first = unAnsweredMandatoryQuestions.First();
                 ListView.ScrollTo(first, ScrollToPosition.Center, true);
+                IsBusy = false;
                 return;
             }
 
@@ -400,6 +403,7 @@ namespace RenneRio.Views
             SurveySummaryPage surveySummaryPage = new SurveySummaryPage(survey, this);
 
             await Navigation.PushAsync(surveySummaryPage);
+            IsBusy = false;
 
         }
 

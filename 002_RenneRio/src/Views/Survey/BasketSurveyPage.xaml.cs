@@ -164,6 +164,7 @@ namespace RenneRio.Views.Survey
                     if (selectedQuestion.Question.Order != nextMandatoryQuestionOrder)
                     {
                         await DisplayAlert(information, surveyPage_orderQuestion, ok);
+                        ((ListView)sender).SelectedItem = null;
                         return;
                     }
                 }
