@@ -281,7 +281,8 @@ namespace RenneRio.Views
                 var personCode = _surveyPage.ViewModel.PersonCode.Key;
                 
                 // When offline, the survey is queued when the household works offline, as
-                // SurveySummaryPage does, and the flow goes on to SurveyDone.
+                // SurveySummaryPage does, and the flow goes on to SurveyDone; otherwise nothing is
+                // saved and the user stays on this page.
                 if (CrossConnectivity.Current.IsConnected)
                 {
                     var isSurveySaved = await ss.SaveSurveyAsync(survey);
@@ -314,6 +315,13 @@ namespace RenneRio.Views
                 {
                     ss.SaveSurveyOffline(survey);
                     await DisplayAlert(successRecord, surveySummaryPage_consumptionOfflineSaved, ok);
+                }
+                else
+                {
+                    await DisplayAlert(error, surveySummaryPage_consumptionFail, ok);
+                    btnSave.IsEnabled = true;
+                    IsBusy = false;
+                    return;
                 }
             }
             catch (Exception)

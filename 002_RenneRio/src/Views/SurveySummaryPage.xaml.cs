@@ -105,7 +105,7 @@ namespace RenneRio.Views
 
 
             // If this survey has basket project,then basket question will be added to list.
-            if (Survey.Project.IsSurveyBasket)
+            if (Survey.Project.IsSurveyBasket && Answers.Any(i => i.Question.Type == QuestionType.EndOfQuestionGroup))
             {
                 var items = Answers.FirstOrDefault(i => i.Question.Type == QuestionType.EndOfQuestionGroup);
                 // The EndOfQuestionGroup answer holds the basket answers as JSON. Its Text is
@@ -143,11 +143,11 @@ namespace RenneRio.Views
 
             // Added Basket Text because BasketSurveyAnswerList
             showAnswer = Answers;
-            // Only the first question that is a Date with AnswerControl set matters. The break
-            // stops the scan once the switch is on.
+            // Only the first question that is a Date with AnswerControl set and a shown answer
+            // matters. The break stops the scan once the switch is on.
             foreach (var item in Survey.Project.Questions)
             {
-                if (item.Type == QuestionType.Date && item.AnswerControl == true)
+                if (item.Type == QuestionType.Date && item.AnswerControl == true && showAnswer.Any(a => a.Question.Id == item.Id))
                 {
                     Settings.DisplayOnlyDate = true;
                     break;
@@ -158,11 +158,12 @@ namespace RenneRio.Views
             if (Settings.DisplayOnlyDate)
             {
                 Settings.DisplayOnlyDate = false;
-                var byar = showAnswer[0].Text;
+                var dateAnswer = showAnswer.First(a => a.Question.Type == QuestionType.Date && a.Question.AnswerControl == true);
+                var byar = dateAnswer.Text;
                 DateTime result = DateTime.MinValue;
                 // The exact formats are tried in turn, with seconds, without seconds, dotted with
-                // a dash, then date only. Anything else falls through to a culture-dependent
-                // DateTime.Parse.
+                // a dash, date only, then the date answer's own dotted form. Anything else falls
+                // through to a culture-dependent DateTime.Parse.
                 if (!DateTime.TryParseExact(byar, "dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture,DateTimeStyles.None, out result))
                 {
                     if (!DateTime.TryParseExact(byar, "dd-MM-yyyy HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
@@ -171,15 +172,16 @@ namespace RenneRio.Views
                         {
                             if (!DateTime.TryParseExact(byar, "dd-MM-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
                             {
-                                result = DateTime.Parse(byar);
+                                if (!DateTime.TryParseExact(byar, "dd.MM.yyyy", CultureInfo.CurrentUICulture, DateTimeStyles.None, out result))
+                                    result = DateTime.Parse(byar);
                             }
                         }
                     }
                 }
                 
-                // Only the first shown answer is reformatted, to day and abbreviated month, e.g.
+                // Only the date answer is reformatted, to day and abbreviated month, e.g.
                 // 05-03-2024 14:30 becomes "05 Mar" (month name per current culture).
-                showAnswer[0].Text = result.ToString("dd MMM");
+                dateAnswer.Text = result.ToString("dd MMM");
             }
             // The binding context is set before InitializeComponent, so the XAML bindings see the
             // prepared showAnswer list.
@@ -204,8 +206,8 @@ namespace RenneRio.Views
             var weeklySurvey = new WeeklySurvey();
 
             // An online save takes precedence. Offline storage is tried only when there is no
-            // connection and Settings.WorksOffline is true. With neither, nothing is saved, but
-            // the flow still moves on below.
+            // connection and Settings.WorksOffline is true. With neither, nothing is saved and
+            // the user stays on this page.
             if (CrossConnectivity.Current.IsConnected)
             {
                 if (survey.Project.IsWeeklySpecialSurvey)
@@ -267,8 +269,8 @@ namespace RenneRio.Views
             }
             else if ((bool)Settings.WorksOffline)
             {
-                // Offline, a weekly-special project with no weekly-question answers is not stored
-                // at all.
+                // Offline, a weekly-special project with no weekly-question answers is stored as a
+                // normal survey, as it is saved online.
                 if (survey.Project.IsWeeklySpecialSurvey)
                 {
                     var check = survey.Answers.Any(q => q.Question.IsWeeklyQuestion == true);
@@ -278,12 +280,23 @@ namespace RenneRio.Views
                         wss.SaveWeeklySurveyOffline(weeklySurvey);
                         await DisplayAlert($"{successRecord}", $"{surveySummaryPage_consumptionOfflineSaved}", $"{ok}");
                     }
+                    else
+                    {
+                        ss.SaveSurveyOffline(survey);
+                        await DisplayAlert($"{successRecord}", $"{surveySummaryPage_consumptionOfflineSaved}", $"{ok}");
+                    }
                 }
                 else
                 {
                     ss.SaveSurveyOffline(survey);
                     await DisplayAlert($"{successRecord}", $"{surveySummaryPage_consumptionOfflineSaved}", $"{ok}");
                 }
+            }
+            else
+            {
+                await DisplayAlert($"{error}", $"{surveySummaryPage_consumptionFail}", $"{ok}");
+                IsBusy = false;
+                return;
             }
 
             // Completion runs on the main thread. It picks WeeklySurveyDone by the same
