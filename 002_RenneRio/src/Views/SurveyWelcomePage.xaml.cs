@@ -180,6 +180,8 @@ namespace RenneRio.Views
 				}
 				catch (Exception ex)
 				{
+					IsBusy = false;
+					await DisplayAlert(error, ex.Message, ok);
 					return;
 				}
 			}
@@ -214,16 +216,14 @@ namespace RenneRio.Views
                     if (s.Answers.Count != 0)
                     {
                         DateTime dtOut = DateTime.Now;
-                        // The first text, date or date-time answer is taken as the entry's date.
-                        // Without such an answer, the entry shows the current time.
-                        Answer answer = s.Answers.FirstOrDefault(a => a.Question.Type == QuestionType.Text || a.Question.Type == QuestionType.DateTime || a.Question.Type == QuestionType.Date);
+                        // The first text, date or date-time answer that matches formatStr2
+                        // exactly in the current UI culture, for example "dd.MM.yyyy - HH:mm"
+                        // when time is displayed, is taken as the entry's date; free text is
+                        // passed over. Without such an answer, the entry shows the current time.
+                        Answer answer = s.Answers.FirstOrDefault(a => (a.Question.Type == QuestionType.Text || a.Question.Type == QuestionType.DateTime || a.Question.Type == QuestionType.Date) && DateTime.TryParseExact(a.Text, formatStr2, CultureInfo.CurrentUICulture, DateTimeStyles.AssumeLocal, out _));
                         if (answer != null)
                         {
-                            string dateTimeStr = s.Answers.FirstOrDefault(a => a.Question.Type == QuestionType.Text || a.Question.Type == QuestionType.DateTime || a.Question.Type == QuestionType.Date).Text;
-                            // The text must match formatStr2 exactly in the current UI culture,
-                            // for example "dd.MM.yyyy - HH:mm" when time is displayed. Otherwise
-                            // this throws, and the entry is reported through the alert and
-                            // skipped.
+                            string dateTimeStr = answer.Text;
                             dtOut = DateTime.ParseExact(dateTimeStr, formatStr2, CultureInfo.CurrentUICulture, DateTimeStyles.AssumeLocal);
                         }
                         if (project.IsSurveyBasket)
@@ -427,10 +427,10 @@ namespace RenneRio.Views
 				{
 					var dat = templist[0].Text;
 					var output = DateTime.MinValue;
-					// The first answer's text is tried against these formats in order, with
-					// DateTime.Parse as the last resort. A text that fits none of them throws and
-					// goes to the alert.
-					if (!DateTime.TryParseExact(dat, "dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out output))
+					// On the first pass only, the first answer's text is tried against these
+					// formats in order, with DateTime.Parse as the last resort. A text that fits
+					// none of them throws and goes to the alert.
+					if (answer == templist[0] && !DateTime.TryParseExact(dat, "dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out output))
 					{
 						if (!DateTime.TryParseExact(dat, "dd-MM-yyyy HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out output))
 						{
@@ -438,8 +438,8 @@ namespace RenneRio.Views
                             {
                                 if (!DateTime.TryParseExact(dat, "dd-MM-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out output))
                                 {
-                                    // The date answer's own form, and the "dd MMM" that the
-                                    // first pass writes back, are read before the fallback.
+                                    // The date answer's own form, and a "dd MMM" text, are
+                                    // read before the fallback.
                                     if (!DateTime.TryParseExact(dat, new[] { "dd.MM.yyyy", formatStr3 }, CultureInfo.CurrentCulture, DateTimeStyles.None, out output))
                                         output = DateTime.Parse(dat);
                                 }
@@ -461,9 +461,10 @@ namespace RenneRio.Views
                         }
                     }
 					 
-					// The first answer is rewritten as "dd MMM" in the current culture on every
-					// pass. Later passes parse the already rewritten text as "dd MMM".
-					templist[0].Text = output.ToString(formatStr3);
+					// The first answer is rewritten as "dd MMM" in the current culture, once, on
+					// its own pass.
+					if (answer == templist[0])
+						templist[0].Text = output.ToString(formatStr3);
 					if(string.IsNullOrEmpty(answer.Text))
                     {
 						// Empty answers become a single space so that none is shown as an empty
