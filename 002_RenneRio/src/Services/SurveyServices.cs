@@ -47,10 +47,10 @@ namespace RenneRio.Services
         {
             try
             {
-                // Offline image answers hold "$BASE64" plus the encoded bytes (see
+                // Offline image and photo answers hold "$BASE64" plus the encoded bytes (see
                 // SaveSurveyImageOffline). Each is uploaded and its Text replaced by the server
                 // path before the survey is serialized; posting first would send the inline bytes.
-                var imageFiles = survey.Answers.Where(a => a.Question.Type == QuestionType.Image).ToList();
+                var imageFiles = survey.Answers.Where(a => a.Question.Type == QuestionType.Image || a.Question.Type == QuestionType.Photo || a.Question.Type == QuestionType.OnlyPhoto).ToList();
                 foreach (var ans in imageFiles)
                 {
                     // Answers with null Text or without the marker are left unchanged.
@@ -167,7 +167,10 @@ namespace RenneRio.Services
         {
             var stream = mediaFile.GetStream();
             byte[] ImageData = new byte[stream.Length];
-            await stream.ReadAsync(ImageData, 0, Convert.ToInt32(stream.Length));
+            // A read may return fewer bytes than asked, so reading goes on until all are in.
+            int read = 0, count;
+            while (read < ImageData.Length && (count = await stream.ReadAsync(ImageData, read, ImageData.Length - read)) > 0)
+                read += count;
             stream.Close();
             string base64String = Convert.ToBase64String(ImageData);
             return "$BASE64" + base64String;

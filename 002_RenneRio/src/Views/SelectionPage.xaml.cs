@@ -145,6 +145,13 @@ namespace RenneRio.Views
 			if (DayPicker.SelectedIndex == -1)
 				return;
 			Week week = viewModel.WeekOf;
+			// A day counts from its week's start, so it waits for the week.
+			if (week == null)
+			{
+				DayPicker.SelectedIndex = -1;
+				await DisplayAlert(viewModel.warning, viewModel.selectionPage_chooseWeek, viewModel.ok);
+				return;
+			}
 			var day = week.StartDay.AddDays(DayPicker.SelectedIndex);
 
 			if (day > DateTime.Now)
