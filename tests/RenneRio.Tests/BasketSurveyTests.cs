@@ -31,7 +31,8 @@ namespace RenneRio.Tests
 			Do("tap buttonName");
 			Product("Eggs", "30");
 
-			Assert.Contains("ALERT Saved: Your purchase was saved.", Do("tap btnSave"));
+			Assert.Contains("ALERT Error: The record could not be saved.", Do("offline on", "tap btnSave"));
+			Assert.Contains("ALERT Saved: Your purchase was saved.", Do("answer", "offline off", "tap btnSave"));
 			Assert.Matches(@"\[ListView\] #0: \d\d \w+ - Bread , Eggs", Do("answer", "show"));
 			var saved = Backend.State.Surveys.Last().Answers;
 			var basket = JArray.Parse(saved.Single(a => a.Question.Id == 62).Text);
@@ -42,14 +43,23 @@ namespace RenneRio.Tests
 		[Fact]
 		public void UnansweredMandatoryQuestionAndEmptyBasketAreRefused()
 		{
+			lock (Backend.State)
+			{
+				var project = Backend.State.Project(6);
+				project.MustAnswerWithOrder = true;
+				(project.Questions[1].IsMandatory, project.Questions[2].IsMandatory) = (false, true);
+			}
 			OpenBasket();
-			Do("pick ListView 0", "type Entry Milk", "tap Save");
+			Assert.Contains("ALERT Information: Please answer the questions in order.", Do("pick ListView 2"));
+			Assert.Contains("ALERT Information: Please answer the questions in order.", Do("answer", "pick ListView 2"));
+			Do("answer", "pick ListView 0", "type Entry Milk", "tap Save");
 			Assert.Contains("ALERT Error: Please answer all required questions.", Do("tap Kaydet"));
 			Assert.Contains("PAGE BasketSurveyPage", Do("answer", "show"));
 
 			Product("Milk", "2");
 			Assert.Contains("ALERT Warning: No products added yet.", Do("tap Delete #0", "tap btnSave"));
 			Assert.DoesNotContain(Backend.State.Surveys, s => s.Project.Id == 6);
+			Assert.Contains("PAGE SurveySummaryPage", Do("answer", "back", "back", "tap Continue", "show"));
 		}
 
 		[Fact]

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using BrivoRia.Shared.Models;
+using Xamarin.Forms;
 using Xunit;
 
 namespace RenneRio.Tests
@@ -12,6 +14,16 @@ namespace RenneRio.Tests
 		static readonly string Day = DateTime.Today.AddDays(-2).ToString("dd MMM");
 
 		public SurveyTests() => Start();
+
+		/// <summary>Whether the page on top of the app's navigation is busy.</summary>
+		bool Busy() => Phone.OnUi(() => ((NavigationPage)((MasterDetailPage)((NavigationPage)Phone.App.MainPage).CurrentPage).Detail).CurrentPage.IsBusy);
+
+		string Photo(string name, byte b)
+		{
+			var path = Path.Combine(DataFolder, name);
+			File.WriteAllBytes(path, new[] { b, b, b });
+			return "photo " + path;
+		}
 
 		/// <summary>Signs in and opens a new entry of the Drinks diary (questions answered in order).</summary>
 		string NewDrinksEntry(params string[] first)
@@ -33,7 +45,8 @@ namespace RenneRio.Tests
 			var summary = Do("tap Continue", "show");
 			Assert.Contains("[ListView] #1: What did you drink? | Coffee, With milk", summary);
 			Assert.Contains("[ListView] #2: Where did you drink it? | at home,at work or school", summary);
-			Assert.Contains("ALERT Saved: Your record was saved.", Do("tap Save"));
+			Assert.Contains("ALERT Error: The record could not be saved.", Do("offline on", "tap Save"));
+			Assert.Contains("ALERT Saved: Your record was saved.", Do("answer", "offline off", "tap Save"));
 			Assert.Contains($"[ListView] #0: {Day} - Coffee, With milk", Do("answer", "show"));
 			Assert.True(Backend.State.WeekState("10000101", 8, 801).Consumed);
 
@@ -41,6 +54,12 @@ namespace RenneRio.Tests
 			Assert.Contains($"[listView] #0: Which day? | {Day}", opened);
 			Assert.Contains("[listView] #2: Where did you drink it? | At home, At work or school", opened);
 			Assert.Contains("[listView] #3: How much? | 250.00", opened);
+
+			lock (Backend.State) Backend.State.Surveys.Last().Answers.Single(a => a.Question.Id == 81).Text = "29.02.2024";
+			Assert.Contains("[listView] #0: Which day? | 29 Feb", Do("back", "pick ListView 0", "show"));
+			lock (Backend.State) Backend.State.Tokens.Clear();
+			Assert.Contains("ALERT Error:", Do("back"));
+			Assert.False(Busy());
 		}
 
 		[Fact]
@@ -58,7 +77,9 @@ namespace RenneRio.Tests
 			NewDrinksEntry();
 			Assert.Contains("ALERT Error: Please answer all required questions.", Do("tap Continue"));
 			Assert.Contains("[ListView] #3: turuncu_error.png | turuncu_error.png | How much?", Do("answer", "show"));
+			Assert.False(Busy());
 			Assert.Contains("ALERT Information: Please answer the questions in order.", Do("pick ListView 1"));
+			Assert.Contains("ALERT Information: Please answer the questions in order.", Do("answer", "pick ListView 1"));
 
 			Do("answer", "pick ListView 0", "pick DateSelector 2", "tap Save", "pick ListView 1", "pick listView 2",
 				"pick ListView 2", "pick listView 0", "pick listView 1");
@@ -70,33 +91,73 @@ namespace RenneRio.Tests
 		[Fact]
 		public void SurveySavedOfflineIsSentAtTheNextSignIn()
 		{
-			lock (Backend.State) Backend.State.ByFamily("100001").WorksOffline = true;
+			lock (Backend.State)
+			{
+				Backend.State.ByFamily("100001").WorksOffline = true;
+				Backend.State.Project(8).Questions.Add(new Question { Id = 87, Order = 7, Type = QuestionType.Photo, Title = "Photo of the shelf", Description = "Take a photo or choose one." });
+			}
 			NewDrinksEntry("offline on");
 			Do("pick ListView 0", "pick DateSelector 2", "tap Save", "pick ListView 1", "pick listView 0", "pick ListView 2", "pick listView 0",
-				"tap OK", "pick ListView 3", "type Entry 250", "pick unitCodeList 0", "tap Save", "tap Continue");
+				"tap OK", "pick ListView 3", "type Entry 250", "pick unitCodeList 0", "tap Save", Photo("shelf.jpg", 9), "pick ListView 4", "answer Take photo", "tap Continue");
 			Assert.Contains("ALERT Saved: Saved on the phone; it will be sent when you are online.", Do("tap Save"));
 			Assert.DoesNotContain(Backend.State.Surveys, s => s.Week.Id == 801);
 
 			Do("answer", "offline off", "tap Sign out");
 			Assert.Contains("(1)", SignIn());
 			Assert.Contains($"[ListView] #0: {Day} - Tea", Do("answer", "pick list 7", "pick PersonList 0", "pick ListView 0", "show"));
+			Assert.Equal(new byte[] { 9, 9, 9 }, Backend.State.StoredFile(Backend.State.Surveys.Last().Answers.Single(a => a.Question.Id == 87).Text)?.Bytes);
 		}
 
 		[Fact]
 		public void WeeklyPanelAsksTheWeeklyPartThenTheSecondPart()
 		{
+			lock (Backend.State)
+			{
+				var questions = Backend.State.Project(9).Questions;
+				(questions[1].Order, questions[1].AnswerControl, questions[2].Order) = (3, true, 2);
+			}
 			SignIn();
 			Assert.Contains("Label: Weekly questions", Do("pick list 8", "pick PersonList 0", "pick ListView 0", "tap btn_Consumption", "show"));
 			Assert.Contains("ALERT Saved:", Do("pick ListView 0", "pick listView 1", "tap Continue", "tap Save"));
 			Assert.Equal(912, Backend.State.WeeklySurveys.Single().Answers.Single().Choice.Id);
 
 			var second = Do("answer", "show");
-			Assert.Contains("[ListView] #0: turuncu_error.png | Which day?", second);
+			Assert.Contains("[ListView] #1: turuncu_error.png | Which day?", second);
 			Assert.DoesNotContain("How often", second);
-			Do("pick ListView 0", "pick DateSelector 2", "tap Save", "pick ListView 1", "type Entry Bread", "tap Save",
+			Do("pick ListView 0", "type Entry Bread", "tap Save", "pick ListView 1", "pick DateSelector 2", "tap Save",
 				"pick ListView 2", "type EntryInteger 3", "tap Save", "tap Continue");
-			Assert.Contains("[ListView] #2: How many products? | 3", Do("show"));
+			var summary = Do("show");
+			Assert.Contains($"[ListView] #1: Which day? | {Day}", summary);
+			Assert.Contains("[ListView] #2: How many products? | 3", summary);
 			Assert.Contains($"[ListView] #0: {Day} - Bread", Do("tap Save", "answer", "show"));
+		}
+
+		[Fact]
+		public void WeeklyPanelsSecondPartSavedOfflineIsKept()
+		{
+			lock (Backend.State) Backend.State.ByFamily("100001").WorksOffline = true;
+			SignIn();
+			Do("pick list 8", "pick PersonList 0", "pick ListView 0", "tap btn_Consumption", "pick ListView 0", "pick listView 1", "tap Continue", "tap Save",
+				"answer", "offline on", "pick ListView 0", "pick DateSelector 2", "tap Save", "pick ListView 1", "type Entry Bread", "tap Save", "tap Continue");
+			Assert.Contains("ALERT Saved: Saved on the phone", Do("tap Save"));
+		}
+
+		[Fact]
+		public void CameraPhotosAreSentAgainAfterAFailedRegistration()
+		{
+			SignIn();
+			Do("pick list 9", "pick PersonList 0", "pick ListView 0", "tap btn_Consumption", "pick ListView 0", "type searchFilter oil", "tap Search", "pick listView 0",
+				"pick ListView 4", "pick ItemsListView 2", Photo("receipt.jpg", 2), "pick ListView 11", "answer Take photo");
+			var projects = Backend.State.ByFamily("100001").Persons[0].Projects;
+			lock (Backend.State) projects.Remove(10);
+			Do("pick ListView 12", Photo("a.jpg", 3), "tap Take photo", Photo("b.jpg", 4), "tap Choose from gallery");
+			Assert.Contains("ALERT Error: The photos could not be uploaded.", Do("tap Finish and send"));
+			lock (Backend.State) projects.Add(10);
+			Do("answer", "tap Finish and send", "tap Continue", "tap Save");
+
+			var files = Backend.State.SurveyFiles.Select(f => f.MediaUrl).ToList();
+			Assert.Equal(new[] { 3, 4 }, files.Select(f => (int)Backend.State.StoredFile(f).Bytes[0]));
+			Assert.Equal(string.Join(",", files), Backend.State.Surveys.Last().Answers.Single(a => a.Question.Id == 1013).Text);
 		}
 
 		[Fact]
