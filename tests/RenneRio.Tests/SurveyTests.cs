@@ -164,6 +164,8 @@ namespace RenneRio.Tests
 		public void RoutedTypesOpenThePagesThatHandleThem()
 		{
 			lock (Backend.State)
+			{
+				Backend.State.Project(8).SpecialWeeklyQuestionsId = "181|189";
 				Backend.State.Project(8).Questions = new List<Question>
 				{
 					new Question { Id = 181, Order = 1, Type = QuestionType.Number, Title = "How much?", Description = "Choose one option.", UnitCode = "pcs:1" },
@@ -172,6 +174,7 @@ namespace RenneRio.Tests
 						Choices = { new Choice { Id = 1831, Title = "Tea", ImageUrl = "tea.png" } } },
 					new Question { Id = 184, Order = 4, Type = QuestionType.Time, Title = "Which day?", Description = "Choose the day." },
 				};
+			}
 			NewDrinksEntry();
 
 			var number = Do("pick ListView 0", "show");
