@@ -156,12 +156,12 @@ namespace RenneRio.ViewModels
         {
             Images.Remove(image);
         }
-        public async Task SendBasketAsync()
+        public async Task<bool> SendBasketAsync()
         {
             // A second tap while an upload is running does nothing, so the files cannot be sent
             // twice.
             if (IsBusy)
-                return;
+                return false;
 
             IsBusy = true;
 
@@ -172,7 +172,7 @@ namespace RenneRio.ViewModels
                 // Files go into a folder named after the person code; SaveBasketAsync then
                 // registers the paths the server returns.
                 var res = await ServiceHelper.CmosFileHttp($"File?mode=upload&path=/{_survey.PersonCode}", MediaFileList, null);
-                await SaveBasketAsync(res);
+                return await SaveBasketAsync(res);
             }
             catch (Exception ex)
             {
@@ -180,7 +180,7 @@ namespace RenneRio.ViewModels
                 // good.
                 IsBusy = false;
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(error, cameraProductPageViewModel_loadingError, ok);
-                return;
+                return false;
             }
 
 
@@ -189,7 +189,7 @@ namespace RenneRio.ViewModels
         /// The upload response is turned into one ProjectFile per stored file, tagged with the
         /// survey's project, person code and week, and posted together.
         /// </summary>
-        private async Task SaveBasketAsync(string resstr)
+        private async Task<bool> SaveBasketAsync(string resstr)
         {
             var res = JsonConvert.DeserializeObject<UploadFileResponse>(resstr);
             var files = res.Data;
@@ -216,9 +216,10 @@ namespace RenneRio.ViewModels
             {
                 IsBusy = false;
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(error, cameraProductPageViewModel_loadingError, ok);
-                return;
+                return false;
             }
             IsBusy = false;
+            return true;
         }
     }
 }

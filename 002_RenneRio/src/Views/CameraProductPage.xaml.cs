@@ -113,7 +113,9 @@ namespace RenneRio.Views
 
         private async void Send_Photos(object sender, EventArgs e)
         {
-            await _viewModel.SendBasketAsync();
+            // A failed upload has shown its error and keeps the page open.
+            if (!await _viewModel.SendBasketAsync())
+                return;
             // The alert is awaited so the message stays up until dismissed, and only then does the
             // page close.
             await DisplayAlert(loadingSuccess, cameraProductPage_loadingSuccess, ok);
