@@ -161,6 +161,16 @@ namespace RenneRio.Tests
 		}
 
 		[Fact]
+		public void WeekProductPhotosThatCannotBeSentAreNotReportedSent()
+		{
+			SignIn();
+			Do("pick list 9", "pick PersonList 0", "pick ListView 0", "tap Add photo", Photo("a.jpg", 5), "tap Take photo");
+			lock (Backend.State) Backend.State.ByFamily("100001").Persons[0].Projects.Remove(10);
+			Assert.Contains("ALERT Error: The photos could not be uploaded.", Do("tap Send"));
+			Assert.DoesNotContain("ALERT Uploaded", Do("answer"));
+		}
+
+		[Fact]
 		public void RoutedTypesOpenThePagesThatHandleThem()
 		{
 			lock (Backend.State)
