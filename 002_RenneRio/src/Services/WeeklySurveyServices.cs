@@ -46,9 +46,9 @@ namespace RenneRio.Services
         {
             try
             {
-                // Offline "$BASE64" image answers are uploaded and replaced by their server path
-                // before posting. Any failure, including an upload, gives false.
-                var imageFiles = weeklySurvey.Answers.Where(a => a.Question.Type == QuestionType.Image).ToList();
+                // Offline "$BASE64" image and photo answers are uploaded and replaced by their server
+                // path before posting. Any failure, including an upload, gives false.
+                var imageFiles = weeklySurvey.Answers.Where(a => a.Question.Type == QuestionType.Image || a.Question.Type == QuestionType.Photo || a.Question.Type == QuestionType.OnlyPhoto).ToList();
                 foreach (var ans in imageFiles)
                 {
                     if (ans.Text?.StartsWith("$BASE64") ?? false)
