@@ -143,6 +143,21 @@ namespace RenneRio.Tests
 		}
 
 		[Fact]
+		public void WeeklyPartWithAPhotoSavedOfflineIsSentAtTheNextSignIn()
+		{
+			lock (Backend.State)
+			{
+				Backend.State.ByFamily("100001").WorksOffline = true;
+				Backend.State.Project(9).Questions.Add(new Question { Id = 95, Order = 5, Type = QuestionType.Photo, Title = "Photo of the shelf", Description = "Take a photo or choose one.", IsWeeklyQuestion = true });
+			}
+			SignIn();
+			Do("offline on", "pick list 8", "pick PersonList 0", "pick ListView 0", "tap btn_Consumption", "pick ListView 0", "pick listView 1",
+				Photo("shelf.jpg", 8), "pick ListView 1", "answer Take photo", "tap Continue", "tap Save", "answer", "offline off", "tap Sign out");
+			SignIn();
+			Assert.Equal(new byte[] { 8, 8, 8 }, Backend.State.StoredFile(Backend.State.WeeklySurveys.Single().Answers.Single(a => a.Question.Id == 95).Text)?.Bytes);
+		}
+
+		[Fact]
 		public void CameraPhotosAreSentAgainAfterAFailedRegistration()
 		{
 			SignIn();
