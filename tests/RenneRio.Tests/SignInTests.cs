@@ -71,6 +71,11 @@ namespace RenneRio.Tests
 
 			Assert.Contains("ALERT Warning: No intenet connection. You can continue", shown);
 			Assert.Contains("PAGE WelcomePage", shown);
+
+			lock (Backend.State) Backend.State.ByFamily("100001").Pin = "4321";
+			Assert.Contains("ALERT Error: Unsucessfull", Start() + Do("show"));
+			Backend.Dispose();
+			Assert.Contains("PAGE WelcomePage", Start() + Do("show"));
 		}
 
 		[Fact]

@@ -14,6 +14,9 @@ namespace RenneRio.Tests
 			Assert.Contains("[PasswordEntry] Entry", shown);
 			Assert.Contains("Button: Login", shown);
 			Assert.Contains("Forgot Password?", shown);
+
+			Backend.Dispose();
+			Assert.DoesNotContain("CRASH", Start() + Do("show"));
 		}
 
 		[Fact]

@@ -14,8 +14,8 @@ namespace RenneRio.Helpers
 	public class ServiceHelper
 	{
 		/// <summary>
-		/// Posts JSON to the master API. On any failure, including a non-200 status, it rethrows
-		/// unless the app works offline, in which case it returns an empty string.
+		/// Posts JSON to the master API. A non-200 status throws. When the server cannot be reached it
+		/// rethrows unless the app works offline, in which case it returns an empty string.
 		/// </summary>
 		public static async Task<string> CmosMasterHttpPost(string url, string json)
 		{
@@ -34,12 +34,12 @@ namespace RenneRio.Helpers
 				}
 				else
 				{
-					// Any status other than 200 is treated as a failure so the offline rule below
-					// applies to it.
+					// Any status other than 200 is the server's refusal, so the offline rule below
+					// does not apply to it.
 					throw new Exception();
 				}
 			}
-			catch (Exception )
+			catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
 			{
 				if (Settings.WorksOffline == false)
 				{

@@ -18,6 +18,9 @@ namespace RenneRio.Services
         public Helpers.TranslateExtension translate { get; set; } = new Helpers.TranslateExtension();
 
         public async Task<bool> LoginAsync(string familyCode,string password) {
+            // Stays false when the server refused the sign-in or its answer is no login, so that no
+            // offline sign-in follows.
+            bool notRefused = false;
             try
             {
                 LoginRequest model = new LoginRequest
@@ -30,6 +33,7 @@ namespace RenneRio.Services
                 string resstr = await Helpers.ServiceHelper.CmosMasterHttpPost("Login", JsonConvert.SerializeObject(model));
 
                 MasterLoginResponse jwtDynamic = Newtonsoft.Json.JsonConvert.DeserializeObject<MasterLoginResponse>(resstr);
+                notRefused = jwtDynamic != null || resstr == string.Empty;
 
                 if (!string.IsNullOrEmpty(resstr))
                 {
@@ -163,7 +167,7 @@ namespace RenneRio.Services
                     await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(translate.ValueFromAppResource("Error"), translate.ValueFromAppResource("MessageInternetError"), translate.ValueFromAppResource("OK"));
                     return false;
                 }
-                if (Helpers.Settings.WorksOffline && !string.IsNullOrEmpty(Helpers.Settings.FamilyCode))
+                if (Helpers.Settings.WorksOffline && !string.IsNullOrEmpty(Helpers.Settings.FamilyCode) && notRefused)
                 {
                     return true;
                 }

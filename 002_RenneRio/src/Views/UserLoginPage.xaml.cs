@@ -72,12 +72,16 @@ namespace RenneRio.Views
 			{
 				string liveAppStatus = await ServiceHelper.CmosMasterHttpGet("GetLiveAppStatus");
 				Settings.LiveAppStatus = liveAppStatus;
-				if (liveAppStatus == "maintenance")
+				// The alert and the bound IsDemo are the UI's, so they run on the main thread.
+				await Device.InvokeOnMainThreadAsync(async () =>
 				{
-					await DisplayAlert(translate.ValueFromAppResource("Warning"), translate.ValueFromAppResource("MessageMaintenance"), translate.ValueFromAppResource("OK"));
-					System.Environment.Exit(0);
-				}
-				IsDemo = Settings.LiveAppStatus == "demo" && Device.RuntimePlatform == "iOS";
+					if (liveAppStatus == "maintenance")
+					{
+						await DisplayAlert(translate.ValueFromAppResource("Warning"), translate.ValueFromAppResource("MessageMaintenance"), translate.ValueFromAppResource("OK"));
+						System.Environment.Exit(0);
+					}
+					IsDemo = Settings.LiveAppStatus == "demo" && Device.RuntimePlatform == "iOS";
+				});
 			});
 			// This must come after InitializeComponent, because the named entries are null before
 			// it. It overrides the transparent background set in XAML.
@@ -114,25 +118,32 @@ namespace RenneRio.Views
 			string liveVersion = "0";
 			if (CrossConnectivity.Current.IsConnected)
 			{
-				if (Device.RuntimePlatform == "iOS")
+				try
 				{
+					if (Device.RuntimePlatform == "iOS")
+					{
 
 
-					liveVersion = await ServiceHelper.CmosMasterHttpGet("version/iOS");
+						liveVersion = await ServiceHelper.CmosMasterHttpGet("version/iOS");
+					}
+					if (Device.RuntimePlatform == "Android")
+					{
+
+						liveVersion = await ServiceHelper.CmosMasterHttpGet("version/android");
+
+					}
 				}
-				if (Device.RuntimePlatform == "Android")
+				catch (Exception)
 				{
-
-					liveVersion = await ServiceHelper.CmosMasterHttpGet("version/android");
-
+					// The store version could not be read: liveVersion stays "0", so no prompt appears.
 				}
 
 
 				var currentVersion = DependencyService.Get<Common.IAppVersion>().GetVersion();
 				// Versions compare as decimal numbers, so "1.10" equals "1.1" and "2.1" is greater
-				// than "1.95". A non-numeric string throws. On other platforms liveVersion stays
-				// "0", so no prompt appears.
-				decimal liveVersionDec = decimal.Parse(liveVersion, CultureInfo.InvariantCulture);
+				// than "1.95". A non-numeric string, such as the empty one given while working
+				// offline, counts as 0. On other platforms liveVersion stays "0", so no prompt appears.
+				decimal.TryParse(liveVersion, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal liveVersionDec);
 				decimal localVersionDec = decimal.Parse(currentVersion, CultureInfo.InvariantCulture);
 
 				if (liveVersionDec > localVersionDec)
