@@ -19,6 +19,9 @@ namespace RenneRio.Tests
 
 			SignIn("100003", "4321");
 			Assert.Contains("PAGE WelcomePage", Do("show"));
+
+			Do("tap Sign out", "tap Register", "type Entry#1 Can", "type Entry#2 Veli", "type Entry#3 5555", "offline on", "tap Record");
+			Assert.Contains("ALERT Error: There is no internet connection!", Do("answer Ok"));
 		}
 
 		[Fact]
@@ -58,6 +61,7 @@ namespace RenneRio.Tests
 			Assert.Contains("ALERT Warning: Mail field cannot be empty", Do("tap Submit Verification  Code"));
 			Assert.Contains("ALERT Warning: Incorrect Format Mail", Do("answer", "type Entry#1 ayse@example", "tap Submit Verification  Code"));
 			Assert.Contains("No household has this e-mail address.", Do("answer", "type Entry#1 nobody@example.com", "tap Submit Verification  Code"));
+			Assert.Contains("No household has this e-mail address.", Do("answer", "type Entry#1 nobody@example.info", "tap Submit Verification  Code"));
 			Do("answer", "type Entry#1 ayse@example.com", "tap Submit Verification  Code");
 			Assert.Contains("ALERT Warning: Password should have at least", Do("type Entry#2 000000", "type Entry#3 12", "type Entry#4 12", "tap Change Password"));
 			Assert.Contains("ALERT Warning: Passwords do not match", Do("answer", "type Entry#3 2468", "type Entry#4 2469", "tap Change Password"));

@@ -54,6 +54,9 @@ namespace RenneRio.Views
 
         private async void Btn_Accept_Clicked(object sender, EventArgs e)
         {
+            // A tap while one is in flight leaves before the finally, so the busy flag stays set.
+            if (IsBusy)
+                return;
             try
             {
                 // IsBusy stops a second tap from sending the agreement twice while one is in

@@ -143,8 +143,8 @@ namespace RenneRio.Views
                     //businessrule: internete erişim yoksa ve daha önce hiç online olmadıysa hata fırlat.
                     else
                     {
-                        // Nothing here catches this; only the finally runs before it leaves the
-                        // handler.
+                        // The catch below shows the no-connection error; the user stays on this
+                        // page.
                         throw new ArgumentException();
                     }
 
@@ -162,6 +162,10 @@ namespace RenneRio.Views
                     }
 
                 }
+            }
+            catch (ArgumentException)
+            {
+                await DisplayAlert(translate.ValueFromAppResource("Error"), translate.ValueFromAppResource("MessageInternetError"), translate.ValueFromAppResource("OK"));
             }
             finally
             {

@@ -75,7 +75,7 @@ namespace RenneRio.Views
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(translate.ValueFromAppResource("Warning"), translate.ValueFromAppResource("MailAddressCannotBeEmpty"), translate.ValueFromAppResource("OK"));
                 return;
             }
-            Regex regex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+            Regex regex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
             Match match = regex.Match(Email);
             if (!match.Success)
             {
@@ -127,7 +127,7 @@ namespace RenneRio.Views
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(translate.ValueFromAppResource("Warning"), translate.ValueFromAppResource("MailAddressCannotBeEmpty"), translate.ValueFromAppResource("OK"));
                 return;
             }
-            Regex regex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+            Regex regex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
             Match match = regex.Match(Email);
             if (!match.Success)
             {
