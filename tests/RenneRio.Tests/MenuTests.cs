@@ -94,6 +94,11 @@ namespace RenneRio.Tests
 			Assert.Contains("OPEN https://gifts.panel.example/catalogue?family=100001", Do("tap giftbox.png"));
 
 			Assert.Contains("[list] #2: Elif Yılmaz", Do("pick tabs 1", "show"));
+
+			lock (Backend.State) Backend.State.ByFamily("100001").Scores.Remove("Late entries / Geç girişler");
+			Assert.Contains("Label: Deducted points\nLabel: 0", Do("pick tabs 0", "show"));
+			lock (Backend.State) Backend.State.ByFamily("100001").Scores = null;
+			Assert.DoesNotContain("CRASH", Do("pick tabs 1", "pick tabs 0"));
 		}
 	}
 }

@@ -125,6 +125,10 @@ namespace RenneRio.Views
                     Scores = JsonConvert.DeserializeObject<Dictionary<string, int>>(result);
                 }
             }
+            catch (Exception)
+            {
+                // A failed request or an unreadable answer leaves the previous Scores in place.
+            }
             finally
             {
                 // This is in finally so a failed request or parse still clears the flag, and later

@@ -221,6 +221,7 @@ namespace RenneRio.Views
 					// Reset before summing, because OnAppearing runs again each time the page is
 					// shown. The sum includes negatives: {A:10, B:5, C:-3} gives 12.
 					TotalScore = 0;
+					NegativeScore = 0;
 					IsListVisible = true;
 					IsEmptyList = false;
 
@@ -229,8 +230,8 @@ namespace RenneRio.Views
 						TotalScore = TotalScore + score.Value;
 					}
 
-					// Only the first negative entry is shown. When there is none, NegativeScore is
-					// left as it was.
+					// Only the first negative entry is shown. When there is none, NegativeScore
+					// stays 0.
 					if (Scores.Any(p => p.Value < 0))
 					{
 						var negativePoint = Scores.FirstOrDefault(p => p.Value < 0);
@@ -250,6 +251,13 @@ namespace RenneRio.Views
 					IsListVisible = false;
 					IsEmptyList = true;
 				}
+			}
+			catch (Exception)
+			{
+				// A failed request or an unreadable answer is treated like an empty response; the
+				// next appearance loads again.
+				IsListVisible = false;
+				IsEmptyList = true;
 			}
 			finally
 			{
