@@ -59,7 +59,13 @@ namespace RenneRio.Tests
 		[Fact]
 		public void ComplaintIsSentForTheChosenPerson()
 		{
-			var shown = Do("pick navigationDrawerList 3", "pick PersonSelector 1", "type editor The bread was stale.", "tap Send");
+			var household = Backend.State.ByFamily("100001");
+			var mehmet = household.Person("10000102");
+			lock (Backend.State) household.Persons.Remove(mehmet);
+			Assert.Contains("ALERT Warning: The record could not be saved.", Do("pick navigationDrawerList 3", "pick PersonSelector 1", "type editor The bread was stale.", "tap Send"));
+			lock (Backend.State) household.Persons.Insert(1, mehmet);
+
+			var shown = Do("answer", "tap Send");
 
 			Assert.Contains("ALERT Information: Your message was sent.", shown);
 			var message = Backend.State.Messages.Single();

@@ -24,6 +24,7 @@ namespace RenneRio.Views
         public string messagePage_warningMessage => Instance.GetValue("messagePage_warningMessage") ?? "";
         public string messagePage_messageErrorLength => Instance.GetValue("messagePage_messageErrorLength") ?? "";
         public string messagePage_messageSuccess => Instance.GetValue("messagePage_messageSuccess") ?? "";
+        public string surveySummaryPage_consumptionFail => Instance.GetValue("surveySummaryPage_consumptionFail") ?? "";
         public string ok => Instance.GetValue("ok") ?? "";
         public string warning => Instance.GetValue("warning") ?? "";
         public string information => Instance.GetValue("information") ?? "";
@@ -104,9 +105,15 @@ namespace RenneRio.Views
                 if (isSent)
                 {
                     await DisplayAlert(information, messagePage_messageSuccess, ok);
-                    // The page is left only when isSent is true; on false the button stays
-                    // disabled and the user stays here.
+                    // The page is left only when isSent is true; on false the buttons are
+                    // enabled again and the user stays here.
                     App.Current.MainPage = new NavigationPage(new MainPage());
+                }
+                else
+                {
+                    await DisplayAlert(warning, surveySummaryPage_consumptionFail, ok);
+                    sendMessageiOS.IsEnabled = true;
+                    sendMessageAndroid.IsEnabled = true;
                 }
                 this.IsBusy = false;
             }
