@@ -29,6 +29,7 @@ namespace RenneRio.Views.Shared
         public string ramadanAnswerPage_picker_choose { get => LanguageManager.Instance.GetValue("ramadanAnswerPage_picker_choose") ?? ""; }
         public string productSelection_button_save { get => LanguageManager.Instance.GetValue("productSelection_button_save") ?? ""; }
         public string productSelection_alert_error { get => LanguageManager.Instance.GetValue("productSelection_alert_error") ?? ""; }
+        public string surveySummaryPage_consumptionFail { get => LanguageManager.Instance.GetValue("surveySummaryPage_consumptionFail") ?? ""; }
         public string error { get => LanguageManager.Instance.GetValue("error") ?? ""; }
         public string ok { get => LanguageManager.Instance.GetValue("ok") ?? ""; }
         public string yes { get => LanguageManager.Instance.GetValue("yes") ?? ""; }
@@ -142,6 +143,8 @@ namespace RenneRio.Views.Shared
             if (Questions.Any(q => q.AnswerCode.Value == null))
             {
                 await DisplayAlert(error, productSelection_alert_error, ok);
+                // Cleared after the alert, which lets the busy flag posted above be set first.
+                IsBusy = false;
                 return;
             }
 
@@ -159,7 +162,20 @@ namespace RenneRio.Views.Shared
             // Count is sent alongside the list and always equals the number of answers in it.
             req.Count = answers.Count();
             req.RamadanAnswers = answers;
-            string resstr = await ServiceHelper.CmosHttpPost("Ramadan", JsonConvert.SerializeObject(req));
+            try
+            {
+                string resstr = await ServiceHelper.CmosHttpPost("Ramadan", JsonConvert.SerializeObject(req));
+                // Only an answer of true means the answers were stored; otherwise the user stays
+                // here and can save again.
+                if (!JsonConvert.DeserializeObject<bool>(resstr))
+                    throw new Exception();
+            }
+            catch (Exception)
+            {
+                await DisplayAlert(error, surveySummaryPage_consumptionFail, ok);
+                IsBusy = false;
+                return;
+            }
 
             GoSurveyWeek();
         }
