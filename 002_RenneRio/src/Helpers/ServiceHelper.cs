@@ -21,12 +21,12 @@ namespace RenneRio.Helpers
 		{
 			try
 			{
-				var client = new HttpClient();
+				using var client = new HttpClient();
 				client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue
 					("Bearer", Settings.AccessToken);
-				var content = new StringContent(json);
+				using var content = new StringContent(json);
 				content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-				var response = await client.PostAsync(Constants.MasterApiAddress + url, content);
+				using var response = await client.PostAsync(Constants.MasterApiAddress + url, content);
 				if (response.StatusCode == System.Net.HttpStatusCode.OK)
 				{
 					var resstr = await response.Content.ReadAsStringAsync();
@@ -57,11 +57,11 @@ namespace RenneRio.Helpers
 		{
 			try
 			{
-				var client = new HttpClient();
+				using var client = new HttpClient();
 				client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue
-					("Bearer", Settings.AccessToken); var content = new StringContent(json);
+					("Bearer", Settings.AccessToken); using var content = new StringContent(json);
 				content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-				var response = await client.PostAsync(Constants.BaseApiAddress + url, content);
+				using var response = await client.PostAsync(Constants.BaseApiAddress + url, content);
 				if (response.StatusCode == System.Net.HttpStatusCode.OK)
 				{
 					var resstr = await response.Content.ReadAsStringAsync();
@@ -95,7 +95,7 @@ namespace RenneRio.Helpers
 		{
 			try
 			{
-				var client = new HttpClient();
+				using var client = new HttpClient();
 
 				var json = await client.GetStringAsync(Constants.MasterApiAddress + url);
 				return json;
@@ -120,7 +120,7 @@ namespace RenneRio.Helpers
 		{
 			try
 			{
-				var client = new HttpClient();
+				using var client = new HttpClient();
 				client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue
 					("Bearer", Settings.AccessToken);
 				var json = await client.GetStringAsync(Constants.BaseApiAddress + url);
@@ -150,11 +150,11 @@ namespace RenneRio.Helpers
 			string json = null;
 			try
 			{
-				var client = new HttpClient();
+				using var client = new HttpClient();
 				client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue
 					("Bearer", Settings.AccessToken);
 
-				var response = await client.GetAsync(Constants.BaseApiAddress + url);
+				using var response = await client.GetAsync(Constants.BaseApiAddress + url);
 				if (response.StatusCode != System.Net.HttpStatusCode.NotFound)
 				{
 					Debug.Write(json);
@@ -186,7 +186,8 @@ namespace RenneRio.Helpers
 		{
 			try
 			{
-				MultipartFormDataContent content = new MultipartFormDataContent();
+				// Disposing the content also disposes its parts and the media streams they opened.
+				using MultipartFormDataContent content = new MultipartFormDataContent();
 
 
 				if (_mediaFileList != null)
@@ -206,14 +207,14 @@ namespace RenneRio.Helpers
 					}
 				}
 
-				var httpClient = new HttpClient();
+				using var httpClient = new HttpClient();
 
 				httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue
 					("Bearer", Settings.AccessToken);
 
 
 				string uploadServiceBaseAddress = Constants.BaseApiAddress + url;
-				var httpResponseMessage = await httpClient.PostAsync(uploadServiceBaseAddress, content);
+				using var httpResponseMessage = await httpClient.PostAsync(uploadServiceBaseAddress, content);
 
 				string res = await httpResponseMessage.Content.ReadAsStringAsync();
 

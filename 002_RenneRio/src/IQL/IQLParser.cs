@@ -86,7 +86,7 @@ namespace RenneRio.IQL
                                 switch (objectType)
                                 {
                                     case "Q":
-                                        sq = item.RootSqList.FirstOrDefault(sq => sq.Id == val);
+                                        sq = item.RootSqList.FirstOrDefault(q => q.Id == val);
                                         break;
                                 }
                                 if (sq == null)
