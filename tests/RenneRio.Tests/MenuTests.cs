@@ -59,7 +59,13 @@ namespace RenneRio.Tests
 		[Fact]
 		public void ComplaintIsSentForTheChosenPerson()
 		{
-			var shown = Do("pick navigationDrawerList 3", "pick PersonSelector 1", "type editor The bread was stale.", "tap Send");
+			var household = Backend.State.ByFamily("100001");
+			var mehmet = household.Person("10000102");
+			lock (Backend.State) household.Persons.Remove(mehmet);
+			Assert.Contains("ALERT Warning: The record could not be saved.", Do("pick navigationDrawerList 3", "pick PersonSelector 1", "type editor The bread was stale.", "tap Send"));
+			lock (Backend.State) household.Persons.Insert(1, mehmet);
+
+			var shown = Do("answer", "tap Send");
 
 			Assert.Contains("ALERT Information: Your message was sent.", shown);
 			var message = Backend.State.Messages.Single();
@@ -94,6 +100,11 @@ namespace RenneRio.Tests
 			Assert.Contains("OPEN https://gifts.panel.example/catalogue?family=100001", Do("tap giftbox.png"));
 
 			Assert.Contains("[list] #2: Elif Yılmaz", Do("pick tabs 1", "show"));
+
+			lock (Backend.State) Backend.State.ByFamily("100001").Scores.Remove("Late entries / Geç girişler");
+			Assert.Contains("Label: Deducted points\nLabel: 0", Do("pick tabs 0", "show"));
+			lock (Backend.State) Backend.State.ByFamily("100001").Scores = null;
+			Assert.DoesNotContain("CRASH", Do("pick tabs 1", "pick tabs 0"));
 		}
 	}
 }
