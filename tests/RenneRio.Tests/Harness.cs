@@ -50,10 +50,10 @@ namespace RenneRio.Tests
 		}
 
 		/// <summary>Starts the app (again, keeping the phone's saved data), online or not; returns what it showed.</summary>
-		protected string Start(string os = "Android", bool offline = false)
+		protected string Start(string os = "Android", bool offline = false, string master = null)
 		{
 			Phone?.Dispose();
-			Phone = Program.CreatePhone(Backend.Master, os, DataFolder, TextWriter.Null);
+			Phone = Program.CreatePhone(master ?? Backend.Master, os, DataFolder, TextWriter.Null);
 			StandIns.Phone.IsConnected = !offline;
 			return string.Join("\n", Phone.Start());
 		}

@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Xunit;
 
 namespace RenneRio.Tests
@@ -74,6 +76,10 @@ namespace RenneRio.Tests
 
 			lock (Backend.State) Backend.State.ByFamily("100001").Pin = "4321";
 			Assert.Contains("ALERT Error: Unsucessfull", Start() + Do("show"));
+			using var empty = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0" });
+			empty.MapPost("/master/Login", () => Results.Ok());
+			empty.StartAsync().Wait();
+			Assert.Contains("ALERT Error: Unsucessfull", Start(master: empty.Urls.First() + "/master/") + Do("show"));
 			Backend.Dispose();
 			Assert.Contains("PAGE WelcomePage", Start() + Do("show"));
 		}

@@ -15,18 +15,18 @@ namespace RenneRio.Helpers
 	{
 		/// <summary>
 		/// Posts JSON to the master API. A non-200 status throws. When the server cannot be reached it
-		/// rethrows unless the app works offline, in which case it returns an empty string.
+		/// rethrows unless the app works offline, in which case it returns null.
 		/// </summary>
 		public static async Task<string> CmosMasterHttpPost(string url, string json)
 		{
 			try
 			{
-				using var client = new HttpClient();
+				var client = new HttpClient();
 				client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue
 					("Bearer", Settings.AccessToken);
-				using var content = new StringContent(json);
+				var content = new StringContent(json);
 				content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-				using var response = await client.PostAsync(Constants.MasterApiAddress + url, content);
+				var response = await client.PostAsync(Constants.MasterApiAddress + url, content);
 				if (response.StatusCode == System.Net.HttpStatusCode.OK)
 				{
 					var resstr = await response.Content.ReadAsStringAsync();
@@ -47,7 +47,7 @@ namespace RenneRio.Helpers
 					throw;
 				}
 			}
-			return string.Empty;
+			return null;
 		}
 		/// <summary>
 		/// Same as CmosMasterHttpPost but against the base API, and an ArgumentOutOfRangeException
@@ -57,11 +57,11 @@ namespace RenneRio.Helpers
 		{
 			try
 			{
-				using var client = new HttpClient();
+				var client = new HttpClient();
 				client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue
-					("Bearer", Settings.AccessToken); using var content = new StringContent(json);
+					("Bearer", Settings.AccessToken); var content = new StringContent(json);
 				content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-				using var response = await client.PostAsync(Constants.BaseApiAddress + url, content);
+				var response = await client.PostAsync(Constants.BaseApiAddress + url, content);
 				if (response.StatusCode == System.Net.HttpStatusCode.OK)
 				{
 					var resstr = await response.Content.ReadAsStringAsync();
@@ -95,7 +95,7 @@ namespace RenneRio.Helpers
 		{
 			try
 			{
-				using var client = new HttpClient();
+				var client = new HttpClient();
 
 				var json = await client.GetStringAsync(Constants.MasterApiAddress + url);
 				return json;
@@ -120,7 +120,7 @@ namespace RenneRio.Helpers
 		{
 			try
 			{
-				using var client = new HttpClient();
+				var client = new HttpClient();
 				client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue
 					("Bearer", Settings.AccessToken);
 				var json = await client.GetStringAsync(Constants.BaseApiAddress + url);
@@ -150,11 +150,11 @@ namespace RenneRio.Helpers
 			string json = null;
 			try
 			{
-				using var client = new HttpClient();
+				var client = new HttpClient();
 				client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue
 					("Bearer", Settings.AccessToken);
 
-				using var response = await client.GetAsync(Constants.BaseApiAddress + url);
+				var response = await client.GetAsync(Constants.BaseApiAddress + url);
 				if (response.StatusCode != System.Net.HttpStatusCode.NotFound)
 				{
 					Debug.Write(json);
@@ -186,8 +186,7 @@ namespace RenneRio.Helpers
 		{
 			try
 			{
-				// Disposing the content also disposes its parts and the media streams they opened.
-				using MultipartFormDataContent content = new MultipartFormDataContent();
+				MultipartFormDataContent content = new MultipartFormDataContent();
 
 
 				if (_mediaFileList != null)
@@ -207,14 +206,14 @@ namespace RenneRio.Helpers
 					}
 				}
 
-				using var httpClient = new HttpClient();
+				var httpClient = new HttpClient();
 
 				httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue
 					("Bearer", Settings.AccessToken);
 
 
 				string uploadServiceBaseAddress = Constants.BaseApiAddress + url;
-				using var httpResponseMessage = await httpClient.PostAsync(uploadServiceBaseAddress, content);
+				var httpResponseMessage = await httpClient.PostAsync(uploadServiceBaseAddress, content);
 
 				string res = await httpResponseMessage.Content.ReadAsStringAsync();
 

@@ -32,8 +32,9 @@ namespace RenneRio.Services
 
                 string resstr = await Helpers.ServiceHelper.CmosMasterHttpPost("Login", JsonConvert.SerializeObject(model));
 
-                MasterLoginResponse jwtDynamic = Newtonsoft.Json.JsonConvert.DeserializeObject<MasterLoginResponse>(resstr);
-                notRefused = jwtDynamic != null || resstr == string.Empty;
+                // null: the server could not be reached and the household works offline.
+                MasterLoginResponse jwtDynamic = Newtonsoft.Json.JsonConvert.DeserializeObject<MasterLoginResponse>(resstr ?? string.Empty);
+                notRefused = jwtDynamic != null || resstr == null;
 
                 if (!string.IsNullOrEmpty(resstr))
                 {
