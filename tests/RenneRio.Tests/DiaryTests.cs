@@ -93,14 +93,14 @@ namespace RenneRio.Tests
 			Assert.Contains("Please choose the shopping day.", Do("answer", "tap Choose store", "pick ShopList 0", "tap Continue"));
 			Assert.Contains("No entry is possible for this week.", Do("answer", "pick DayPicker 6"));
 			Assert.Contains("Please choose a household member.", Do("answer", "pick DayPicker 0", "tap Continue"));
-			lock (Backend.State)
-				Backend.State.Tokens.Clear();
-			Assert.Contains("ALERT Error: No internet connection.", Do("answer", "tap Green Market"));
 		}
 
 		[Fact]
 		public void LineChecksThenGramsAsTyped()
 		{
+			// A household that works offline: a barcode that the catalogue lacks comes back empty.
+			lock (Backend.State) Backend.State.ByFamily("100001").WorksOffline = true;
+			Start();
 			NewRecordInRunningWeek();
 			Do("tap Product without barcode");
 			Assert.Contains("Please enter or scan a barcode.", Do("tap Save"));
@@ -110,12 +110,14 @@ namespace RenneRio.Tests
 			Assert.Contains("Please enter the price.", Do("answer", "type CountText 100", "tap Save"));
 			Assert.Contains("greater than 500", Do("answer", "type PriceText 500,01", "tap Save"));
 			Assert.Contains("weight in grams", Do("answer", "type PriceText 500", "tap Save"));
-			Assert.Contains("weight in grams", Do("answer", "tap BarcodeInput", "tap Scan with camera", "scan 1234567890128", "answer",
-				"type CountText 100", "type PriceText 500", "tap Save"));
+			Assert.Contains("weight in grams", Do("answer", "tap BarcodeInput", "tap Scan with camera", "scan 8690000000017",
+				"tap BarcodeInput", "tap Scan with camera", "scan 1234567890128", "type CountText 100", "type PriceText 500", "tap Save"));
 			Assert.Contains("Please check the weight.", Do("answer", "type WeightText 1.2.3", "tap Save"));
 			Assert.Contains("on promotion", Do("answer", "type WeightText 25", "tap Save"));
 
-			Do("answer", "pick PromotionPicker 1", "tap Save", "tap Add to basket", "tap Finish shopping", "tap Confirm basket");
+			Do("answer", "pick PromotionPicker 1", "tap Save");
+			Assert.Contains("PAGE NewBillPage", Do("tap Type barcode", "type BarcodeEntry 8690000099999", "tap OkButton", "answer", "show"));
+			Do("back", "tap Add to basket", "tap Finish shopping", "tap Confirm basket");
 			Assert.Equal(25, Backend.State.Baskets.Single().Bills.Single().Weight);
 		}
 

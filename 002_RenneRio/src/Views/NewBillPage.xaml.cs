@@ -279,8 +279,9 @@ namespace RenneRio.Views
                     {
                         IsBusy = true;
                         // The barcode is sent as a path segment. A null result keeps the barcode
-                        // and leaves the name to be typed by hand. Any failure, such as network or
-                        // JSON, falls through to manual entry in the catch.
+                        // and leaves the name and the weight to be typed by hand: the weight row is
+                        // shown and an earlier product's code is dropped. Any failure, such as
+                        // network or JSON, falls through to manual entry in the catch.
                         product = JsonConvert.DeserializeObject<Product>(await ServiceHelper.CmosHttpGet("Products/" + e));
                         if(product != null)
                         {
@@ -295,13 +296,18 @@ namespace RenneRio.Views
                         else
                         {
                             NewBill.Barkod = e;
+                            NewBill.ProductCode = null;
+                            NewBill.IsPackagedGoods = false;
+                            NewBill.WeightDisplayHeight = 50;
                         }
                     }
                     catch(Exception)
                     {
-                        // On a failed lookup the item is treated as not packaged. The weight row
-                        // is shown at 50 and focus moves to the product name for manual entry.
+                        // On a failed lookup the item is treated as not packaged, without the code
+                        // of an earlier product. The weight row is shown at 50 and focus moves to
+                        // the product name for manual entry.
                         NewBill.Barkod = e;
+                        NewBill.ProductCode = null;
                         NewBill.IsPackagedGoods = false;
                         NewBill.WeightDisplayHeight = 50;
                         await DisplayAlert(error, newBillPage_manualBarcodeMessage, ok);

@@ -92,8 +92,9 @@ namespace RenneRio.Views.Diary
         {
             base.OnDisappearing();
             BarcodeConnector.Instance.BarcodeResult -= BarcodePage_BarcodeResult;
-            // Under NewBillPage the page still takes its "AddFastItem"; once popped it takes none.
-            if (!Navigation.NavigationStack.Contains(this))
+            // Under the NewBillPage it opened the page still takes its "AddFastItem"; popped, or
+            // under any other page that may close it from beneath, it takes none until it appears.
+            if (!(Navigation.NavigationStack.LastOrDefault() is NewBillPage))
                 MessagingCenter.Unsubscribe<NewBillPage, Bill>(this, "AddFastItem");
         }
 
@@ -267,8 +268,8 @@ namespace RenneRio.Views.Diary
                     IsBusy = true;
                     var str = await ServiceHelper.CmosHttpGet("Products/" + result.Text);
                     // An unknown code (404) throws, and the catch hands it to the scan path, which
-                    // opens NewBillPage for a manual line. An empty string deserializes to null,
-                    // which adds nothing.
+                    // opens NewBillPage for a manual line. An empty string (a household that works
+                    // offline) deserializes to null and goes to the scan path as well.
                     Product = JsonConvert.DeserializeObject<Product>(str);
                     if (Product != null)
                     {
@@ -280,6 +281,8 @@ namespace RenneRio.Views.Diary
                         tempBill.IsPackaged = true;
                         BillsList.Add(tempBill);
                     }
+                    else
+                        BarcodePage_BarcodeResult(this, result.Text);
                 }
                 catch (Exception)
                 {
