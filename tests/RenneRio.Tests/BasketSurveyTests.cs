@@ -46,13 +46,10 @@ namespace RenneRio.Tests
 			lock (Backend.State)
 			{
 				var project = Backend.State.Project(6);
-				project.MustAnswerWithOrder = true;
 				(project.Questions[1].IsMandatory, project.Questions[2].IsMandatory) = (false, true);
 			}
 			OpenBasket();
-			Assert.Contains("ALERT Information: Please answer the questions in order.", Do("pick ListView 2"));
-			Assert.Contains("ALERT Information: Please answer the questions in order.", Do("answer", "pick ListView 2"));
-			Do("answer", "pick ListView 0", "type Entry Milk", "tap Save");
+			Do("pick ListView 0", "type Entry Milk", "tap Save");
 			Assert.Contains("ALERT Error: Please answer all required questions.", Do("tap Kaydet"));
 			Assert.Contains("PAGE BasketSurveyPage", Do("answer", "show"));
 

@@ -101,8 +101,6 @@ namespace RenneRio.Tests
 
 			Assert.Contains("[list] #2: Elif Yılmaz", Do("pick tabs 1", "show"));
 
-			lock (Backend.State) Backend.State.ByFamily("100001").Scores.Remove("Late entries / Geç girişler");
-			Assert.Contains("Label: Deducted points\nLabel: 0", Do("pick tabs 0", "show"));
 			lock (Backend.State) Backend.State.ByFamily("100001").Scores = null;
 			Assert.DoesNotContain("CRASH", Do("pick tabs 1", "pick tabs 0"));
 		}

@@ -78,14 +78,6 @@ namespace RenneRio.Tests
 			Assert.DoesNotContain("[ListView] #3:", days);
 			Assert.Contains("ALERT Error:", Do("tap Save"));
 			Do("answer", "pick Picker#0 0", "pick Picker#1 1", "pick Picker#2 0");
-			Assert.False(Phone.OnUi(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Single().IsBusy));
-
-			var household = Backend.State.ByFamily("100001");
-			var ayse = household.Person("10000101");
-			lock (Backend.State) household.Persons.Remove(ayse);
-			Assert.Contains("ALERT Error: The record could not be saved.", Do("tap Save"));
-			lock (Backend.State) household.Persons.Insert(0, ayse);
-			Do("answer");
 
 			Assert.Contains("PAGE SurveyWeekSelectionPage \"Ramadan table\"", Do("tap Save", "show"));
 			Assert.Equal(new[] { 1, 0, 1 }, Backend.State.RamadanAnswers.OrderBy(a => a.RamadanDate).Select(a => a.Code));

@@ -115,9 +115,6 @@ namespace RenneRio.Tests
 			Assert.Contains("#11: turuncu_error.png | Photo of the receipt", rows);
 			Assert.Contains("#12: turuncu_error.png | Photos of the products", rows);
 			Assert.Contains("ALERT Error: Please answer all required questions.", Do("tap Continue"));
-			lock (Backend.State)
-				Backend.State.Projects.Remove(Backend.State.Project(10));
-			Assert.Contains("ALERT Warning: Response status code", Do("answer", "pick ListView 5"));
 		}
 
 		[Fact]

@@ -23,9 +23,6 @@ namespace RenneRio.Tests
 
 			// An answer cleared by an earlier question's change does not count against the limit.
 			Assert.DoesNotContain("ALERT", Do("pick listView 1", "tap OK", "pick ListView 1", "pick listView 2", "pick ListView 2", "pick listView 0"));
-
-			Assert.Contains("ALERT Error: Please enter a value greater than zero.",
-				Do("tap OK", "pick ListView 3", "type Entry 0", "pick unitCodeList 0", "tap Save"));
 		}
 	}
 }

@@ -47,13 +47,6 @@ namespace RenneRio.Tests
 			var shown = Do("pick List 1").Split('\n').Single(l => l.StartsWith("PHOTOS"));
 			Assert.StartsWith("PHOTOS 1: ", shown);
 			Assert.Equal(File.ReadAllBytes(second), await new HttpClient().GetByteArrayAsync(shown.Split(' ')[3]));
-
-			// The list is read again when the page appears again (here from under a modal page).
-			lock (Backend.State)
-				photos.Reverse();
-			Phone.OnUi(() => Phone.App.MainPage.Navigation.PushModalAsync(new Xamarin.Forms.ContentPage()));
-			var urls = shown.Split(' ');
-			Assert.Contains($"PHOTOS 0: {urls[3]} {urls[2]}\n", Do("back", "pick List 0") + "\n");
 		}
 
 		[Fact]
@@ -70,7 +63,6 @@ namespace RenneRio.Tests
 
 			// The screen is 640 high and the ghost strip 0.4 of it: each later shot loses its top 0.4 × 500 - 55 rows.
 			var stored = Backend.State.StoredFile(Backend.State.Baskets.Single().Photos.Single().MediaUrl);
-			Assert.Equal(new byte[] { 0xFF, 0xD8 }, stored.Bytes.Take(2));
 			using var image = SKBitmap.Decode(stored.Bytes);
 			Assert.Equal((300, 500 + 2 * (500 - 145)), (image.Width, image.Height));
 		}

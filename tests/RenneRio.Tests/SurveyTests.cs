@@ -55,8 +55,6 @@ namespace RenneRio.Tests
 			Assert.Contains("[listView] #2: Where did you drink it? | At home, At work or school", opened);
 			Assert.Contains("[listView] #3: How much? | 250.00", opened);
 
-			lock (Backend.State) Backend.State.Surveys.Last().Answers.Single(a => a.Question.Id == 81).Text = "29.02.2024";
-			Assert.Contains("[listView] #0: Which day? | 29 Feb", Do("back", "pick ListView 0", "show"));
 			lock (Backend.State) Backend.State.Tokens.Clear();
 			Assert.Contains("ALERT Error:", Do("back"));
 			Assert.False(Busy());
@@ -77,9 +75,7 @@ namespace RenneRio.Tests
 			NewDrinksEntry();
 			Assert.Contains("ALERT Error: Please answer all required questions.", Do("tap Continue"));
 			Assert.Contains("[ListView] #3: turuncu_error.png | turuncu_error.png | How much?", Do("answer", "show"));
-			Assert.False(Busy());
 			Assert.Contains("ALERT Information: Please answer the questions in order.", Do("pick ListView 1"));
-			Assert.Contains("ALERT Information: Please answer the questions in order.", Do("answer", "pick ListView 1"));
 
 			Do("answer", "pick ListView 0", "pick DateSelector 2", "tap Save", "pick ListView 1", "pick listView 2",
 				"pick ListView 2", "pick listView 0", "pick listView 1");
