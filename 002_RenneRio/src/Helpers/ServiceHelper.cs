@@ -50,8 +50,9 @@ namespace RenneRio.Helpers
 			return null;
 		}
 		/// <summary>
-		/// Same as CmosMasterHttpPost but against the base API, and an ArgumentOutOfRangeException
-		/// is only logged and yields an empty string.
+		/// Posts JSON to the base API. On any failure, including a non-200 status, it rethrows unless
+		/// the app works offline, in which case it returns an empty string; an
+		/// ArgumentOutOfRangeException is only logged and yields an empty string.
 		/// </summary>
 		public static async Task<string> CmosHttpPost(string url, string json)
 		{
