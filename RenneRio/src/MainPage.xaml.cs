@@ -48,7 +48,7 @@ namespace RenneRio
         {
             InitializeComponent();
             menuList = new List<MasterPageItem>();
-            lbl_userInfo.Text = welcome_label_welcome.ToString();
+            lbl_userInfo.Text = welcome_label_welcome;
             menuList.Add(new MasterPageItem() { Title = mainPage_selectLanguage, Icon = "ayar.png" , MenuType = MenuType.SelectLanguage,IsVisible=Settings.IsLanguage });
             menuList.Add(new MasterPageItem() { Title = mainPage_suggestHouseholds, Icon = "ayar.png", MenuType = MenuType.SuggestHouseholds, IsVisible = Settings.IsSuggestHolds });
             menuList.Add(new MasterPageItem() {Title=mainPage_OnVacation,Icon="ayar.png",MenuType = MenuType.OnVacation, IsVisible = Settings.IsVacation });
@@ -95,7 +95,7 @@ namespace RenneRio
                 // Resetting the selection lets the same entry be tapped twice in a row.
                 page = item.TargetType;
                 ((ListView)sender).SelectedItem = null;
-                temp = item;
+                lastSelectedItem = item;
             }
             else
                 return;
@@ -208,6 +208,6 @@ namespace RenneRio
 
         public Type page { get; set; }
 
-        public MasterPageItem temp { get; set; }
+        public MasterPageItem lastSelectedItem { get; set; }
     }
 }

@@ -29,8 +29,7 @@ namespace RenneRio.Helpers
 				var response = await client.PostAsync(Constants.MasterApiAddress + url, content);
 				if (response.StatusCode == System.Net.HttpStatusCode.OK)
 				{
-					var resstr = await response.Content.ReadAsStringAsync();
-					return resstr;
+					return await response.Content.ReadAsStringAsync();
 				}
 				else
 				{
@@ -65,9 +64,7 @@ namespace RenneRio.Helpers
 				var response = await client.PostAsync(Constants.BaseApiAddress + url, content);
 				if (response.StatusCode == System.Net.HttpStatusCode.OK)
 				{
-					var resstr = await response.Content.ReadAsStringAsync();
-
-					return resstr;
+					return await response.Content.ReadAsStringAsync();
 				}
 				else
 				{
@@ -98,8 +95,7 @@ namespace RenneRio.Helpers
 			{
 				var client = new HttpClient();
 
-				var json = await client.GetStringAsync(Constants.MasterApiAddress + url);
-				return json;
+				return await client.GetStringAsync(Constants.MasterApiAddress + url);
 
 			}
 			catch (Exception )
@@ -213,13 +209,10 @@ namespace RenneRio.Helpers
 					("Bearer", Settings.AccessToken);
 
 
-				string uploadServiceBaseAddress = Constants.BaseApiAddress + url;
-				var httpResponseMessage = await httpClient.PostAsync(uploadServiceBaseAddress, content);
+				string uploadAddress = Constants.BaseApiAddress + url;
+				var httpResponseMessage = await httpClient.PostAsync(uploadAddress, content);
 
-				string res = await httpResponseMessage.Content.ReadAsStringAsync();
-
-
-				return res;
+				return await httpResponseMessage.Content.ReadAsStringAsync();
 			}
 			catch (Exception)
 			{

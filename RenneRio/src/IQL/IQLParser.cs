@@ -65,17 +65,17 @@ namespace RenneRio.IQL
         public static bool EvaluateQuery(string query, SurveyQuestion item)
         {
             var returnValue = true;
-            var promoPattern = @"\$(\w+){(\w+)+(==|!=|>|<|<=|>=)(\d+)}";
+            var pattern = @"\$(\w+){(\w+)+(==|!=|>|<|<=|>=)(\d+)}";
             SurveyQuestion sq = null;
-            for (var matches = Regex.Match(query, promoPattern); matches.Success; matches = matches.NextMatch())
+            for (var match = Regex.Match(query, pattern); match.Success; match = match.NextMatch())
             {
-                if (matches.Groups.Count == 5)
+                if (match.Groups.Count == 5)
                 {
-                    var startingOperator = matches.Groups[1].Value.ToUpperInvariant();
-                    var objectType = matches.Groups[2].Value.ToUpperInvariant();
-                    var condition = matches.Groups[3].Value;
+                    var startingOperator = match.Groups[1].Value.ToUpperInvariant();
+                    var objectType = match.Groups[2].Value.ToUpperInvariant();
+                    var condition = match.Groups[3].Value;
                     // A number too large for int throws OverflowException to the caller.
-                    var val = int.Parse(matches.Groups[4].Value);
+                    var val = int.Parse(match.Groups[4].Value);
                     switch (startingOperator)
                     {
                         case "OBJ":

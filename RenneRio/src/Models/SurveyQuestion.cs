@@ -79,7 +79,7 @@ namespace RenneRio.Models
             // Initializers run in order: Question must come before ShowError, whose setter reads
             // DisplayInRoot. _isAnswered bypasses the guard and raises nothing. Id comes from
             // Question.Id; Files, Parent and Children are not copied.
-            var result = new SurveyQuestion
+            return new SurveyQuestion
             {
                 Answer = new Answer() { Question = this.Question },
                 _isAnswered = false,
@@ -88,8 +88,6 @@ namespace RenneRio.Models
                 ShowError = false,
                 Id = Question.Id
             };
-
-            return result;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -13,17 +13,13 @@ namespace RenneRio.Services
         {
             string resstr = await Helpers.ServiceHelper.CmosHttpGet(string.Format("DailyProjectAnswer/Control?personCode={0}&projectId={1}&weekId={2}", personCode, projectId, weekId));
             // An empty reply (no connection) counts as false.
-            bool result = JsonConvert.DeserializeObject<bool?>(resstr) ?? false;
-
-            return result;
+            return JsonConvert.DeserializeObject<bool?>(resstr) ?? false;
         }
 
         public async Task<DailyProjectAnswerResponse> GetDateData(string personCode, int projectId, int weekId)
         {
             string resstr = await Helpers.ServiceHelper.CmosHttpGet(string.Format("DailyProjectAnswer/DateData?personCode={0}&projectId={1}&weekId={2}", personCode, projectId, weekId));
-            DailyProjectAnswerResponse result = JsonConvert.DeserializeObject<DailyProjectAnswerResponse>(resstr);
-
-            return result;
+            return JsonConvert.DeserializeObject<DailyProjectAnswerResponse>(resstr);
         }
     }
 }

@@ -10,9 +10,7 @@ namespace RenneRio.Services
         public async Task<List<BrivoRia.Models.File>> GetImageAsync(string familyCode, Week week)
         {
             string resstr = await Helpers.ServiceHelper.CmosHttpPost("Basket/Images", JsonConvert.SerializeObject(new { FamilyCode = familyCode, WeekId = week.Id }));
-            List<BrivoRia.Models.File> result = Newtonsoft.Json.JsonConvert.DeserializeObject<List<BrivoRia.Models.File>>(resstr);
-
-            return result;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<List<BrivoRia.Models.File>>(resstr);
         }
     }
 }

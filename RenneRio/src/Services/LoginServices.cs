@@ -33,35 +33,35 @@ namespace RenneRio.Services
                 string resstr = await Helpers.ServiceHelper.CmosMasterHttpPost("Login", JsonConvert.SerializeObject(model));
 
                 // null: the server could not be reached and the household works offline.
-                MasterLoginResponse jwtDynamic = Newtonsoft.Json.JsonConvert.DeserializeObject<MasterLoginResponse>(resstr ?? string.Empty);
-                notRefused = jwtDynamic != null || resstr == null;
+                MasterLoginResponse loginResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<MasterLoginResponse>(resstr ?? string.Empty);
+                notRefused = loginResponse != null || resstr == null;
 
                 if (!string.IsNullOrEmpty(resstr))
                 {
-                    Helpers.Settings.AccessToken = jwtDynamic.Token;
-                    Helpers.Settings.FamilyCode = jwtDynamic.FamilyCode;
-                    Helpers.Settings.IndividualCode = jwtDynamic.IndividualCode;
-                    Helpers.Settings.FirstName = jwtDynamic.FirstName;
-                    Helpers.Settings.LastName = jwtDynamic.LastName;
-                    Helpers.Settings.ServerUrl = jwtDynamic.ServerUrl;
+                    Helpers.Settings.AccessToken = loginResponse.Token;
+                    Helpers.Settings.FamilyCode = loginResponse.FamilyCode;
+                    Helpers.Settings.IndividualCode = loginResponse.IndividualCode;
+                    Helpers.Settings.FirstName = loginResponse.FirstName;
+                    Helpers.Settings.LastName = loginResponse.LastName;
+                    Helpers.Settings.ServerUrl = loginResponse.ServerUrl;
                     Helpers.Settings.Password = model.Password;
-                    Helpers.Settings.IsLanguage = jwtDynamic.IsLanguage;
-                    Helpers.Settings.IsSuggestHolds = jwtDynamic.IsSuggestHolds;
-                    Helpers.Settings.IsSendComplaint = jwtDynamic.IsSendComplaint;
-                    Helpers.Settings.IsVacation = jwtDynamic.IsVacation;
-                    Helpers.Settings.IsEmailHelp = jwtDynamic.IsEmailHelp;
-                    Helpers.Settings.IsPhoneHelp = jwtDynamic.IsPhoneHelp;
-                    Helpers.Settings.IsHouseInfo = jwtDynamic.IsHouseInfo;
-                    Helpers.Settings.IsActiveLabel = jwtDynamic.IsActiveLabel;
-                    Helpers.Settings.IsGiftSystem = jwtDynamic.IsGiftSystem;
-                    Helpers.Settings.HelpEmail = jwtDynamic.HelpEmail;
-                    Helpers.Settings.HelpPhoneNumber = jwtDynamic.HelpPhone;
+                    Helpers.Settings.IsLanguage = loginResponse.IsLanguage;
+                    Helpers.Settings.IsSuggestHolds = loginResponse.IsSuggestHolds;
+                    Helpers.Settings.IsSendComplaint = loginResponse.IsSendComplaint;
+                    Helpers.Settings.IsVacation = loginResponse.IsVacation;
+                    Helpers.Settings.IsEmailHelp = loginResponse.IsEmailHelp;
+                    Helpers.Settings.IsPhoneHelp = loginResponse.IsPhoneHelp;
+                    Helpers.Settings.IsHouseInfo = loginResponse.IsHouseInfo;
+                    Helpers.Settings.IsActiveLabel = loginResponse.IsActiveLabel;
+                    Helpers.Settings.IsGiftSystem = loginResponse.IsGiftSystem;
+                    Helpers.Settings.HelpEmail = loginResponse.HelpEmail;
+                    Helpers.Settings.HelpPhoneNumber = loginResponse.HelpPhone;
 
                     Constants.BaseApiAddress = Helpers.Settings.ServerUrl;
                 }
                 
 
-                if (jwtDynamic.ServerTime.AddMinutes(30) < DateTime.UtcNow || jwtDynamic.ServerTime.AddMinutes(-30) > DateTime.UtcNow) {
+                if (loginResponse.ServerTime.AddMinutes(30) < DateTime.UtcNow || loginResponse.ServerTime.AddMinutes(-30) > DateTime.UtcNow) {
                     await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(translate.ValueFromAppResource("Error"), translate.ValueFromAppResource("MessageErrorServerTime"), translate.ValueFromAppResource("OK"));
                     Environment.Exit(0);
                 }
@@ -240,14 +240,14 @@ namespace RenneRio.Services
                 };
                 string resstr = await Helpers.ServiceHelper.CmosMasterHttpPost("Register", JsonConvert.SerializeObject(modelMaster));
 
-                MasterLoginResponse jwtDynamic = Newtonsoft.Json.JsonConvert.DeserializeObject<MasterLoginResponse>(resstr);
+                MasterLoginResponse loginResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<MasterLoginResponse>(resstr);
 
-                Helpers.Settings.AccessToken = jwtDynamic.Token;
-                Helpers.Settings.FamilyCode = jwtDynamic.FamilyCode;
-                Helpers.Settings.IndividualCode = jwtDynamic.IndividualCode;
-                Helpers.Settings.FirstName = jwtDynamic.FirstName;
-                Helpers.Settings.LastName = jwtDynamic.LastName;
-                Helpers.Settings.ServerUrl = jwtDynamic.ServerUrl;
+                Helpers.Settings.AccessToken = loginResponse.Token;
+                Helpers.Settings.FamilyCode = loginResponse.FamilyCode;
+                Helpers.Settings.IndividualCode = loginResponse.IndividualCode;
+                Helpers.Settings.FirstName = loginResponse.FirstName;
+                Helpers.Settings.LastName = loginResponse.LastName;
+                Helpers.Settings.ServerUrl = loginResponse.ServerUrl;
                 Helpers.Settings.Password = modelMaster.Password;
 
                 Constants.BaseApiAddress = Helpers.Settings.ServerUrl;
@@ -263,17 +263,17 @@ namespace RenneRio.Services
 
                 string responseRegister = await Helpers.ServiceHelper.CmosHttpPost("Login/Register", JsonConvert.SerializeObject(model));
 
-                LoginValidationResponse jwtDynamicResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<LoginValidationResponse>(responseRegister);
+                LoginValidationResponse userData = Newtonsoft.Json.JsonConvert.DeserializeObject<LoginValidationResponse>(responseRegister);
 
-                Helpers.Settings.PersonProjects = jwtDynamicResponse.PersonProjects;
-                Helpers.Settings.PersonCodes = jwtDynamicResponse.PersonCodes;
-                Helpers.Settings.UserProjects = jwtDynamicResponse.Projects.ToList();
-                Helpers.Settings.WorksOffline = jwtDynamicResponse.WorksOffline;
+                Helpers.Settings.PersonProjects = userData.PersonProjects;
+                Helpers.Settings.PersonCodes = userData.PersonCodes;
+                Helpers.Settings.UserProjects = userData.Projects.ToList();
+                Helpers.Settings.WorksOffline = userData.WorksOffline;
                 Helpers.Settings.LastOnline = DateTime.UtcNow;
-                Helpers.Settings.UsersShouldAcceptTerms = jwtDynamicResponse.UsersShouldAcceptTerms;
-                Helpers.Settings.AcceptedTerms = jwtDynamicResponse.AcceptedTerms;
-                Helpers.Settings.TermsText = jwtDynamicResponse.TermsText;
-                Helpers.Settings.OnVacation = jwtDynamicResponse.OnVacation;
+                Helpers.Settings.UsersShouldAcceptTerms = userData.UsersShouldAcceptTerms;
+                Helpers.Settings.AcceptedTerms = userData.AcceptedTerms;
+                Helpers.Settings.TermsText = userData.TermsText;
+                Helpers.Settings.OnVacation = userData.OnVacation;
 
                 var projectResponse = await Helpers.ServiceHelper.CmosHttpGet("Projects");
                 var projects = Newtonsoft.Json.JsonConvert.DeserializeObject<List<BrivoRia.Shared.Models.Project>>(projectResponse);

@@ -17,8 +17,8 @@ namespace RenneRio.Services
                 model.ComplaintInformation = complaintInformation;
                 
                 string resstr = await Helpers.ServiceHelper.CmosHttpPost("Message", JsonConvert.SerializeObject(model));
-                MessageResponse jwtDynamic = Newtonsoft.Json.JsonConvert.DeserializeObject<MessageResponse>(resstr);
-                if (jwtDynamic.Code == "200")
+                MessageResponse response = Newtonsoft.Json.JsonConvert.DeserializeObject<MessageResponse>(resstr);
+                if (response.Code == "200")
                 {
                     
                     return true;

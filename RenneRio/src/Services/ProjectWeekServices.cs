@@ -46,7 +46,7 @@ namespace RenneRio.Services
                     string key = projectId + personCode;
                     if (pws.ContainsKey(key))
                     {
-                        return pws[key] as List<ProjectWeek>;
+                        return pws[key];
                     }
                 }
                 return new List<ProjectWeek>();
@@ -87,7 +87,7 @@ namespace RenneRio.Services
                     string key = projectId + familyCode;
                     if (pws.ContainsKey(key))
                     {
-                        return pws[key] as List<ProjectWeek>;
+                        return pws[key];
                     }
                 }
                 return new List<ProjectWeek>();

@@ -13,9 +13,7 @@ namespace RenneRio.Services
             RamadanRequestPerson person = new RamadanRequestPerson();
             person.PersonCode = personCode;
             string resstr = await Helpers.ServiceHelper.CmosHttpPost("Ramadan/GetUserRamadanQuestions", JsonConvert.SerializeObject(person));
-            RamadanResponse result = Newtonsoft.Json.JsonConvert.DeserializeObject<RamadanResponse>(resstr);
-
-            return result;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<RamadanResponse>(resstr);
         }
     }
 }

@@ -79,7 +79,6 @@ namespace RenneRio.Services
         {
             try
             {
-                string k = JsonConvert.SerializeObject(req);
                 var resstr = await ServiceHelper.CmosHttpPost("Survey/SurveyFiles", JsonConvert.SerializeObject(req));
                 var res = JsonConvert.DeserializeObject<SuccessResponse>(resstr);
                 return true;
@@ -94,23 +93,20 @@ namespace RenneRio.Services
         /// </summary>
         public async Task<List<SearchProduct>> SearchProduct(SearchProductRequest request)
         {
-            var searchReq = await ServiceHelper.CmosHttpPost("Survey/SearchProduct", JsonConvert.SerializeObject(request));
-            var response = JsonConvert.DeserializeObject<List<SearchProduct>>(searchReq);
-            return response;
+            var resstr = await ServiceHelper.CmosHttpPost("Survey/SearchProduct", JsonConvert.SerializeObject(request));
+            return JsonConvert.DeserializeObject<List<SearchProduct>>(resstr);
         }
         public async Task<SearchProduct> GetOtherProduct()
         {
-            var searchReq = await ServiceHelper.CmosHttpGet("Survey/GetProducts");
-            var response = JsonConvert.DeserializeObject<SearchProduct>(searchReq);
-            return response;
+            var resstr = await ServiceHelper.CmosHttpGet("Survey/GetProducts");
+            return JsonConvert.DeserializeObject<SearchProduct>(resstr);
         }
         public async Task<List<SurveyShops>> GetSurveyShops()
         {
             try
             {
                 var response = await ServiceHelper.CmosHttpGet("Survey/GetSurveyShops");
-                var shops = JsonConvert.DeserializeObject<List<SurveyShops>>(response);
-                return shops;
+                return JsonConvert.DeserializeObject<List<SurveyShops>>(response);
             }
             catch (Exception ex)
             {
@@ -198,9 +194,8 @@ namespace RenneRio.Services
         {
             try
             {
-                var counterReq = await ServiceHelper.CmosHttpPost("Survey/SurveyCounts", JsonConvert.SerializeObject(request));
-                var response = JsonConvert.DeserializeObject<List<SurveyCountResponse>>(counterReq);
-                return response;
+                var resstr = await ServiceHelper.CmosHttpPost("Survey/SurveyCounts", JsonConvert.SerializeObject(request));
+                return JsonConvert.DeserializeObject<List<SurveyCountResponse>>(resstr);
             }
             catch (Exception ex)
             {
@@ -214,9 +209,8 @@ namespace RenneRio.Services
         {
             try
             {
-                var surveys = await ServiceHelper.CmosHttpPost("AnswerListBySurvey", JsonConvert.SerializeObject(request));
-                var response = JsonConvert.DeserializeObject<List<Survey>>(surveys);
-                return response;
+                var resstr = await ServiceHelper.CmosHttpPost("AnswerListBySurvey", JsonConvert.SerializeObject(request));
+                return JsonConvert.DeserializeObject<List<Survey>>(resstr);
             }
             catch (Exception ex)
             {

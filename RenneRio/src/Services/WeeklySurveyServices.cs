@@ -30,10 +30,7 @@ namespace RenneRio.Services
             try
             {
                 var res = await ServiceHelper.CmosHttpPost("WeeklySurvey/UserWeeklySurvey", JsonConvert.SerializeObject(request));
-                var response = JsonConvert.DeserializeObject<WeeklySurvey>(res);
-                WeeklySurvey currentWeeklyAnswer = new WeeklySurvey();
-                currentWeeklyAnswer = response;
-                return response;
+                return JsonConvert.DeserializeObject<WeeklySurvey>(res);
             }
             catch (Exception ex)
             {
