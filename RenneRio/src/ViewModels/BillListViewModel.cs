@@ -122,10 +122,7 @@ namespace RenneRio.ViewModels
             // handler on the same message.
             MessagingCenter.Subscribe<Views.NewBillPage, Bill>(this, "AddItem", (obj, item) =>
             {
-                var _newItem = item as Bill;
-
-
-                Bills.Add(_newItem);
+                Bills.Add(item);
 
 
                 // The count and total set from Bills are overwritten a few lines down by the

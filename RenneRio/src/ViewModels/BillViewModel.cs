@@ -154,7 +154,7 @@ namespace RenneRio.ViewModels
         }
 
         /// <summary>
-        /// Get normalized weight - In inputs the weight can be entered in grams or kilograms, so I convert it to samme unit (grams)
+        /// Get normalized weight - In inputs the weight can be entered in grams or kilograms, so I convert it to same unit (grams)
         /// </summary>
         /// <param name="w">The weight which I want to normalize</param>
         /// <returns> normalized weight</returns>
@@ -167,7 +167,7 @@ namespace RenneRio.ViewModels
 
             Weight = Weight.Replace(',', '.');
 
-            int returnNumbaer = 0;
+            int grams = 0;
 
             // Commas become dots so "1,5" and "1.5" both parse under the invariant culture. This
             // rewrites the Weight property itself, not only the argument.
@@ -177,11 +177,11 @@ namespace RenneRio.ViewModels
                 // it is grams, rounded to even: "12.5" gives 12.
                 if (decimal.Parse(Weight, CultureInfo.InvariantCulture) < 10)
                 {
-                    returnNumbaer = (int)decimal.Round((decimal.Parse(Weight, CultureInfo.InvariantCulture) * 1000));
+                    grams = (int)decimal.Round((decimal.Parse(Weight, CultureInfo.InvariantCulture) * 1000));
                 }
                 else
                 {
-                    returnNumbaer = (int)decimal.Round(decimal.Parse(Weight, CultureInfo.InvariantCulture));
+                    grams = (int)decimal.Round(decimal.Parse(Weight, CultureInfo.InvariantCulture));
                 }
             }
             else
@@ -190,16 +190,16 @@ namespace RenneRio.ViewModels
                 // stays 25 g. Text that is not a number makes Parse throw.
                 if (Weight.Length == 1)
                 {
-                    returnNumbaer = int.Parse(Weight) * 1000;
+                    grams = int.Parse(Weight) * 1000;
                 }
                 else
                 {
-                    returnNumbaer = int.Parse(Weight);
+                    grams = int.Parse(Weight);
                 }
 
             }
 
-            return returnNumbaer;
+            return grams;
         }
 
 

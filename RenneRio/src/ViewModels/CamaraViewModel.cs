@@ -75,12 +75,11 @@ namespace RenneRio.ViewModels
 
             // The factory opens a new stream each time the image loads, instead of one stream that
             // would be used up after the first read.
-            var resim = ImageSource.FromStream(() =>
+            var source = ImageSource.FromStream(() =>
             {
-                var stream = file.GetStream();
-                return stream;
+                return file.GetStream();
             });
-            var i = new Image { Source = resim, WidthRequest = 100, HeightRequest = 100, Aspect = Aspect.AspectFill };
+            var i = new Image { Source = source, WidthRequest = 100, HeightRequest = 100, Aspect = Aspect.AspectFill };
             Images.Add(i);
             MediaFileList.Add(file);
 
@@ -99,13 +98,13 @@ namespace RenneRio.ViewModels
             // One recognizer is shared by all tiles; the sender tells which tile was tapped.
             var tapGestureRecognizer = new TapGestureRecognizer();
             tapGestureRecognizer.Tapped += OnProductTapped;
-            foreach (var product in this.Images)
+            foreach (var image in this.Images)
             {
                 var content = new StackLayout
                 {
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                     VerticalOptions = LayoutOptions.StartAndExpand,
-                    Children = { product, new Label { Text = cameraPage_delete,HorizontalTextAlignment=TextAlignment.Center, Margin = 5, BackgroundColor = Color.DarkRed,TextColor=Color.WhiteSmoke} }
+                    Children = { image, new Label { Text = cameraPage_delete,HorizontalTextAlignment=TextAlignment.Center, Margin = 5, BackgroundColor = Color.DarkRed,TextColor=Color.WhiteSmoke} }
                 };
 
                 content.GestureRecognizers.Add(tapGestureRecognizer);
@@ -184,10 +183,10 @@ namespace RenneRio.ViewModels
             ProgressText = cameraViewModel_progressResult;
 
             var bs = new BasketServices();
-            var basres = await bs.SendBasketAsync(_basket);
+            var basketSent = await bs.SendBasketAsync(_basket);
 
             IsBusy = false;
-            if (basres)
+            if (basketSent)
             {
                 // The page is closed only when the server accepts the basket.
                 await _Navigation.PopAsync();

@@ -95,8 +95,7 @@ namespace RenneRio.ViewModels
                 {
                     // The stream is opened each time the image loads rather than once, so the
                     // source can be read again after a redraw.
-                    var stream = file.GetStream();
-                    return stream;
+                    return file.GetStream();
                 }),
                 WidthRequest = 100,
                 HeightRequest = 100,
@@ -104,8 +103,8 @@ namespace RenneRio.ViewModels
             };
             // The tap is attached to the wrapping stack, not the image, which is why the handler
             // casts the sender to StackLayout.
-            var pan = new TapGestureRecognizer();
-            pan.Tapped += OnProductTapped;
+            var tap = new TapGestureRecognizer();
+            tap.Tapped += OnProductTapped;
             Images.Add(image);
             MediaFileList.Add(file);
 
@@ -116,7 +115,7 @@ namespace RenneRio.ViewModels
                 VerticalOptions = LayoutOptions.StartAndExpand
             };
             stack.Children.Add(image);
-            stack.GestureRecognizers.Add(pan);
+            stack.GestureRecognizers.Add(tap);
             _ImageGrid.Children.Add(stack, Column, Row);
             // After the third column the position wraps to a new row; for example the fourth photo
             // goes to row 1, column 0.
@@ -210,7 +209,7 @@ namespace RenneRio.ViewModels
             ProgressText = cameraProductPageViewModel_progressResult;
             try
             {
-                var result = await ServiceHelper.CmosHttpPost($"ProjectFile", JsonConvert.SerializeObject(projectFiles));
+                await ServiceHelper.CmosHttpPost("ProjectFile", JsonConvert.SerializeObject(projectFiles));
             }
             catch (Exception ex)
             {

@@ -131,7 +131,7 @@ namespace RenneRio.ViewModels
                 else
                     controlDate = SelectedWeek.Week.EndDay.Date;
 
-                List<DailyProjectQuestion> temp = new List<DailyProjectQuestion>();
+                List<DailyProjectQuestion> dayQuestions = new List<DailyProjectQuestion>();
                 // LastDate is included. If it is after controlDate, the loop makes no days.
                 for (var dt = DailyResponse.LastDate.Date; dt <= controlDate; dt = dt.AddDays(1))
                 {
@@ -140,19 +140,19 @@ namespace RenneRio.ViewModels
                     // The title pairs the date with the day name in the current UI culture;
                     // DayNames is indexed by DayOfWeek, with Sunday as 0.
                     question.Title = question.CurrentDay.ToString("dd-MM-yyyy") + " - " + System.Globalization.CultureInfo.CurrentUICulture.DateTimeFormat.DayNames[(int)question.CurrentDay.DayOfWeek];
-                    temp.Add(question);
+                    dayQuestions.Add(question);
                 }
                 // Unless this is the first day, LastDate is already answered. Sorting in
                 // descending order and taking the last item picks the earliest day, which is the
                 // one removed.
                 if (!DailyResponse.IsFirstDay)
                 {
-                    var deletedQuestion = temp.OrderByDescending(d => d.CurrentDay).LastOrDefault();
-                    temp.Remove(deletedQuestion);
+                    var deletedQuestion = dayQuestions.OrderByDescending(d => d.CurrentDay).LastOrDefault();
+                    dayQuestions.Remove(deletedQuestion);
                 }
 
                 // The filter keeps only days from LastDate up to today.
-                Questions = temp.Where(s => s.CurrentDay.Date <= DailyResponse.Today.Date && s.CurrentDay.Date >= DailyResponse.LastDate.Date).ToObservableCollection();
+                Questions = dayQuestions.Where(s => s.CurrentDay.Date <= DailyResponse.Today.Date && s.CurrentDay.Date >= DailyResponse.LastDate.Date).ToObservableCollection();
             }
         }
         /// <summary>

@@ -87,9 +87,8 @@ namespace RenneRio.ViewModels
             ShouldEnterMarketDetails = !isCameraPage;
             // The shops page sends the chosen shop under "SelectShop"; this view model stays
             // subscribed with itself as subscriber for as long as it lives.
-            MessagingCenter.Subscribe<ShopsPage, Shop>(this, "SelectShop", (obj, item) =>
+            MessagingCenter.Subscribe<ShopsPage, Shop>(this, "SelectShop", (obj, shop) =>
             {
-                var shop = item as Shop;
                 Basket.Shop = shop;
                 Basket.UsesCustomShop = shop.IsCustomEntry;
                 // Once a shop has been chosen, the shop info area is hidden.

@@ -53,13 +53,13 @@ namespace RenneRio.ViewModels
         public string cancel { get { return LanguageManager.Instance.GetValue("cancel") ?? ""; } }
         public INavigation _Navigation { get; set; }
         /// <summary>
-        /// Images wirtten on SurveyCameraPage.
+        /// Images written on SurveyCameraPage.
         /// </summary>
         public ObservableCollection<Image> Images { get; set; }
         List<MediaFile> MediaFileList { get; set; }
         public Grid _ImageGrid { get; set; }
-        private BrivoRia.Shared.Models.Choice firstChoices { get; set; }
-        private Question Questions { get; set; }
+        private BrivoRia.Shared.Models.Choice firstChoice { get; set; }
+        private Question _question { get; set; }
         public List<SurveyFiles> _surveyFiles { get; set; } = new List<SurveyFiles>();
         private SurveyQuestion _survey { get; set; } = new SurveyQuestion();
         private Project _project { get; set; } = new Project();
@@ -98,7 +98,7 @@ namespace RenneRio.ViewModels
         public string ImageUrl { get; set; }
 
         /// <summary>
-        /// Constructer
+        /// Constructor
         /// </summary>
         /// <param name="navigation"></param>
         /// <param name="ImageGrid"></param>
@@ -114,14 +114,14 @@ namespace RenneRio.ViewModels
             Images = new ObservableCollection<Image>();
             _ImageGrid = ImageGrid;
             MediaFileList = new List<MediaFile>();
-            Questions = _survey.Question.Clone();
-            firstChoices = Questions.Choices.FirstOrDefault();
+            _question = _survey.Question.Clone();
+            firstChoice = _question.Choices.FirstOrDefault();
             // Whether this is an image-selection question depends only on the first choice having
             // an ImageUrl.
-            if (!string.IsNullOrEmpty(firstChoices.ImageUrl))
+            if (!string.IsNullOrEmpty(firstChoice.ImageUrl))
             {
                 IsImageSelection = true;
-                ImageUrl = firstChoices.ImageUrl;
+                ImageUrl = firstChoice.ImageUrl;
 
             }
             else
@@ -135,23 +135,22 @@ namespace RenneRio.ViewModels
         /// <param name="file"></param>
         public void AddImage(MediaFile file)
         {
-            var archer = new Image()
+            var image = new Image()
             {
                 Source = ImageSource.FromStream(() =>
                 {
-                    var stream = file.GetStream();
-                    return stream;
+                    return file.GetStream();
                 }),
                 WidthRequest = 100,
                 HeightRequest = 100,
                 Aspect = Aspect.Fill
             };
-            Images.Add(archer);
+            Images.Add(image);
             MediaFileList.Add(file);
             RenderImageGrid();
         }
         /// <summary>
-        /// Writes the micture taken from the camera on the grid
+        /// Writes the picture taken from the camera on the grid
         /// </summary>
         private void RenderImageGrid()
         {
@@ -196,7 +195,7 @@ namespace RenneRio.ViewModels
             var answer = await Application.Current.MainPage.DisplayAlert(delete, cameraViewModel_question, yes, no);
             if (answer)
             {
-                _ImageGrid.Children.Remove((StackLayout)sender);
+                _ImageGrid.Children.Remove(selectedItem);
                 // The image is always the first child of each tile, because RenderImageGrid adds
                 // it before the delete label.
                 var item = (Image)selectedItem.Children[0];
@@ -272,25 +271,25 @@ namespace RenneRio.ViewModels
             }
             ProgressText = cameraViewModel_progressResult;
             SurveyServices ss = new SurveyServices();
-            var surres = await ss.SendSurveyFilesAsync(req);
-            if (!surres)
+            var filesSent = await ss.SendSurveyFilesAsync(req);
+            if (!filesSent)
                 throw new HttpRequestException(cameraViewModel_loadingError);
             IsBusy = false;
-            List<SurrveyFilesPathModel> Paths = new List<SurrveyFilesPathModel>();
+            List<SurrveyFilesPathModel> paths = new List<SurrveyFilesPathModel>();
             foreach (var item in _surveyFiles)
             {
-                SurrveyFilesPathModel surrveyFilesPathModel = new SurrveyFilesPathModel()
+                SurrveyFilesPathModel pathModel = new SurrveyFilesPathModel()
                 {
                     PhotoFilePath = item.MediaUrl
                 };
-                Paths.Add(surrveyFilesPathModel);
+                paths.Add(pathModel);
             }
-            // The serialize and deserialize round trip leaves temp holding its own copies of the
+            // The serialize and deserialize round trip leaves pathCopies holding its own copies of the
             // path models.
-            var control = JsonConvert.SerializeObject(Paths);
-            var temp = JsonConvert.DeserializeObject<List<SurrveyFilesPathModel>>(control);
+            var pathsJson = JsonConvert.SerializeObject(paths);
+            var pathCopies = JsonConvert.DeserializeObject<List<SurrveyFilesPathModel>>(pathsJson);
             int i = 0;
-            foreach (var item in temp)
+            foreach (var item in pathCopies)
             {
                 if (i < 1)
                 {

@@ -113,9 +113,9 @@ namespace RenneRio.ViewModels
             {
                 try
                 {
-                    var wqs = new WeeklySurveyServices();
+                    var weeklySurveyServices = new WeeklySurveyServices();
                     IsBusy = true;
-                    LastWeeklySurvey = await wqs.GetWeeklySurveyAsync(PersonCode.Key, Week.Week.Id,project.Id);
+                    LastWeeklySurvey = await weeklySurveyServices.GetWeeklySurveyAsync(PersonCode.Key, Week.Week.Id,project.Id);
                     if(LastWeeklySurvey == null)
                     {
                         // A missing weekly survey for this person, week and project marks the
@@ -253,7 +253,7 @@ namespace RenneRio.ViewModels
         {
             try
             {
-                var basketIds = new List<SurveyQuestion>();
+                var specialQuestions = new List<SurveyQuestion>();
                 var barcodes = new List<SurveyQuestion>();
                 var ids = new List<string>();
 
@@ -289,7 +289,7 @@ namespace RenneRio.ViewModels
                                 var question = SurveyQuestions.Where(a => a.Question.Id == Convert.ToInt32(specialQuestion)).FirstOrDefault();
                                 // An id with no matching question is not among the special ones.
                                 if (question != null)
-                                    basketIds.Add(question);
+                                    specialQuestions.Add(question);
                             }
                             if (SurveyQuestions.Any(q => q.Question.Type == QuestionType.WeeklyDynamic))
                             {
@@ -302,14 +302,14 @@ namespace RenneRio.ViewModels
                         {
                             var question = SurveyQuestions.Where(a => a.Question.Id == Convert.ToInt32(project.SpecialWeeklyQuestionsId)).FirstOrDefault();
                             if (question != null)
-                                basketIds.Add(question);
+                                specialQuestions.Add(question);
                             if (SurveyQuestions.Any(q => q.Question.Type == QuestionType.WeeklyDynamic))
                             {
                                 barcodes = SurveyQuestions.Where(q => q.Question.Type == QuestionType.WeeklyDynamic).ToList();
                             }
                         }
 
-                        basketIds = basketIds.OrderBy(a => a.Question.Order).ToList();
+                        specialQuestions = specialQuestions.OrderBy(a => a.Question.Order).ToList();
                         barcodes = barcodes.OrderBy(a => a.Question.Order).ToList();
                         foreach (SurveyQuestion sq in SurveyQuestions)
                         {
@@ -323,7 +323,7 @@ namespace RenneRio.ViewModels
                                 // barcode questions at the same QuestionTransactionLevel. A
                                 // special question with no barcode question at its level keeps its
                                 // previous ShouldDisplay.
-                                if (basketIds.Any(s => s.Question == sq.Question))
+                                if (specialQuestions.Any(s => s.Question == sq.Question))
                                 {
                                     // The first WeeklyDynamic answer from the stored weekly survey
                                     // is the barcode the current scans are compared to; none when
@@ -429,14 +429,13 @@ namespace RenneRio.ViewModels
             }
             // Only the project id, consumption type and weekly flag are sent with the survey, not
             // its questions.
-            var survey = new BrivoRia.Shared.Models.Survey
+            return new BrivoRia.Shared.Models.Survey
             {
                 Answers = answers,
                 Week = Week.Week,
                 PersonCode = PersonCode.Key,
                 Project = new Project { Id = project.Id, ConsumptionType = project.ConsumptionType,IsWeeklySpecialSurvey = project.IsWeeklySpecialSurvey}
             };
-            return survey;
         }
 
         /// <summary>
