@@ -504,17 +504,17 @@ namespace RenneRio.Views
 
         private async Task<string> SavePhoto(SurveyQuestion item, MediaFile file)
         {
-            SurveyServices ss = new SurveyServices();
+            SurveyServices surveyServices = new SurveyServices();
 
             // Uploads when online; offline storage is used only if the app is set to work offline,
             // otherwise an empty string reports failure.
             if (CrossConnectivity.Current.IsConnected)
             {
-                return await ss.SaveSurveyImageAsync(ViewModel.PersonCode.Key, _project.Id, file);
+                return await surveyServices.SaveSurveyImageAsync(ViewModel.PersonCode.Key, _project.Id, file);
             }
             else if (Settings.WorksOffline)
             {
-                return await ss.SaveSurveyImageOffline(ViewModel.PersonCode.Key, _project.Id, file);
+                return await surveyServices.SaveSurveyImageOffline(ViewModel.PersonCode.Key, _project.Id, file);
             }
 
             return string.Empty;

@@ -104,19 +104,19 @@ namespace RenneRio.Views.Survey
                 DateSelection.Add(dt.ToString("dd.MM.yyyy dddd", CultureInfo.CurrentUICulture));
             }
 
-            var min = 0;
+            var minute = 0;
             for (int i = 6; i < 6 + 24; i++)
             {
-                string curMor = string.Empty;
+                string morningPrefix = string.Empty;
                 if (i == 6)
                 {
-                    curMor = dateTimeAnswerPage_morning;
+                    morningPrefix = dateTimeAnswerPage_morning;
                 }
 
                 // The hours run from 06:00 round to 05:00 of the next day, for example i = 25
                 // gives "01:00". Only the 06:00 entry carries the morning prefix. Minutes are
                 // always 00.
-                TimeSelection.Add(curMor + (i % 24).ToString("00") + ":" + min.ToString("00"));
+                TimeSelection.Add(morningPrefix + (i % 24).ToString("00") + ":" + minute.ToString("00"));
             }
 
             InitializeComponent();

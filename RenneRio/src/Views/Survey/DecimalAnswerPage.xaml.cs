@@ -87,11 +87,11 @@ namespace RenneRio.Views.Survey
                     if (SurveyQuestion.Question.Type == BrivoRia.Shared.Models.QuestionType.AmountWithUnitCode)
                     {
                         // Formatting with "0.00" in the invariant culture always yields a '.'
-                        // separator and exactly two decimals, so value[1] exists; 12.5 gives
+                        // separator and exactly two decimals, so parts[1] exists; 12.5 gives
                         // "12.50", split into "12" and "50".
-                        string[] value = SurveyQuestion.Answer.DecimalValue.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture).Split('.');
-                        Entry.MainPart = value[0];
-                        Entry.DecimalPart = value[1];
+                        string[] parts = SurveyQuestion.Answer.DecimalValue.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture).Split('.');
+                        Entry.MainPart = parts[0];
+                        Entry.DecimalPart = parts[1];
                         Entry.Value = SurveyQuestion.Answer.DecimalValue;
                     }
                     else
@@ -205,7 +205,7 @@ namespace RenneRio.Views.Survey
                 decimal decimalAmount;
                 // A failed parse leaves decimalAmount at 0, so empty or non-numeric text is
                 // rejected by the greater-than-zero check below.
-                bool control = decimal.TryParse(EntryInteger.Text, out decimalAmount);
+                bool parsed = decimal.TryParse(EntryInteger.Text, out decimalAmount);
                 // Rounding happens before the zero check, so 0.4 becomes 0 and is rejected, while
                 // 2.5 rounds to 2 under banker's rounding.
                 decimalAmount = Math.Round(decimalAmount);

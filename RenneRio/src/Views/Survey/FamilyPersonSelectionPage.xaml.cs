@@ -56,7 +56,7 @@ namespace RenneRio.Views.Survey
 
         public FamilyPersonSelectionPage(SurveyQuestion item, Project project, Action<SurveyQuestion> callback = null)
         {
-            SurveyQuestion = (SurveyQuestion)item;
+            SurveyQuestion = item;
             _callback = callback;
             Project = project;
             // Works on a clone so that sorting, added family members, substituted titles and
@@ -68,21 +68,21 @@ namespace RenneRio.Views.Survey
                 // Sorted by Code both before and after the family members are added, so the new
                 // entries land among the fixed choices by code.
                 Question.Choices = Question.Choices.OrderBy(c=>c.Code).ToList();
-                var selectProjects = Settings.PersonProjects;
+                var personProjects = Settings.PersonProjects;
 
-                var projTest = selectProjects.FirstOrDefault(x => x.Project.Id == Project.Id);
+                var personProject = personProjects.FirstOrDefault(x => x.Project.Id == Project.Id);
 
-                Dictionary<string, string> personList = projTest.FamInfos;
+                Dictionary<string, string> personList = personProject.FamInfos;
 
-                foreach (var item1 in personList)
+                foreach (var person in personList)
                 {
                     // The last two characters of each key become the choice code, so "P_03" gives
                     // 3. A key shorter than two characters, or one ending in non-digits, throws
                     // here.
-                    var mkint = Convert.ToInt32(item1.Key.Substring(item1.Key.Length - 2, 2));
+                    var code = Convert.ToInt32(person.Key.Substring(person.Key.Length - 2, 2));
                     // Every family member choice gets Id 1, so lookups by Id cannot tell these
                     // entries apart.
-                    var newChoice = new Choice { Id = 1, Code = mkint, IsSelected = false, ImageUrl = null, IsCustomEntry = false, IsCustomEntryNumeric = false, Title = item1.Value, MultipleDisplayConditions = null };
+                    var newChoice = new Choice { Id = 1, Code = code, IsSelected = false, ImageUrl = null, IsCustomEntry = false, IsCustomEntryNumeric = false, Title = person.Value, MultipleDisplayConditions = null };
                     Question.Choices.Add(newChoice);
                 }
 
@@ -113,12 +113,12 @@ namespace RenneRio.Views.Survey
                 {
                     var lightChoices = JsonConvert.DeserializeObject<List<LightChoice>>(SurveyQuestion.Answer.MultiSelectionAnswer);
                     var selected = lightChoices.Where(i => i.IsSelected).ToList();
-                    foreach (var thechoice in selected)
+                    foreach (var savedChoice in selected)
                     {
                         // The saved picks of an answered question are matched on the cloned
                         // question (UpdateChoices flags them below), so the running count used for
                         // the selection limit starts from the saved answer.
-                        var oldChoice = Question.Choices.Find(i => i.Id == thechoice.Id);
+                        var oldChoice = Question.Choices.Find(i => i.Id == savedChoice.Id);
                         _choices.Add(oldChoice);
                     }
 
@@ -143,10 +143,10 @@ namespace RenneRio.Views.Survey
             {
                 if (IsMultiSelection)
                 {
-                    var thelist = JsonConvert.DeserializeObject<List<LightChoice>>(SurveyQuestion.Answer.MultiSelectionAnswer);
+                    var savedChoices = JsonConvert.DeserializeObject<List<LightChoice>>(SurveyQuestion.Answer.MultiSelectionAnswer);
                     // Backups of the custom entries' titles, for unselecting a saved typed entry.
                     _changedChoices.AddRange(Question.Choices.Where(c => c.IsCustomEntry).Select(c => c.Clone()));
-                    Question.UpdateChoices(thelist);
+                    Question.UpdateChoices(savedChoices);
                 }
                 else
                 {
@@ -187,10 +187,10 @@ namespace RenneRio.Views.Survey
                 Question.Choices.Remove(remChoice);
             }
 
-            var c1 = Question.Choices.FirstOrDefault();
-            if (c1 != null)
+            var firstChoice = Question.Choices.FirstOrDefault();
+            if (firstChoice != null)
             {
-                if (!string.IsNullOrEmpty(c1.ImageUrl))
+                if (!string.IsNullOrEmpty(firstChoice.ImageUrl))
                 {
                     IsImageSelection = true;
                 }
@@ -237,9 +237,9 @@ namespace RenneRio.Views.Survey
                             continue;
                     }
 
-                    var finds = str.Substring(matcher.Index, matcher.Length);
+                    var token = str.Substring(matcher.Index, matcher.Length);
 
-                    replacedString = replacedString.Replace(finds, replacement);
+                    replacedString = replacedString.Replace(token, replacement);
                 }
             }
 
@@ -417,7 +417,7 @@ namespace RenneRio.Views.Survey
                     // The clone keeps the original title, because the next line overwrites it with
                     // the typed text.
                     _changedChoices.Add(item.Clone()); // backup as 'item.title = result.Text' will throw a title swap issue during multiSelect
-                    item.Title = result.Text; // dispaly as customSelfEntry on 'Multiselection' Page
+                    item.Title = result.Text; // display as customSelfEntry on 'Multiselection' Page
                     item.IsSelected = true;
                     _choices.Add(item);
                     listView.SelectedItem = null;

@@ -75,17 +75,17 @@ namespace RenneRio.Views.Survey
                     // Answers are stored with " | " between parts, so splitting on '|' and
                     // trimming restores each field. For example, "Acme | Mint" becomes "Acme" and
                     // "Mint".
-                    string[] flavours = item.Answer.Text?.Split('|') ?? new string[] { string.Empty };
-                    if (flavours.Length == 2)
+                    string[] parts = item.Answer.Text?.Split('|') ?? new string[] { string.Empty };
+                    if (parts.Length == 2)
                     {
-                        Brand = flavours[0].Trim();
-                        Flavor = flavours[1].Trim();
+                        Brand = parts[0].Trim();
+                        Flavor = parts[1].Trim();
                     }
                     else
                     {
                         // With no separator, the whole answer is the brand and the variety field
                         // is hidden.
-                        Brand = flavours[0].Trim();
+                        Brand = parts[0].Trim();
                         flavor.IsVisible = false;
                     }
 
@@ -101,23 +101,23 @@ namespace RenneRio.Views.Survey
             {
                 // A null answer yields a single empty part, so Brand stays empty. A stored answer
                 // such as "A | B | C" fills all three fields.
-                string[] flavours = item.Answer.Text?.Split('|') ?? new string[] { string.Empty };
-                if (flavours.Length == 3)
+                string[] parts = item.Answer.Text?.Split('|') ?? new string[] { string.Empty };
+                if (parts.Length == 3)
                 {
-                    Brand = flavours[0].Trim();
-                    SubBrand = flavours[1].Trim();
-                    Flavor = flavours[2].Trim();
+                    Brand = parts[0].Trim();
+                    SubBrand = parts[1].Trim();
+                    Flavor = parts[2].Trim();
                 }
-                else if (flavours.Length == 2)
+                else if (parts.Length == 2)
                 {
-                    Brand = flavours[0].Trim();
-                    SubBrand = flavours[1].Trim();
+                    Brand = parts[0].Trim();
+                    SubBrand = parts[1].Trim();
                 }
                 else
                 {
                     // Any count other than 2 or 3 puts only the first part into Brand. Extra parts
                     // are dropped.
-                    Brand = flavours[0].Trim();
+                    Brand = parts[0].Trim();
                 }
             }
 

@@ -49,12 +49,12 @@ namespace RenneRio.Views.Survey
         SurveyShops _selectedShop;
         SurveyShops _shopZero;
         private Action<SurveyQuestion> _callback;
-        private ObservableCollection<SurveyShops> loadedChoises;
+        private ObservableCollection<SurveyShops> loadedChoices;
         private int lastIndex;
         public ObservableCollection<SurveyShops> LoadedChoices
         {
-            get { return loadedChoises; }
-            set { loadedChoises = value; OnPropertyChanged("LoadedChoices"); }
+            get { return loadedChoices; }
+            set { loadedChoices = value; OnPropertyChanged("LoadedChoices"); }
         }
         #endregion
         public bool IsProduct { get; set; }
@@ -142,10 +142,10 @@ namespace RenneRio.Views.Survey
             }
             // This runs on every appearance, so returning from a pushed page appends the shop list
             // again. It also runs after the pop above has been awaited.
-            List<SurveyShops> resSearch = await Services.GetSurveyShops();
-            foreach (var rs in resSearch)
+            List<SurveyShops> shops = await Services.GetSurveyShops();
+            foreach (var shop in shops)
             {
-                SurveyShops.Add(rs);
+                SurveyShops.Add(shop);
             }
 
             IsBusy = false;
@@ -185,20 +185,20 @@ namespace RenneRio.Views.Survey
 
 
                 var req = new SearchProductRequest() { ProjectId = _project.Id, SearchText = searchText };
-                List<SearchProduct> resProduct = await Services.SearchProduct(req);
+                List<SearchProduct> foundProducts = await Services.SearchProduct(req);
                 // When nothing matches and the question has AnswerControl, the server's "other"
                 // product becomes the answer directly instead of showing an empty list. IsBusy is
                 // not cleared on this path.
-                if (resProduct.Count == 0 && Question.AnswerControl)
+                if (foundProducts.Count == 0 && Question.AnswerControl)
                 {
-                    var othProduct = await Services.GetOtherProduct();
-                    SelectedItem = othProduct;
+                    var otherProduct = await Services.GetOtherProduct();
+                    SelectedItem = otherProduct;
                 }
                 else
                 {
-                    foreach (var rs in resProduct)
+                    foreach (var product in foundProducts)
                     {
-                        Products.Add(rs);
+                        Products.Add(product);
                     }
                     IsBusy = false;
                 }
@@ -268,13 +268,13 @@ namespace RenneRio.Views.Survey
         private void ClearAllChildren(SurveyQuestion sq)
         {
             sq.IsAnswered = false;
-            foreach (var ssq in sq.Children)
+            foreach (var child in sq.Children)
             {
-                ssq.Answer.Product = null;
-                ssq.IsAnswered = false;
-                if (ssq.Children.Count > 0)
+                child.Answer.Product = null;
+                child.IsAnswered = false;
+                if (child.Children.Count > 0)
                 {
-                    ClearAllChildren(ssq);
+                    ClearAllChildren(child);
                 }
             }
         }
@@ -382,8 +382,8 @@ namespace RenneRio.Views.Survey
                 // return.
                 if (item.IsCustomEntry && Question.AnswerControl)
                 {
-                    SurveySearchProductDetailPage CustomEntry = new SurveySearchProductDetailPage(SurveyQuestion, item);
-                    await Navigation.PushAsync(CustomEntry);
+                    SurveySearchProductDetailPage detailPage = new SurveySearchProductDetailPage(SurveyQuestion, item);
+                    await Navigation.PushAsync(detailPage);
                 }
                 else
                 {

@@ -243,8 +243,8 @@ namespace RenneRio.Views.Survey
 
                             foreach (LightChoice choiceAnswer in selectedChoices)
                             {
-                                Choice ans = Question.Choices.Find(i => i.Id == choiceAnswer.Id);
-                                _choices.Add(ans);
+                                Choice savedChoice = Question.Choices.Find(i => i.Id == choiceAnswer.Id);
+                                _choices.Add(savedChoice);
                             }
 
                         }
@@ -377,10 +377,10 @@ namespace RenneRio.Views.Survey
                 LoadedChoices.Remove(remCh);
             }
 
-            Choice chke = Choices.FirstOrDefault();
-            if (chke != null)
+            Choice firstChoice = Choices.FirstOrDefault();
+            if (firstChoice != null)
             {
-                if (!string.IsNullOrEmpty(chke.ImageUrl))
+                if (!string.IsNullOrEmpty(firstChoice.ImageUrl))
                 {
                     IsImageSelection = true;
                 }
@@ -405,14 +405,12 @@ namespace RenneRio.Views.Survey
         {
             if (choice.DisplayCondition == "MULTIPLE")
             {
-                var val = IQLParser.EvaluateMultipleQueries(choice.MultipleDisplayConditions
+                return IQLParser.EvaluateMultipleQueries(choice.MultipleDisplayConditions
                     .Select(c => c.Value), SurveyQuestion);
-                return val;
             }
             else
             {
-                var val = IQLParser.EvaluateQuery(choice.DisplayCondition, SurveyQuestion);
-                return val;
+                return IQLParser.EvaluateQuery(choice.DisplayCondition, SurveyQuestion);
             }
         }
 
@@ -433,11 +431,11 @@ namespace RenneRio.Views.Survey
                     string replaceType = m.Groups[2].Value;
                     int queryVal = int.Parse(m.Groups[3].Value);
 
-                    string stringToReplace = null;
+                    string replacement = null;
                     switch (replaceType)
                     {
                         case "ANSWEROF":
-                            stringToReplace = listOfSQ.FirstOrDefault(sq => sq.Id == queryVal)?.Answer.Text;
+                            replacement = listOfSQ.FirstOrDefault(sq => sq.Id == queryVal)?.Answer.Text;
 
                             break;
                         default:
@@ -445,8 +443,8 @@ namespace RenneRio.Views.Survey
                     }
                     // The token text is taken from the original string, because match indexes
                     // refer to str and not to the partly replaced retVal.
-                    string stringReplaced = str.Substring(m.Index, m.Length);
-                    retVal = retVal.Replace(stringReplaced, stringToReplace);
+                    string token = str.Substring(m.Index, m.Length);
+                    retVal = retVal.Replace(token, replacement);
                 }
 
             }

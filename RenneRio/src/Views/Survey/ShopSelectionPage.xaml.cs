@@ -33,7 +33,7 @@ namespace RenneRio.Views.Survey
         public bool IsNormalSelection => !IsImageSelection;
         private Action<SurveyQuestion> _callback;
         private List<IndShop> _shop = new List<IndShop>();
-        private IndShop indShop { get; set; } = new IndShop();
+        private IndShop otherShop { get; set; } = new IndShop();
         IndShop _selectedItem;
         public bool IsMultiSelection { get; set; } = false;
         public IndShop SelectedItem
@@ -77,22 +77,22 @@ namespace RenneRio.Views.Survey
             try
             {
                 Shops.Clear();
-                var _temp = await ServiceHelper.CmosHttpGet($"Shops/{Project.Id}");
+                var json = await ServiceHelper.CmosHttpGet($"Shops/{Project.Id}");
 
                 // A failed request or bad JSON is caught below and shown, which leaves Shops
                 // empty and LoadedShops unchanged.
-                LoadedShops = JsonConvert.DeserializeObject<List<IndShop>>(_temp);
+                LoadedShops = JsonConvert.DeserializeObject<List<IndShop>>(json);
 
                 // The "other" entry exists only for Shop-type questions. It is added after the
                 // server list so it is always last.
                 if (SurveyQuestion.Question.Type == QuestionType.Shop)
                 {
-                    indShop.Code = "9999999";
-                    indShop.PK = "9999999";
-                    indShop.IsActive = true;
-                    indShop.IsCustomEntry = true;
-                    indShop.Project = Project;
-                    indShop.ShopName = "Diğer (Açık uçlu giriniz)";
+                    otherShop.Code = "9999999";
+                    otherShop.PK = "9999999";
+                    otherShop.IsActive = true;
+                    otherShop.IsCustomEntry = true;
+                    otherShop.Project = Project;
+                    otherShop.ShopName = "Diğer (Açık uçlu giriniz)";
                 }
                 foreach (var item in LoadedShops)
                 {
@@ -100,7 +100,7 @@ namespace RenneRio.Views.Survey
                 }
                 if (SurveyQuestion.Question.Type == QuestionType.Shop)
                 {
-                    Shops.Add(indShop);
+                    Shops.Add(otherShop);
                 }
             }
             catch (Exception ex)
@@ -135,7 +135,7 @@ namespace RenneRio.Views.Survey
 
                     if (SurveyQuestion.Question.Type == QuestionType.Shop)
                     {
-                        items.Add(indShop);
+                        items.Add(otherShop);
                     }
                 }
                 else if (string.IsNullOrEmpty(str))
@@ -144,7 +144,7 @@ namespace RenneRio.Views.Survey
 
                     if (SurveyQuestion.Question.Type == QuestionType.Shop)
                     {
-                        items.Add(indShop);
+                        items.Add(otherShop);
                     }
                 }
                 foreach (var item in items)
@@ -193,7 +193,7 @@ namespace RenneRio.Views.Survey
                     }
                     else
                     {
-                        // This overwrites the name on the shared indShop instance, so the typed
+                        // This overwrites the name on the shared otherShop instance, so the typed
                         // text stays on that row until the next load resets it.
                         item.ShopName = result.Text;
                     }
