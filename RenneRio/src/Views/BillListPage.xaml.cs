@@ -88,9 +88,9 @@ namespace RenneRio.Views
 
         void EditItem(object sender, EventArgs e)
         {
-            var currentContext = sender as Button;
+            var button = sender as Button;
 
-            Bill bill = currentContext.BindingContext as Bill;
+            Bill bill = button.BindingContext as Bill;
 
             // Edit goes through the selection handler, so read-only mode blocks it too.
             BillListView_ItemSelected(this, new SelectedItemChangedEventArgs(bill));
@@ -99,9 +99,9 @@ namespace RenneRio.Views
 
         void RemoveItem(object sender, EventArgs e)
         {
-            var currentContext = sender as Button;
+            var button = sender as Button;
 
-            Bill bill = currentContext.BindingContext as Bill;
+            Bill bill = button.BindingContext as Bill;
 
             ViewModel.RemoveCommand.Execute(bill);
         }

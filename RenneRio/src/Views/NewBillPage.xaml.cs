@@ -101,11 +101,11 @@ namespace RenneRio.Views
                 NewBill.SetBill(bill);
                 // Fixed "0.00" with the invariant culture always yields a '.' separator and
                 // exactly two decimals, so the split gives two parts, e.g. 12.5 becomes "12.50",
-                // then "12" and "50". A culture with a ',' separator would leave one part and r[1]
-                // would throw.
-                string[] r = (bill.Price.ToString("0.00", CultureInfo.InvariantCulture)).Split('.');
-                PriceText.MainPart = r[0];
-                PriceText.DecimalPart = r[1];
+                // then "12" and "50". A culture with a ',' separator would leave one part and
+                // priceParts[1] would throw.
+                string[] priceParts = (bill.Price.ToString("0.00", CultureInfo.InvariantCulture)).Split('.');
+                PriceText.MainPart = priceParts[0];
+                PriceText.DecimalPart = priceParts[1];
                 _bill = bill;
                 _isEditMode = true;
             }

@@ -112,12 +112,12 @@ namespace RenneRio.Views
         {
             try
             {
-                BasketServices bs = new  BasketServices();
+                BasketServices basketServices = new  BasketServices();
                 // The button stays disabled while the send is in flight to prevent a second
                 // submission of the same basket.
                 summaryPageButton.IsEnabled = false;
-                var res = await bs.SendBasketAsync(Basket, isEditMode);
-                if (res)
+                var sent = await basketServices.SendBasketAsync(Basket, isEditMode);
+                if (sent)
                 {
                     // IsBaskentSend is raised before navigation so that, if a pop throws, the
                     // catch block knows the basket already reached the server.

@@ -32,15 +32,14 @@ namespace RenneRio.Views.Diary
                 ImageData.Add(new ImageRes { Source = UrlPath });
                 IsVisible = true;
 
-                var vvm = Main.Children.Where(elem => elem == imgPriv).FirstOrDefault();
-                var _width = vvm.Width;
-                var _height = vvm.Height;
-                var _y = vvm.Y;
+                var preview = Main.Children.Where(elem => elem == imgPriv).FirstOrDefault();
+                var height = preview.Height;
+                var y = preview.Y;
                 // imgPriv sits at Y = -0.6 × parent height, so this is height + Y, the overlay
                 // strip still on screen. For example, a 1000-high layout gives Y = -600 and
                 // CropHeight = 400. Both values come from the layout at the moment a photo is set.
-                CropHeight = _height - _y * (-1);
-                Height = _height;
+                CropHeight = height - y * (-1);
+                Height = height;
                 OnPropertyChanged("UrlPath");
             }
         }
@@ -105,20 +104,20 @@ namespace RenneRio.Views.Diary
             var urlList = ImageData.Select(x => x.Source).ToList();
             if (urlList.Count > 0)
             {
-                var saved = Combine(urlList, CropHeight, Height);
+                var combined = Combine(urlList, CropHeight, Height);
                 // ImageData is the caller's collection, so the originals there are replaced by the
                 // single joined picture.
                 ImageData.Clear();
                 // iOS has no such camera folder; there the picture goes to the app's documents.
                 var path = (Device.RuntimePlatform == "iOS" ? Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/" : "/storage/emulated/0/DCIM/Camera/") + Guid.NewGuid().ToString() + ".jpg";
-                ImageData.Add(new ImageRes { Source = Convert(saved, path).Path });
+                ImageData.Add(new ImageRes { Source = Convert(combined, path).Path });
             }
             Navigation.PopAsync();
 
         }
 
 
-        public static SKImage Combine(List<string> files, double CropHeight, double KHeight)
+        public static SKImage Combine(List<string> files, double cropHeight, double previewHeight)
         {
 
             List<SKBitmap> bitmapList = new List<SKBitmap>();
@@ -128,7 +127,7 @@ namespace RenneRio.Views.Diary
             {
                 int width = 0;
                 int height = 0;
-                bool isFirst = false;
+                bool firstMeasured = false;
 
                 // The first photo is kept whole. Every later one is trimmed at the top by the
                 // scaled overlap before stacking.
@@ -146,16 +145,16 @@ namespace RenneRio.Views.Diary
                     // The canvas takes the widest photo. Narrower ones are drawn at the left and
                     // leave transparent space to the right.
                     width = bitmap.Width > width ? bitmap.Width : width;
-                    if (!isFirst)
+                    if (!firstMeasured)
                     {
                         height += bitmap.Height;
-                        isFirst = true;
+                        firstMeasured = true;
                     }
                     else
                     {
                         // Only the rows below the crop are drawn (see CroppedBitmap), so only
                         // they add to the height.
-                        var result = (bitmap.Height * CropHeight) / KHeight;
+                        var result = (bitmap.Height * cropHeight) / previewHeight;
                         height += (int)(bitmap.Height - (System.Convert.ToSingle(result) - 55));
                     }
                     bitmapList.Add(bitmap);
@@ -169,22 +168,22 @@ namespace RenneRio.Views.Diary
 
                     int top = 0;
                     int left = 0;
-                    bool isFirst2 = false;
+                    bool firstDrawn = false;
 
                     foreach (var bitmap in bitmapList)
                     {
-                        if (!isFirst2)
+                        if (!firstDrawn)
                         {
                             canvas.DrawBitmap(bitmap, SKRect.Create(left, top, bitmap.Width, bitmap.Height));
-                            isFirst2 = true;
+                            firstDrawn = true;
                             top += bitmap.Height;
                         }
                         else
                         {
                             // Scales the on-screen overlap into this photo's pixels. For example,
-                            // a 4000-pixel-high photo with CropHeight 400 and KHeight 1000 gives
-                            // 1600.
-                            var result = (bitmap.Height * CropHeight) / KHeight;
+                            // a 4000-pixel-high photo with cropHeight 400 and previewHeight 1000
+                            // gives 1600.
+                            var result = (bitmap.Height * cropHeight) / previewHeight;
                             var croppedBitmap = CroppedBitmap(bitmap, System.Convert.ToSingle(result));
                             canvas.DrawBitmap(croppedBitmap, SKRect.Create(left, top, croppedBitmap.Width, croppedBitmap.Height));
                             top += croppedBitmap.Height;
@@ -217,14 +216,14 @@ namespace RenneRio.Views.Diary
             // Keeps full width and drops the rows above cropH - 55. With cropH 1600 on a 4000-high
             // photo, rows 1545 to 4000 remain, giving 2455 rows.
             SKRect sourceRect = new SKRect(0, cropH - 55, bitmap.Width, bitmap.Height);
-            SKBitmap returnBmp = new SKBitmap((int)sourceRect.Width, (int)sourceRect.Height, false);
+            SKBitmap cropped = new SKBitmap((int)sourceRect.Width, (int)sourceRect.Height, false);
 
             SKRect targetRect = new SKRect(0, 0, sourceRect.Width, sourceRect.Height);
             SKRect source = new SKRect(sourceRect.Left, sourceRect.Top, sourceRect.Right, sourceRect.Bottom);
-            using (SKCanvas canvas = new SKCanvas(returnBmp))
+            using (SKCanvas canvas = new SKCanvas(cropped))
                 canvas.DrawBitmap(bitmap, source, targetRect);
 
-            return returnBmp;
+            return cropped;
         }
 
         public static SKBitmap Rotate(SKBitmap bitmap)
@@ -233,13 +232,13 @@ namespace RenneRio.Views.Diary
             using (bitmap)
             {
                 var rotated = new SKBitmap(bitmap.Height, bitmap.Width, false);
-                using (var surface = new SKCanvas(rotated))
+                using (var canvas = new SKCanvas(rotated))
                 {
                     // Shifting by the new width before a 90° turn keeps the drawn photo inside the
                     // canvas. For example, 4000×3000 becomes 3000×4000.
-                    surface.Translate(rotated.Width, 0);
-                    surface.RotateDegrees(90);
-                    surface.DrawBitmap(bitmap, 0, 0);
+                    canvas.Translate(rotated.Width, 0);
+                    canvas.RotateDegrees(90);
+                    canvas.DrawBitmap(bitmap, 0, 0);
                 }
 
                 return rotated;
@@ -248,7 +247,6 @@ namespace RenneRio.Views.Diary
 
         public MediaFile Convert(SKImage image, string filePath)
         {
-            MediaFile file;
             // The image is disposed here, with its JPEG data (quality 85, as the camera's photos)
             // and their stream, once the file is written; the file's stream is read from the file.
             using (image)
@@ -258,9 +256,7 @@ namespace RenneRio.Views.Diary
             {
                 stream.CopyTo(fileStream);
             }
-            file = new MediaFile(filePath, streamGetter: () => System.IO.File.OpenRead(filePath));
-
-            return file;
+            return new MediaFile(filePath, streamGetter: () => System.IO.File.OpenRead(filePath));
         }
 
     }

@@ -115,11 +115,11 @@ namespace RenneRio.Views.Diary
                         if (!r.Answer)
                         {
                             IsBusy = true;
-                            BasketServices ss = new BasketServices();
+                            BasketServices basketServices = new BasketServices();
                             var addReq = new ProjectFamilyWeekAddAnswerRequest { Answer = r.Answer, WeekId = r.ProjectWeek.Week.Id, AddByFamilyCode = true, FamilyCode = Settings.FamilyCode, PersonCode = null };
                             if (CrossConnectivity.Current.IsConnected)
                             {
-                                var result = await ss.SaveProjectWeekAnswerAsync(addReq);
+                                var result = await basketServices.SaveProjectWeekAnswerAsync(addReq);
                                 if (result)
                                 {
                                     item.IsAnswered = true;
@@ -132,7 +132,7 @@ namespace RenneRio.Views.Diary
                                 // otherwise nothing is saved and the week stays unanswered.
                                 if (Settings.WorksOffline)
                                 {
-                                    var result = ss.SaveProjectWeekAnswerOffline(addReq);
+                                    var result = basketServices.SaveProjectWeekAnswerOffline(addReq);
                                     if (result)
                                     {
                                         item.IsAnswered = true;

@@ -28,7 +28,7 @@ namespace RenneRio.Views.Diary
         public DiaryWelcomePage diaryPage { get; set; }
         private ZXingScannerPage scanPage;
         #endregion
-        #region Constructos
+        #region Constructors
 
         public FastBarcodePage(Basket basket, DiaryWelcomePage diaryWelcome)
         {
@@ -56,14 +56,12 @@ namespace RenneRio.Views.Diary
             MessagingCenter.Unsubscribe<NewBillPage, Bill>(this, "AddFastItem");
             MessagingCenter.Subscribe<NewBillPage, Bill>(this, "AddFastItem", (obj, item) =>
             {
-                var _item = item as Bill;
-
                 // IndexOf relies on Bill's equality. A bill already in the list was edited in
                 // place, so only the view is refreshed. Any other bill is appended.
-                if (BillsList.IndexOf(_item) != -1)
+                if (BillsList.IndexOf(item) != -1)
                     UpdateForcePage();
                 else
-                    BillsList.Add(_item);
+                    BillsList.Add(item);
             });
         }
 
@@ -155,12 +153,12 @@ namespace RenneRio.Views.Diary
                 try
                 {
                     IsBusy = true;
-                    var ProductRequest = await ServiceHelper.ProductGet("Products/" + e);
+                    var productJson = await ServiceHelper.ProductGet("Products/" + e);
                     // An empty response means the product is unknown and falls through to manual
                     // entry rather than being deserialized.
-                    if (!string.IsNullOrEmpty(ProductRequest))
+                    if (!string.IsNullOrEmpty(productJson))
                     {
-                        Product = JsonConvert.DeserializeObject<Product>(ProductRequest);
+                        Product = JsonConvert.DeserializeObject<Product>(productJson);
                     }
                     else
                     {
@@ -182,9 +180,9 @@ namespace RenneRio.Views.Diary
                         // person. An empty code only shows the alert.
                         if (!string.IsNullOrEmpty(e))
                         {
-                            var temp = new Bill();
-                            temp.Barkod = e;
-                            temp.PersonName = Settings.DiarySelectedPerson;
+                            var scannedBill = new Bill();
+                            scannedBill.Barkod = e;
+                            scannedBill.PersonName = Settings.DiarySelectedPerson;
 
                             string personCode = "";
                             foreach (var person in Settings.PersonCodes)
@@ -200,10 +198,10 @@ namespace RenneRio.Views.Diary
                                 }
                             }
 
-                            temp.PersonCode = personCode;
+                            scannedBill.PersonCode = personCode;
 
                             await DisplayAlert(error, newBillPage_manualBarcodeMessage, ok);
-                            await Navigation.PushAsync(new NewBillPage(diaryPage._project, Navigation, true, Basket.ShoppingDate, Basket.Shop.ShopName, temp, true));
+                            await Navigation.PushAsync(new NewBillPage(diaryPage._project, Navigation, true, Basket.ShoppingDate, Basket.Shop.ShopName, scannedBill, true));
 
                         }
                         else
@@ -266,11 +264,11 @@ namespace RenneRio.Views.Diary
                 try
                 {
                     IsBusy = true;
-                    var str = await ServiceHelper.CmosHttpGet("Products/" + result.Text);
+                    var productJson = await ServiceHelper.CmosHttpGet("Products/" + result.Text);
                     // An unknown code (404) throws, and the catch hands it to the scan path, which
                     // opens NewBillPage for a manual line. An empty string (a household that works
                     // offline) deserializes to null and goes to the scan path as well.
-                    Product = JsonConvert.DeserializeObject<Product>(str);
+                    Product = JsonConvert.DeserializeObject<Product>(productJson);
                     if (Product != null)
                     {
                         var tempBill = new Bill();

@@ -49,9 +49,9 @@ namespace RenneRio.Views.Diary
 
         public async void GetImage()
         {
-            ImageService imgs = new ImageService();
+            ImageService imageService = new ImageService();
             // The family code is upper-cased before the lookup.
-            ImageList = await imgs.GetImageAsync(Settings.FamilyCode.ToUpper(), _week);
+            ImageList = await imageService.GetImageAsync(Settings.FamilyCode.ToUpper(), _week);
         }
 
 
@@ -64,14 +64,14 @@ namespace RenneRio.Views.Diary
         {
             var item = (BrivoRia.Models.File)e.SelectedItem;
             zoomImage.Clear();
-            foreach (BrivoRia.Models.File items in ImageList)
+            foreach (BrivoRia.Models.File file in ImageList)
             {
                 // zoomImage is refilled from the current ImageList on each tap, so a list reloaded
                 // on a later appearance leaves no stale photo; a URL already added is skipped to
                 // avoid duplicates.
-                if (!zoomImage.Any(c => c.URL == items.MediaUrl))
+                if (!zoomImage.Any(c => c.URL == file.MediaUrl))
                 {
-                    zoomImage.Add(new Photo { Title = items.CreatedAt.ToString(), URL = items.MediaUrl });
+                    zoomImage.Add(new Photo { Title = file.CreatedAt.ToString(), URL = file.MediaUrl });
                 }
             }
 

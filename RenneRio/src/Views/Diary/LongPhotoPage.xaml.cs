@@ -117,10 +117,9 @@ namespace RenneRio.Views.Diary
                 return;
             // Tapping a row deletes that shot outright, with no confirmation; the row label is the
             // only cue.
-            ImageRes imgTemp = (ImageRes)e.SelectedItem;
-            int index = viewmodel.ImageData.IndexOf(imgTemp);
+            ImageRes image = (ImageRes)e.SelectedItem;
 
-            viewmodel.ImageData.Remove(imgTemp);
+            viewmodel.ImageData.Remove(image);
         }
     }
 }
