@@ -116,7 +116,7 @@ namespace RenneRio.Views
             try
             {
                 IsBusy = true;
-                string result = await ServiceHelper.CmosHttpGet("ScoresForFamily?familyCode=" + (FamilyCode));
+                string result = await ServiceHelper.CmosHttpGet("ScoresForFamily?familyCode=" + FamilyCode);
                 // A null result leaves the previous Scores in place.
                 if (result != null)
                 {

@@ -68,8 +68,7 @@ namespace RenneRio.Views
             NavigationPage.SetHasNavigationBar(this, false);
 
             string version = DependencyService.Get<Common.IAppVersion>().GetVersion();
-            string str = app_Name.Replace("{VERSION}", version);
-            Title = str;
+            Title = app_Name.Replace("{VERSION}", version);
 
             // Offline with offline use allowed replaces the navigation root and returns, so the
             // saved household code is never loaded.

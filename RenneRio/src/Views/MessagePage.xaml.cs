@@ -39,8 +39,8 @@ namespace RenneRio.Views
         {
             // Only the first entry of Settings.PersonProjects is used; an empty list gives null
             // here and the next line throws.
-            FamProjects _personProjects = Settings.PersonProjects.FirstOrDefault();
-            _personCodes = _personProjects.FamInfos;
+            FamProjects personProjects = Settings.PersonProjects.FirstOrDefault();
+            _personCodes = personProjects.FamInfos;
             // The picker shows the dictionary values (names), so a selection has to be mapped back
             // to its key.
             PersonCodes = _personCodes.Select(kvp => kvp.Value).ToList();
@@ -61,7 +61,7 @@ namespace RenneRio.Views
         private void PersonSelector_SelectedIndexChanged(object sender, EventArgs e)
         {
             var selector = (Picker)sender;
-            // First throws if two entries share no matching value; with duplicate values the first
+            // First throws if no entry has the selected value; with duplicate values the first
             // key wins.
             var selected = _personCodes.First(kvp => kvp.Value == selector.SelectedItem.ToString());
             PersonCodeSelected = selected.Key;

@@ -61,8 +61,7 @@ namespace RenneRio.Views
 			}
 
 			var currentVersion = DependencyService.Get<Common.IAppVersion>().GetVersion();
-			var titleS = translate.ValueFromAppResource("AppName").Replace("{VERSION}", currentVersion);
-			Title = titleS;
+			Title = translate.ValueFromAppResource("AppName").Replace("{VERSION}", currentVersion);
 			NavigationPage.SetHasNavigationBar(this, false);
 			Settings.RememberMe = RememberMe;
 			InitializeComponent();
@@ -265,14 +264,14 @@ namespace RenneRio.Views
 		}
 		public void ControlEntryLength(Object sender)
 		{
-			Entry entryTemp = (Entry)sender;
+			Entry entry = (Entry)sender;
 			// Removes only the last character, which handles text growing by one keystroke.
-			if (entryTemp.Text.Length > entryTemp.MaxLength)
+			if (entry.Text.Length > entry.MaxLength)
 			{
-				string entryVal = entryTemp.Text;
+				string entryVal = entry.Text;
 
 				entryVal = entryVal.Remove(entryVal.Length - 1);
-				entryTemp.Text = entryVal;
+				entry.Text = entryVal;
 			}
 
 		}

@@ -127,7 +127,7 @@ namespace RenneRio.Views.Shared
             // UPC projects open the scanner, EAN projects NewBarcodePage; the popups close either way.
             if (project.BarcodeType == BarcodeType.UPC)
             {
-                Button abort = new Button { Text = (questionBarcodeSelectionPage_cancel) };
+                Button abort = new Button { Text = questionBarcodeSelectionPage_cancel };
 
                 abort.VerticalOptions = LayoutOptions.Start;
                 abort.BackgroundColor = Color.LightGray;

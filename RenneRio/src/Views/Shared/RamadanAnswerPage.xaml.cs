@@ -108,15 +108,15 @@ namespace RenneRio.Views.Shared
             
             for (int i = 1; i <= hijri.GetDaysInMonth(hijriYear, hijriMonth); i++)
             {
-                RamadanQuestion _ramadanQuestion = new RamadanQuestion();
+                RamadanQuestion ramadanQuestion = new RamadanQuestion();
                 // Building the DateTime with the Hijri calendar turns that Hijri day into the
                 // matching Gregorian date. This is what allows the dates to be compared with Today
                 // and LastAnsweredDate.
-                _ramadanQuestion.DayOfRamadan = new DateTime(hijriYear, hijriMonth, i, hijri);
+                ramadanQuestion.DayOfRamadan = new DateTime(hijriYear, hijriMonth, i, hijri);
                 // The weekday name always comes from the tr-TR culture, whatever language the app
                 // is set to.
-                _ramadanQuestion.Title =  _ramadanQuestion.DayOfRamadan.ToString("dd-MM-yyyy") +" - "+ CultureInfo.GetCultureInfo("tr-TR").DateTimeFormat.DayNames[(int)_ramadanQuestion.DayOfRamadan.DayOfWeek];
-                temp.Add(_ramadanQuestion);
+                ramadanQuestion.Title =  ramadanQuestion.DayOfRamadan.ToString("dd-MM-yyyy") +" - "+ CultureInfo.GetCultureInfo("tr-TR").DateTimeFormat.DayNames[(int)ramadanQuestion.DayOfRamadan.DayOfWeek];
+                temp.Add(ramadanQuestion);
             }
             // This keeps only the days after the last answered date and up to today, with both
             // ends compared by date only. For example, if the last answer was on day 3 of the
