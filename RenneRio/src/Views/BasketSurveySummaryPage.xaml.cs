@@ -100,11 +100,11 @@ namespace RenneRio.Views
 
             // Any answer with null or empty Text is dropped here, before multi-select formatting,
             // so a multi-select answer stays listed only if its Text was already non-empty.
-            var questionsWithEmptyText = Answers.FindAll(r => string.IsNullOrEmpty(r.Text));
-            var rowCount = questionsWithEmptyText.Count();
+            var answersWithEmptyText = Answers.FindAll(r => string.IsNullOrEmpty(r.Text));
+            var rowCount = answersWithEmptyText.Count();
             for (var i = 0; i < rowCount; i++)
             {
-                Answers.Remove(questionsWithEmptyText[i]);
+                Answers.Remove(answersWithEmptyText[i]);
             }
 
             foreach (var answer in Answers)
@@ -116,7 +116,7 @@ namespace RenneRio.Views
                     // When the stored JSON is the literal null, the answer keeps its existing
                     // Text.
                     if (choices == null) continue;
-                    var answerable = new StringBuilder();
+                    var selectedTitles = new StringBuilder();
                     // The last selected choice is found up front so no comma follows it; for
                     // choices A and B selected, the result is "a,b". A choice sharing that Id also
                     // gets no comma.
@@ -125,20 +125,20 @@ namespace RenneRio.Views
                     {
                         if (!choice.IsSelected) continue;
 
-                        answerable.Append(choice.Title.ToLower());
+                        selectedTitles.Append(choice.Title.ToLower());
                         // This compares Ids, not references, so it assumes selected choices have
                         // distinct Ids.
                         if (lastSelectedChoice.Id != choice.Id)
                         {
-                            answerable.Append(",");
+                            selectedTitles.Append(",");
                         }
                         else
                         {
-                            answerable.Append("");
+                            selectedTitles.Append("");
                         }
                         // Text is reassigned after each selected choice, so it ends up holding the
                         // full list. If no choice is selected, Text keeps its earlier value.
-                        answer.Text = answerable.ToString();
+                        answer.Text = selectedTitles.ToString();
                     }
                 }
             }

@@ -169,7 +169,7 @@ namespace RenneRio.Views
                 }
             }
 
-            var ActiveSurvey_test = new BrivoRia.Shared.Models.Survey
+            var activeSurvey = new BrivoRia.Shared.Models.Survey
             {
                 Answers = sq.Select(a => a.Answer).ToList(),
                 Week = Week.Week,
@@ -177,7 +177,7 @@ namespace RenneRio.Views
                 Project = Project
             };
 
-            await Navigation.PushAsync(new BasketSurveySummaryPage(ActiveSurvey_test, _surveyPage));
+            await Navigation.PushAsync(new BasketSurveySummaryPage(activeSurvey, _surveyPage));
             sq.Clear();
         }
         //Sepetteki ürünü silecek
@@ -187,17 +187,16 @@ namespace RenneRio.Views
             var selectedSurveyQuestion = button.BindingContext as SurveyQuestion;
 
             LevelSurveyQuestions.Remove(selectedSurveyQuestion);
-            ObservableCollection<SurveyQuestion> SurveyQuestionChangedList = new ObservableCollection<SurveyQuestion>();
 
-            List<SurveyQuestion> _surveyQuestionForLevel = new List<SurveyQuestion>();
+            List<SurveyQuestion> levelQuestions = new List<SurveyQuestion>();
 
             // Collects every answer of the deleted product, since a product spans all answers with
             // the same SyncTransactionLevel, not just the listed row.
-            _surveyQuestionForLevel = BasketSurveys.Where(tl => tl.Answer.SyncTransactionLevel == selectedSurveyQuestion.Answer.SyncTransactionLevel).ToList();
+            levelQuestions = BasketSurveys.Where(tl => tl.Answer.SyncTransactionLevel == selectedSurveyQuestion.Answer.SyncTransactionLevel).ToList();
 
-            foreach (var tlc in _surveyQuestionForLevel)
+            foreach (var item in levelQuestions)
             {
-                BasketSurveys.Remove(tlc);
+                BasketSurveys.Remove(item);
             }
 
             // Shifts later products down one level so the levels stay contiguous after a removal.
@@ -205,12 +204,12 @@ namespace RenneRio.Views
             // listed rows follow because they are the same objects.
             if (BasketSurveys.Any(s => s.Answer.SyncTransactionLevel > selectedSurveyQuestion.Answer.SyncTransactionLevel))
             {
-                var _surveyQuestionAfterList = BasketSurveys.Where(tr => tr.Answer.SyncTransactionLevel > selectedSurveyQuestion.Answer.SyncTransactionLevel).ToList();
-                foreach (var sq in BasketSurveys)
+                var laterQuestions = BasketSurveys.Where(tr => tr.Answer.SyncTransactionLevel > selectedSurveyQuestion.Answer.SyncTransactionLevel).ToList();
+                foreach (var item in BasketSurveys)
                 {
-                    if (_surveyQuestionAfterList.Any(s => s == sq))
+                    if (laterQuestions.Any(s => s == item))
                     {
-                        sq.Answer.SyncTransactionLevel--;
+                        item.Answer.SyncTransactionLevel--;
 
                     }
                 }

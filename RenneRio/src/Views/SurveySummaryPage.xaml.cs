@@ -70,33 +70,33 @@ namespace RenneRio.Views
             {
                 if (item.Question.Type== QuestionType.MultiSelect)
                 {
-                    var choice = JsonConvert.DeserializeObject<List<LightChoice>>(item.MultiSelectionAnswer);
+                    var choices = JsonConvert.DeserializeObject<List<LightChoice>>(item.MultiSelectionAnswer);
                     // A null deserialization keeps the answer's original Text.
-                    if (choice == null)
+                    if (choices == null)
                     {
                         continue;
                     }
-                    StringBuilder str = new StringBuilder();
+                    StringBuilder selectedTitles = new StringBuilder();
                     // The last selected choice gets no trailing comma. For selected "Red" and
                     // "Blue" the text becomes "red,blue".
-                    var ch = choice.LastOrDefault(cl => cl.IsSelected == true);
-                    foreach (var itemChoice in choice)
+                    var lastSelectedChoice = choices.LastOrDefault(cl => cl.IsSelected == true);
+                    foreach (var itemChoice in choices)
                     {
                         if (itemChoice.IsSelected==true)
                         {
-                            str.Append(itemChoice.Title.ToLower());
-                            if (ch.Id == itemChoice.Id)
+                            selectedTitles.Append(itemChoice.Title.ToLower());
+                            if (lastSelectedChoice.Id == itemChoice.Id)
                             {
-                                str.Append("");
+                                selectedTitles.Append("");
                             }
                             else
                             {
-                                str.Append(",");
+                                selectedTitles.Append(",");
                             }
 
                             // Text is rewritten after every selected choice, so it ends holding
                             // the full list. If nothing is selected, the original Text stays.
-                            item.Text = str.ToString();
+                            item.Text = selectedTitles.ToString();
                         }
                     }
                    
@@ -107,37 +107,37 @@ namespace RenneRio.Views
             // If this survey has basket project,then basket question will be added to list.
             if (Survey.Project.IsSurveyBasket && Answers.Any(i => i.Question.Type == QuestionType.EndOfQuestionGroup))
             {
-                var items = Answers.FirstOrDefault(i => i.Question.Type == QuestionType.EndOfQuestionGroup);
+                var basketAnswer = Answers.FirstOrDefault(i => i.Question.Type == QuestionType.EndOfQuestionGroup);
                 // The EndOfQuestionGroup answer holds the basket answers as JSON. Its Text is
                 // replaced below by a readable summary.
-                basketSurveyAnswerList = JsonConvert.DeserializeObject<List<BasketSurveyAnswer>>(items.Text);
+                basketSurveyAnswerList = JsonConvert.DeserializeObject<List<BasketSurveyAnswer>>(basketAnswer.Text);
                 string text = null;
-                var mainQuestion = basketSurveyAnswerList.Where(w => w.QuestionId == Survey.Project.BasketMainQuestionId).ToList();
+                var mainAnswers = basketSurveyAnswerList.Where(w => w.QuestionId == Survey.Project.BasketMainQuestionId).ToList();
                 // Builds a count, a singular or plural title, then each answer's text. For answers
                 // "A" and "B" the result is "2" + summaryPagebasketTitles + "A , B". For one
                 // answer "A" it is "1" + summaryPagebasketTitle + "A".
-                foreach (var i in mainQuestion)
+                foreach (var mainAnswer in mainAnswers)
                 {
                     if (string.IsNullOrEmpty(text))
                     {                        
-                        if ( mainQuestion.Count()==1)
+                        if ( mainAnswers.Count()==1)
                         {                            
-                            text = mainQuestion.Count().ToString()+ summaryPagebasketTitle+i.Text;
+                            text = mainAnswers.Count().ToString()+ summaryPagebasketTitle+mainAnswer.Text;
                         }
                         else
                         {                            
-                            text = mainQuestion.Count().ToString() + summaryPagebasketTitles + i.Text;
+                            text = mainAnswers.Count().ToString() + summaryPagebasketTitles + mainAnswer.Text;
                         }
                     }
                     else
                     {
-                        text = text + " , " + i.Text;
+                        text = text + " , " + mainAnswer.Text;
                     }
                 }
 
                 // If no basket answer matches BasketMainQuestionId, the loop never runs and Text
                 // becomes null.
-                items.Text = text;
+                basketAnswer.Text = text;
 
             }
 
@@ -159,21 +159,21 @@ namespace RenneRio.Views
             {
                 Settings.DisplayOnlyDate = false;
                 var dateAnswer = showAnswer.First(a => a.Question.Type == QuestionType.Date && a.Question.AnswerControl == true);
-                var byar = dateAnswer.Text;
+                var dateText = dateAnswer.Text;
                 DateTime result = DateTime.MinValue;
                 // The exact formats are tried in turn, with seconds, without seconds, dotted with
                 // a dash, date only, then the date answer's own dotted form. Anything else falls
                 // through to a culture-dependent DateTime.Parse.
-                if (!DateTime.TryParseExact(byar, "dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture,DateTimeStyles.None, out result))
+                if (!DateTime.TryParseExact(dateText, "dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture,DateTimeStyles.None, out result))
                 {
-                    if (!DateTime.TryParseExact(byar, "dd-MM-yyyy HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
+                    if (!DateTime.TryParseExact(dateText, "dd-MM-yyyy HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
                     {
-                        if (!DateTime.TryParseExact(byar, "dd.MM.yyyy - HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
+                        if (!DateTime.TryParseExact(dateText, "dd.MM.yyyy - HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
                         {
-                            if (!DateTime.TryParseExact(byar, "dd-MM-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
+                            if (!DateTime.TryParseExact(dateText, "dd-MM-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
                             {
-                                if (!DateTime.TryParseExact(byar, "dd.MM.yyyy", CultureInfo.CurrentUICulture, DateTimeStyles.None, out result))
-                                    result = DateTime.Parse(byar);
+                                if (!DateTime.TryParseExact(dateText, "dd.MM.yyyy", CultureInfo.CurrentUICulture, DateTimeStyles.None, out result))
+                                    result = DateTime.Parse(dateText);
                             }
                         }
                     }
@@ -267,7 +267,7 @@ namespace RenneRio.Views
 
                 }
             }
-            else if ((bool)Settings.WorksOffline)
+            else if (Settings.WorksOffline)
             {
                 // Offline, a weekly-special project with no weekly-question answers is stored as a
                 // normal survey, as it is saved online.

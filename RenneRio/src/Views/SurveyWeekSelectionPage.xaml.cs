@@ -191,16 +191,16 @@ namespace RenneRio.Views
 					 {
 						 // The counter acts as a flag that the welcome page was already pushed, so
 						 // that the date check is skipped.
-						 var x = 0;
+						 var welcomePushCount = 0;
 						 if (ViewModel.Project.IsDailyProject)
 						 {
 							 var control = await ViewModel.service.ControlForSurveyWelcome(ViewModel.PersonCode.Key, ViewModel.Project.Id, selectedWeek.Week.Id);
 							 if (control)
 							 {
 								 await Navigation.PushAsync(new SurveyWelcomePage(ViewModel.Project, ViewModel.PersonCode, selectedWeek));
-								 x++;
+								 welcomePushCount++;
 							 }
-							 if (x == 0)
+							 if (welcomePushCount == 0)
 							 {
 								 var DailyResponse = await ViewModel.service.GetDateData(ViewModel.PersonCode.Key, ViewModel.Project.Id, selectedWeek.Week.Id);
 								 if (DailyResponse.LastDate.Date == DailyResponse.Today.Date)

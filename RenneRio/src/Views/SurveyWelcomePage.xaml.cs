@@ -195,15 +195,15 @@ namespace RenneRio.Views
 				}
 			}
 			#region zamanlı proje
-			string formatStr = "dd MMM";
-			string formatStr2 = "dd.MM.yyyy";
-			string formatStr3 = "dd MMM";
+			string rowFormat = "dd MMM";
+			string answerFormat = "dd.MM.yyyy";
+			string dateOnlyFormat = "dd MMM";
 			// Projects that display time add hours and minutes both to the parse format and to the
-			// list format. The basket and date-only rows always use formatStr3 without time.
+			// list format. The basket and date-only rows always use dateOnlyFormat without time.
 			if (project.DisplaysTimeInProject)
 			{
-				formatStr = "dd MMM HH:mm";
-				formatStr2 = "dd.MM.yyyy - HH:mm";
+				rowFormat = "dd MMM HH:mm";
+				answerFormat = "dd.MM.yyyy - HH:mm";
 			}
 
             // The lambda is async only so it can show an alert. Rows are added without awaiting,
@@ -216,15 +216,15 @@ namespace RenneRio.Views
                     if (s.Answers.Count != 0)
                     {
                         DateTime dtOut = DateTime.Now;
-                        // The first text, date or date-time answer that matches formatStr2
+                        // The first text, date or date-time answer that matches answerFormat
                         // exactly in the current UI culture, for example "dd.MM.yyyy - HH:mm"
                         // when time is displayed, is taken as the entry's date; free text is
                         // passed over. Without such an answer, the entry shows the current time.
-                        Answer answer = s.Answers.FirstOrDefault(a => (a.Question.Type == QuestionType.Text || a.Question.Type == QuestionType.DateTime || a.Question.Type == QuestionType.Date) && DateTime.TryParseExact(a.Text, formatStr2, CultureInfo.CurrentUICulture, DateTimeStyles.AssumeLocal, out _));
+                        Answer answer = s.Answers.FirstOrDefault(a => (a.Question.Type == QuestionType.Text || a.Question.Type == QuestionType.DateTime || a.Question.Type == QuestionType.Date) && DateTime.TryParseExact(a.Text, answerFormat, CultureInfo.CurrentUICulture, DateTimeStyles.AssumeLocal, out _));
                         if (answer != null)
                         {
                             string dateTimeStr = answer.Text;
-                            dtOut = DateTime.ParseExact(dateTimeStr, formatStr2, CultureInfo.CurrentUICulture, DateTimeStyles.AssumeLocal);
+                            dtOut = DateTime.ParseExact(dateTimeStr, answerFormat, CultureInfo.CurrentUICulture, DateTimeStyles.AssumeLocal);
                         }
                         if (project.IsSurveyBasket)
                         {
@@ -236,13 +236,13 @@ namespace RenneRio.Views
                                 // Basket entries keep their items as a JSON list inside the main
                                 // question's answer text.
                                 Answer basketAnswer = s.Answers.Where(ans => ans.Question.Id == mainQuestion.Id).FirstOrDefault();
-                                ObservableCollection<BasketSurveyAnswer> c = JsonConvert.DeserializeObject<ObservableCollection<BasketSurveyAnswer>>(basketAnswer.Text);
+                                ObservableCollection<BasketSurveyAnswer> basketItems = JsonConvert.DeserializeObject<ObservableCollection<BasketSurveyAnswer>>(basketAnswer.Text);
                                 string productCodes = null;
                                 // Only items belonging to the basket main question contribute
                                 // their text, joined with " , ". With items A1 and B2 the row
                                 // reads "dd MMM - A1 , B2". With no such items, only the date and
                                 // " - " appear.
-                                foreach (BasketSurveyAnswer bsa in c.Where(w => w.QuestionId == basketMainQuestion.Id))
+                                foreach (BasketSurveyAnswer bsa in basketItems.Where(w => w.QuestionId == basketMainQuestion.Id))
                                 {
                                     if (string.IsNullOrEmpty(productCodes))
                                     {
@@ -254,7 +254,7 @@ namespace RenneRio.Views
                                     }
                                 }
 
-                                string newSurveyText = dtOut.ToString(formatStr3, CultureInfo.CurrentUICulture) + " - " + productCodes;
+                                string newSurveyText = dtOut.ToString(dateOnlyFormat, CultureInfo.CurrentUICulture) + " - " + productCodes;
                                 AnsweredSurveys.Add(new AnsweredSurvey { Text = newSurveyText, Id = s.Id });
                             }
                         }
@@ -272,8 +272,8 @@ namespace RenneRio.Views
                                     List<Question> otherMainQuestions = project.Questions.Where(smq => smq.Title.Trim() == mainQuestion.Title.Trim() && smq.Id != mainQuestion.Id).ToList();
                                     for (int i = 0; i < otherMainQuestions.Count(); i++)
                                     {
-                                        var anyNotEmpty = s.Answers.Any(a => a.Question.Id == otherMainQuestions[i].Id);
-                                        if (anyNotEmpty)
+                                        var isAnswered = s.Answers.Any(a => a.Question.Id == otherMainQuestions[i].Id);
+                                        if (isAnswered)
                                             mainQuestion = otherMainQuestions[i];
                                     }
                                 }
@@ -291,7 +291,7 @@ namespace RenneRio.Views
                                 if (Settings.DisplayOnlyDate)
                                 {
                                     Settings.DisplayOnlyDate = false;
-                                    string newSurveyText = dtOut.ToString(formatStr3, CultureInfo.CurrentUICulture) + " - " + s.Answers.First(a => a.Question.Id == mainQuestion.Id).Text;
+                                    string newSurveyText = dtOut.ToString(dateOnlyFormat, CultureInfo.CurrentUICulture) + " - " + s.Answers.First(a => a.Question.Id == mainQuestion.Id).Text;
                                     AnsweredSurveys.Add(new AnsweredSurvey { Text = newSurveyText, Id = s.Id });
                                 }
                                 else
@@ -307,11 +307,11 @@ namespace RenneRio.Views
                                             // the project's other main question and shows only the
                                             // date when that answer is absent too.
                                             var additionalText = s.Answers.FirstOrDefault(a => a.Question.Id == project.OtherMainQuestionId);
-                                            newSurveyText = dtOut.ToString(formatStr, CultureInfo.CurrentUICulture) + " - " + (additionalText != null ? additionalText.Text : "");
+                                            newSurveyText = dtOut.ToString(rowFormat, CultureInfo.CurrentUICulture) + " - " + (additionalText != null ? additionalText.Text : "");
                                         }
                                         else
                                         {
-                                            newSurveyText = dtOut.ToString(formatStr, CultureInfo.CurrentUICulture) + " - " + s.Answers.First(a => a.Question.Id == mainQuestion.Id).Text;
+                                            newSurveyText = dtOut.ToString(rowFormat, CultureInfo.CurrentUICulture) + " - " + s.Answers.First(a => a.Question.Id == mainQuestion.Id).Text;
                                         }
                                     }
                                     else
@@ -390,7 +390,7 @@ namespace RenneRio.Views
 					SurveyId = item.Id
 				};
 				List<BrivoRia.Shared.Models.Survey> answerList = await ss.GetSurveyAnswer(request);
-                removeNullRecords(answerList);
+                FillSummaryAnswers(answerList);
 				await Navigation.PushAsync(new SummarySurveyListPage(project, Questions, SurveyAnswers));
 				ListView.SelectedItem = null;
 			}
@@ -399,11 +399,11 @@ namespace RenneRio.Views
 		/// Rebuilds Questions and SurveyAnswers for the summary page from the answers loaded for
 		/// one entry.
 		/// </summary>
-		private async void removeNullRecords(List<BrivoRia.Shared.Models.Survey> surveys)
+		private async void FillSummaryAnswers(List<BrivoRia.Shared.Models.Survey> surveys)
 		{
 			try
 			{
-				string formatStr3 = "dd MMM";
+				string dateOnlyFormat = "dd MMM";
 				List<Answer> templist = new List<Answer>();
 				// Both collections are cleared together, and only when answers exist from an
 				// earlier selection.
@@ -425,23 +425,23 @@ namespace RenneRio.Views
 				// Only the answers of the last survey in the list are shown.
 				foreach (var answer in templist)
 				{
-					var dat = templist[0].Text;
+					var dateText = templist[0].Text;
 					var output = DateTime.MinValue;
 					// On the first pass only, the first answer's text is tried against these
 					// formats in order, with DateTime.Parse as the last resort. A text that fits
 					// none of them throws and goes to the alert.
-					if (answer == templist[0] && !DateTime.TryParseExact(dat, "dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out output))
+					if (answer == templist[0] && !DateTime.TryParseExact(dateText, "dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out output))
 					{
-						if (!DateTime.TryParseExact(dat, "dd-MM-yyyy HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out output))
+						if (!DateTime.TryParseExact(dateText, "dd-MM-yyyy HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out output))
 						{
-                            if (!DateTime.TryParseExact(dat, "dd.MM.yyyy - HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out output))
+                            if (!DateTime.TryParseExact(dateText, "dd.MM.yyyy - HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out output))
                             {
-                                if (!DateTime.TryParseExact(dat, "dd-MM-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out output))
+                                if (!DateTime.TryParseExact(dateText, "dd-MM-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out output))
                                 {
                                     // The date answer's own form, and a "dd MMM" text, are
                                     // read before the fallback.
-                                    if (!DateTime.TryParseExact(dat, new[] { "dd.MM.yyyy", formatStr3 }, CultureInfo.CurrentCulture, DateTimeStyles.None, out output))
-                                        output = DateTime.Parse(dat);
+                                    if (!DateTime.TryParseExact(dateText, new[] { "dd.MM.yyyy", dateOnlyFormat }, CultureInfo.CurrentCulture, DateTimeStyles.None, out output))
+                                        output = DateTime.Parse(dateText);
                                 }
                             }
 						}
@@ -464,7 +464,7 @@ namespace RenneRio.Views
 					// The first answer is rewritten as "dd MMM" in the current culture, once, on
 					// its own pass.
 					if (answer == templist[0])
-						templist[0].Text = output.ToString(formatStr3);
+						templist[0].Text = output.ToString(dateOnlyFormat);
 					if(string.IsNullOrEmpty(answer.Text))
                     {
 						// Empty answers become a single space so that none is shown as an empty

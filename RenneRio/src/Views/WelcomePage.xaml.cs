@@ -91,8 +91,7 @@ namespace RenneRio.Views
                 var appVersion = DependencyService.Get<IAppVersion>().GetVersion();
                 // The localized app name carries a {VERSION} placeholder that is filled with the
                 // running app version.
-                var pageTitle = ViewModel.app_Name.Replace("{VERSION}", appVersion);
-                Title = pageTitle;
+                Title = ViewModel.app_Name.Replace("{VERSION}", appVersion);
 
                 LanguageManager.Instance.SetCurrentLanguage(LanguageManager.Instance.CurrentLanguage);
 
@@ -235,16 +234,16 @@ namespace RenneRio.Views
                     {
                         if (item.IsSurveyBasket || !item.IsPersonalProject)
                         {
-                            List<FamProjects> plist = Settings.PersonProjects;
-                            FamProjects fp = plist.FirstOrDefault(x => x.Project.Id == item.Id);
-                            Dictionary<string, string> activePersonCodes = fp.FamInfos;
+                            List<FamProjects> personProjects = Settings.PersonProjects;
+                            FamProjects famProject = personProjects.FirstOrDefault(x => x.Project.Id == item.Id);
+                            Dictionary<string, string> activePersonCodes = famProject.FamInfos;
                             // Takes the household's first person code. An empty dictionary gives a
                             // default pair whose Key and Value are null.
                             var firstPerson = activePersonCodes.FirstOrDefault();
                             await SelectPersonAndContinue(item, firstPerson);
                         }
                         else
-                            await SelectPersonAndContinue(item, new KeyValuePair<string, string>()); //It's not neseccery to select a person to continue
+                            await SelectPersonAndContinue(item, new KeyValuePair<string, string>()); //It's not necessary to select a person to continue
                     }
                 }
             }
@@ -323,18 +322,18 @@ namespace RenneRio.Views
             ProjectWeekServices pws = new ProjectWeekServices();
             IsBusy = true;
             // To show loading page 
-            var r = await pws.GetProjectWeeksAsync(projectId, personCode.Key);
+            var projectWeeks = await pws.GetProjectWeeksAsync(projectId, personCode.Key);
             IsBusy = false;
-            return r;
+            return projectWeeks;
         }
         private async Task<List<ProjectWeek>> GetFamilyProjectWeeksAsync(int projectId, string FamilyCode)
         {
             ProjectWeekServices pws = new ProjectWeekServices();
             IsBusy = true;
             // To show loading page 
-            var r = await pws.GetFamilyProjectWeeksAsync(projectId, FamilyCode);
+            var projectWeeks = await pws.GetFamilyProjectWeeksAsync(projectId, FamilyCode);
             IsBusy = false;
-            return r;
+            return projectWeeks;
         }
 
         private async void SettingsButtonClick(object sender, EventArgs e)
