@@ -97,7 +97,7 @@ namespace RenneRio.ViewModels
 
             // One recognizer is shared by all tiles; the sender tells which tile was tapped.
             var tapGestureRecognizer = new TapGestureRecognizer();
-            tapGestureRecognizer.Tapped += OnProductTapped;
+            tapGestureRecognizer.Tapped += OnPhotoTapped;
             foreach (var image in this.Images)
             {
                 var content = new StackLayout
@@ -120,7 +120,7 @@ namespace RenneRio.ViewModels
                 this.Column++;
             }
         }
-        private async void OnProductTapped(object sender, EventArgs e)
+        private async void OnPhotoTapped(object sender, EventArgs e)
         {
             var selectedItem = (StackLayout)sender;
             bool answer = await Application.Current.MainPage.DisplayAlert(delete, cameraViewModel_question, yes, no);

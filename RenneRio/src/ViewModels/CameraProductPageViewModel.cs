@@ -104,7 +104,7 @@ namespace RenneRio.ViewModels
             // The tap is attached to the wrapping stack, not the image, which is why the handler
             // casts the sender to StackLayout.
             var tap = new TapGestureRecognizer();
-            tap.Tapped += OnProductTapped;
+            tap.Tapped += OnPhotoTapped;
             Images.Add(image);
             MediaFileList.Add(file);
 
@@ -134,7 +134,7 @@ namespace RenneRio.ViewModels
         /// Deleting removes the cell from the grid but leaves Row and Column alone, so later photos
         /// go on filling new cells and the gap is not closed.
         /// </summary>
-        private async void OnProductTapped(object sender, EventArgs e)
+        private async void OnPhotoTapped(object sender, EventArgs e)
         {
             var selectedItem = (StackLayout)sender;
             bool answer = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(delete, cameraProductPageViewModel_question, yes, no);
@@ -155,7 +155,7 @@ namespace RenneRio.ViewModels
         {
             Images.Remove(image);
         }
-        public async Task<bool> SendBasketAsync()
+        public async Task<bool> SendPhotosAsync()
         {
             // A second tap while an upload is running does nothing, so the files cannot be sent
             // twice.
@@ -168,10 +168,10 @@ namespace RenneRio.ViewModels
             {
                 ProgressText = cameraProductPageViewModel_progressText;
 
-                // Files go into a folder named after the person code; SaveBasketAsync then
+                // Files go into a folder named after the person code; SaveProjectFilesAsync then
                 // registers the paths the server returns.
                 var res = await ServiceHelper.CmosFileHttp($"File?mode=upload&path=/{_survey.PersonCode}", MediaFileList, null);
-                return await SaveBasketAsync(res);
+                return await SaveProjectFilesAsync(res);
             }
             catch (Exception ex)
             {
@@ -188,13 +188,13 @@ namespace RenneRio.ViewModels
         /// The upload response is turned into one ProjectFile per stored file, tagged with the
         /// survey's project, person code and week, and posted together.
         /// </summary>
-        private async Task<bool> SaveBasketAsync(string resstr)
+        private async Task<bool> SaveProjectFilesAsync(string resstr)
         {
             var res = JsonConvert.DeserializeObject<UploadFileResponse>(resstr);
             var files = res.Data;
             List<ProjectFile> projectFiles = new List<ProjectFile>();
             // A missing Data list in the response throws here, and that is caught by
-            // SendBasketAsync.
+            // SendPhotosAsync.
             foreach (var item in files)
             {
                 var newFile = new ProjectFile

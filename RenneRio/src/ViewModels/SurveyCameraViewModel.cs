@@ -163,7 +163,7 @@ namespace RenneRio.ViewModels
             // One recognizer is shared by every tile; the handler tells tiles apart by the sender,
             // which is the tapped StackLayout.
             var tapGestureRecognizer = new TapGestureRecognizer();
-            tapGestureRecognizer.Tapped += OnProductTapped;
+            tapGestureRecognizer.Tapped += OnPhotoTapped;
             foreach (var image in images)
             {
                 var layout = new StackLayout { HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.StartAndExpand };
@@ -189,7 +189,7 @@ namespace RenneRio.ViewModels
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private async void OnProductTapped(object sender, EventArgs e)
+        private async void OnPhotoTapped(object sender, EventArgs e)
         {
             var selectedItem = (StackLayout)sender;
             var answer = await Application.Current.MainPage.DisplayAlert(delete, cameraViewModel_question, yes, no);
@@ -213,10 +213,10 @@ namespace RenneRio.ViewModels
         /// Sending files
         /// </summary>
         /// <returns></returns>
-        public async Task SendBasketAsync()
+        public async Task SendPhotosAsync()
         {
             // Guards against a second send while one is running. IsBusy is cleared on the empty
-            // case, on failure, and after the files are registered in SaveBasketAsync.
+            // case, on failure, and after the files are registered in SaveSurveyFilesAsync.
             if (IsBusy) return;
             IsBusy = true;
             // A photo answer needs at least one picture; with none, nothing is uploaded and the
@@ -238,7 +238,7 @@ namespace RenneRio.ViewModels
                 string res = await ServiceHelper.CmosFileHttp(string.Format("File?mode=upload&path=/PersonalProjects/{0}/{1}", _project.Id, PersonCode.Key), MediaFileList);
                 // Runs inside the try, so failures while parsing the upload reply or registering
                 // the files reach the same error alert.
-                await SaveBasketAsync(res);
+                await SaveSurveyFilesAsync(res);
             }
             catch (Exception)
             {
@@ -252,7 +252,7 @@ namespace RenneRio.ViewModels
         /// </summary>
         /// <param name="resstr"></param>
         /// <returns></returns>
-        private async Task SaveBasketAsync(string resstr)
+        private async Task SaveSurveyFilesAsync(string resstr)
         {
             var res = JsonConvert.DeserializeObject<UploadFileResponse>(resstr);
             var files = res.Data;

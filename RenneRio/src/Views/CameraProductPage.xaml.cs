@@ -114,7 +114,7 @@ namespace RenneRio.Views
         private async void Send_Photos(object sender, EventArgs e)
         {
             // A failed upload has shown its error and keeps the page open.
-            if (!await _viewModel.SendBasketAsync())
+            if (!await _viewModel.SendPhotosAsync())
                 return;
             // The alert is awaited so the message stays up until dismissed, and only then does the
             // page close.

@@ -106,12 +106,12 @@ namespace RenneRio.Views.Survey
         }
 
         /// <summary>
-        /// Not wrapped in try/catch, so an exception thrown by SendBasketAsync escapes this async
+        /// Not wrapped in try/catch, so an exception thrown by SendPhotosAsync escapes this async
         /// void handler.
         /// </summary>
         async void Send_Photos(object sender, EventArgs e)
         {
-            await viewmodel.SendBasketAsync();           
+            await viewmodel.SendPhotosAsync();           
         }
 
     }
